@@ -1,0 +1,7 @@
+using System.Windows.Forms;
+
+public class WDataObject
+{
+    public int slot_0;
+    public IDataObject handler;
+}
