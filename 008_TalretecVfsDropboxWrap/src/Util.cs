@@ -1,6 +1,6 @@
 using System;
 using System.Windows.Forms;
-using Nemiro.OAuth;
+using System.Net.NetworkInformation;
 
 using System.Runtime.InteropServices;
 
@@ -92,7 +92,16 @@ namespace Talretec.Vfs.DropboxWrap
         public static bool IsConnectedToInternet()
         {
             int Desc;
-            bool result = InternetGetConnectedState(out Desc, 0);
+            bool result;
+            try
+            {
+                result = InternetGetConnectedState(out Desc, 0);
+            }
+            catch (Exception e) when (e is DllNotFoundException || e is EntryPointNotFoundException)
+            {
+                // No wininet (Mono): ask the network interfaces instead.
+                return NetworkInterface.GetIsNetworkAvailable();
+            }
 
             if ((Desc & (int)ConnectionState.INTERNET_CONNECTION_OFFLINE) != 0)
             {
