@@ -354,7 +354,7 @@ namespace LPM
                     if (rk1 == null) return;
 
                     rk1.SetValue("DownloadPath", m_localFilePath, RegistryValueKind.String);
-                    rk1.SetValue("DownloadSize", m_contentLength, RegistryValueKind.String);
+                    rk1.SetValue("DownloadSize", m_contentLength.ToString(), RegistryValueKind.String);
                     rk1.SetValue("DownloadProgress", "True", RegistryValueKind.String);
                 }
             }

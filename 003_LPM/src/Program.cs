@@ -16,13 +16,19 @@ namespace LPM
 
 		[DllImport("kernel32.dll")]
 		static extern bool AllocConsole();
+		// without kernel32 (Mono) the process's console is used as it is
+		static bool ConsoleCall(Func<bool> call)
+		{
+			try { return call(); }
+			catch (Exception e) when (e is DllNotFoundException || e is EntryPointNotFoundException) { return true; }
+		}
 		public static void WriteLine(string s)
         {
 			if(stdoutAvailable && stdoutWriter == null)
             {
 				if(allocConsole)
                 {
-				   if(!(AllocConsole()))
+				   if(!(ConsoleCall(AllocConsole)))
                     {
 						stdoutAvailable = false;
 						return;
@@ -30,7 +36,7 @@ namespace LPM
                 }
 				else if(!quiet)
                 {
-				   if(!(AttachConsole(-1))) {
+				   if(!(ConsoleCall(() => AttachConsole(-1)))) {
 					   stdoutAvailable = false;
 					   return;
                    }
@@ -495,6 +501,7 @@ namespace LPM
 				ProcessUpdate(baseProduct);
 				ProcessDownload(baseProduct);
 				ProcessInstall(baseProduct);
+				ProcessUninstall(baseProduct);
 			}
             catch
             {

@@ -1,0 +1,9 @@
+namespace LPM
+{
+    public enum LPMRegistryTarget
+    {
+        Update,
+        Download,
+        Installation
+    }
+}
