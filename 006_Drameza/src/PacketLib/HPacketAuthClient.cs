@@ -1,9 +1,10 @@
 /*
  * The COM class behind IHPacketAuthClient. The two keys are full registry key names, hive
  * included (e.g. HKEY_LOCAL_MACHINE\Software\Talretec\Shared\TalretecUpdate). The update key
- * holds the server address as the update engine keeps it, in _protocol\tcp value Path, on the
- * update server's port 49478. RequestAuth sends the Auth packet and writes the answer under the
- * auth key: value Auth "True" only when the server says AuthResponse_Ok, else "False".
+ * holds the server address as the update engine keeps it, in _protocol\tcp value Path (a dotted
+ * IP), and there an optional DWORD Port (the update server's port 49478 when absent).
+ * RequestAuth sends the Auth packet and writes the answer under the auth key: value Auth "True"
+ * only when the server says AuthResponse_Ok, else "False".
  */
 using System;
 using System.Runtime.InteropServices;
@@ -43,10 +44,11 @@ namespace PacketLib
 			res_auth = (int)AuthResponse.AuthResponse_OnlineFail;
 			res_errCode = -1;
 			string server = Registry.GetValue(m_updateRegKey + @"\_protocol\tcp", "Path", null) as string;
+			object port = Registry.GetValue(m_updateRegKey + @"\_protocol\tcp", "Port", null);
 			PacketComm comm = new PacketComm();
 			try
 			{
-				if (!string.IsNullOrEmpty(server) && comm.OpenServer(server, Port))
+				if (!string.IsNullOrEmpty(server) && comm.OpenServer(server, port is int ? (int)port : Port))
 				{
 					int auth, delay, errCode;
 					if (comm.GetAuth(Environment.MachineName, product, serial, 1, 0, false, out auth, out delay, out errCode, 10) != -1 || errCode != 0)
