@@ -19,7 +19,7 @@ namespace Talretec.Update.Updater
             Terminate = false;
             NoReport = false;
             UserEvent = false;
-            Result = Talretec.Update.Control.UpdateServerResult.None;
+            Result = Talretec.Update.Control.UpdateServerResult.OK;
         }
         public PageEventArgs.States State
         {

@@ -20,20 +20,20 @@ namespace Talretec.Update.Updater
 
 			switch ( result )
 			{
-                case UpdateServerResult.Unspecified_Info_NO_Complete:
+                case UpdateServerResult.NO_Complete:
                     string_message = "No Completed";
                     ErrCode = "NO_Complete";
                     break;
-                case UpdateServerResult.Unspecified_Info_None:
+                case UpdateServerResult.Not_Set:
 					string_message = "Not set";
 					break;
-				case UpdateServerResult.Unspecified_Info_NoUpdate:
+				case UpdateServerResult.Success_No_Update:
 					string_message = Properties.Resources.ResStr_Message_NoUpdate;
 					break;
-                case UpdateServerResult.Unspecified_Info_Delay:
+                case UpdateServerResult.OK_Delay:
                     string_message = Properties.Resources.ResStr_Message_Delay;
                     break;
-                case UpdateServerResult.Error_Disconnect_Network:
+                case UpdateServerResult.Error_Dissconnect_Network:
 					string_message = Properties.Resources.ResStr_Error_DisconnectNetwork;
                     ErrCode = "Error_Dissconnect_Network";
                     break;
@@ -67,23 +67,23 @@ namespace Talretec.Update.Updater
 					string_message = Properties.Resources.ResStr_Error_CannotDownloadMainFile;
                     ErrCode = "Error_Cannot_Download_MainFile";
                     break;
-                case UpdateServerResult.Error_IsRunning:
+                case UpdateServerResult.Error_No_Exit_Update_Target:
 					string_message = Properties.Resources.ResStr_Message_NoExitUpdateTarget;
                     ErrCode = "Error_No_Exit_Update_Target";
                     break;
-                case UpdateServerResult.Error_CannotCreateEngine:
+                case UpdateServerResult.Error_Cannot_Create_Update_Engnie:
 					string_message = Properties.Resources.ResStr_Error_CannotCreateEngine;
                     ErrCode = "Error_Cannot_Create_Update_Engnie";
                     break;
-				case UpdateServerResult.Error_NoCabinetFile:
+				case UpdateServerResult.Error_No_Cabinet_File:
 					string_message = Properties.Resources.ResStr_Error_NoCabinetFile;
                     ErrCode = "Error_No_Cabinet_File";
                     break;
-                case UpdateServerResult.Error_NoExistExternExecuteFile:
+                case UpdateServerResult.Error_No_Exist_Extern_Execute_File:
 					string_message = Properties.Resources.ResStr_Error_NoExistExternExecuteFile;
                     ErrCode = "Error_No_Exist_Extern_Execute_File";
                     break;
-                case UpdateServerResult.Error_TimeOverTerminateExternExecuteFile:
+                case UpdateServerResult.Error_TimerOver_Terminate_Extern_Execute_File:
 					string_message = Properties.Resources.ResStr_Error_TimeOverTerminateExternExecuteFile;
                     ErrCode = "Error_TimerOver_Terminate_Extern_Execute_File";
                     break;
@@ -119,7 +119,7 @@ namespace Talretec.Update.Updater
                     string_message = Properties.Resources.ResStr_Error_Fail_Ftp_Init;
                     ErrCode = "Error_Fail_FTP_Host";
                     break;
-                case UpdateServerResult.Error_Fail_FTP_Protocol_Initialize:
+                case UpdateServerResult.Error_Fail_Protocol_Initialize:
                     string_message = Properties.Resources.ResStr_Error_Fail_Ftp_Init;
                     ErrCode = "Error_Fail_FTP_Protocol_Initialize";
                     break;

@@ -106,7 +106,7 @@ namespace Talretec.Update.Updater
             m_intranetAutoUpdate = IsIntranetAutoUpdate();
 
 
-            UpdateLog.WriteLog(true, "IsNetfficeLogin : ", UpdateServerResult.Success);
+            UpdateLog.WriteLog(true, "IsNetfficeLogin : ", UpdateServerResult.OK);
             UpdateMain.Netffice_Login = IsNetfficeLogin();
 
             if (Properties.Resources.Culture.IetfLanguageTag == "ar-SA" || Properties.Resources.Culture.IetfLanguageTag == "fa-IR")
@@ -163,9 +163,9 @@ namespace Talretec.Update.Updater
             {
                 if (m_cmd_args[i].Equals("/Auth"))
                 {
-                    UpdateLog.WriteLog(true, "Found /Auth!", UpdateServerResult.Success);
+                    UpdateLog.WriteLog(true, "Found /Auth!", UpdateServerResult.OK);
                     UpdateMain.Netffice_ID = m_cmd_args[i+1];
-                    UpdateLog.WriteLog(true, String.Format("Netffice_ID : {0} ", UpdateMain.Netffice_ID), UpdateServerResult.Success);
+                    UpdateLog.WriteLog(true, String.Format("Netffice_ID : {0} ", UpdateMain.Netffice_ID), UpdateServerResult.OK);
                     return true;
                 }
             }
@@ -220,7 +220,7 @@ namespace Talretec.Update.Updater
             bool isAbnormalStop = UpdateCore.GetInstance().GetServer().IsAbnormalStopped();
             bool isRollbackStatus = UpdateCore.GetInstance().GetServer().IsRollbackStatus();
             bool isAbort = UpdateCore.GetInstance().GetServer().IsAbortUpdate();
-            UpdateLog.WriteLog(true, String.Format("Window_Loaded(): abort: {0} abnormalStop: {1}  rollbackstop : {2} ", isAbort.ToString(), isAbnormalStop.ToString(), isRollbackStatus.ToString()), UpdateServerResult.Success);
+            UpdateLog.WriteLog(true, String.Format("Window_Loaded(): abort: {0} abnormalStop: {1}  rollbackstop : {2} ", isAbort.ToString(), isAbnormalStop.ToString(), isRollbackStatus.ToString()), UpdateServerResult.OK);
             if (isRollbackStatus)
             {
                 m_runType = RunType.Rollback_Stop;
@@ -255,7 +255,7 @@ namespace Talretec.Update.Updater
         {
             if (m_currentPhaseData != null)
             {
-                if(e.Result == UpdateServerResult.Stop_No_Update)
+                if(e.Result == UpdateServerResult.Success_No_Update)
                 {
                     m_No_Update = true;
                     UpdateMain.m_No_Update = true;
@@ -444,7 +444,7 @@ namespace Talretec.Update.Updater
         // None -> Beging Animation -> End Animation -> Ready To End
         void Window_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
-            UpdateLog.WriteLog(true, "Window_Closing()", UpdateServerResult.Success);
+            UpdateLog.WriteLog(true, "Window_Closing()", UpdateServerResult.OK);
             if (this.m_closeAbortState == _CloseAbortState.ReadyToEnd)
             {
                 if (this.ClearTemp == true)
@@ -506,7 +506,7 @@ namespace Talretec.Update.Updater
 
             if (e.Cancel)
                 return;
-            UpdateLog.WriteLog(true, "Window_Closing() 1", UpdateServerResult.Success);
+            UpdateLog.WriteLog(true, "Window_Closing() 1", UpdateServerResult.OK);
             if ((m_closeAnimationState == _CloseAnimationState.None) || (m_closeAnimationState == _CloseAnimationState.ReadyToEnd))
             {
                 if ((m_closeAbortState == _CloseAbortState.None) || (m_closeAbortState == _CloseAbortState.ReadyToEnd))
@@ -518,7 +518,7 @@ namespace Talretec.Update.Updater
                     return;
                 }
             }
-            UpdateLog.WriteLog(true, "Window_Closing() 2", UpdateServerResult.Success);
+            UpdateLog.WriteLog(true, "Window_Closing() 2", UpdateServerResult.OK);
             e.Cancel = true;
         }
 
@@ -572,7 +572,7 @@ namespace Talretec.Update.Updater
                         case PagePhase.DoUpdate:
                             
                             TraceUtil.OutLine("Status : on DoUpdate in MainWindow");
-                            if ((e.Result == UpdateServerResult.Error_NetConnect) ||
+                            if ((e.Result == UpdateServerResult.Error_Cannot_Connect_Network) ||
                                 (e.Result == UpdateServerResult.Error_NetFail) ||
                                 (e.Result == UpdateServerResult.Error_NetFileDown) ||
                                 (e.Result == UpdateServerResult.Error_AutoUpdate_Abort))
@@ -587,11 +587,11 @@ namespace Talretec.Update.Updater
                             {
                                 TraceUtil.OutLine("Status : Other Error {0} on DoUpdate in MainWindow", e.Result);
                                 this.ClearTemp = true;
-                                if (e.Result == UpdateServerResult.Error_ExitWithUpdateTarget)
+                                if (e.Result == UpdateServerResult.Error_No_Exit_Update_Target)
                                 {
                                     TalretecMsgBox.Show(Properties.Resources.ResStr_Message_NoExitUpdateTarget, DialogBoxType.DlgOK);
                                 }
-                                else if (e.Result == UpdateServerResult.Error_ExitUpdateTarget_IExplore)
+                                else if (e.Result == UpdateServerResult.Error_Excute_IExplore)
                                 {
                                     TalretecMsgBox.Show(Properties.Resources.ResStr_Error_Excute_IExplore,
                                         DialogBoxType.DlgOK);
@@ -606,11 +606,11 @@ namespace Talretec.Update.Updater
                             }
                             break;
                         case PagePhase.Rollback:
-                            if (e.Result == UpdateServerResult.Error_ExitWithUpdateTarget)
+                            if (e.Result == UpdateServerResult.Error_No_Exit_Update_Target)
                             {
                                 TalretecMsgBox.Show(Properties.Resources.ResStr_Message_NoExitUpdateTarget, DialogBoxType.DlgOK);
                             }
-                            else if (e.Result == UpdateServerResult.Error_ExitUpdateTarget_IExplore)
+                            else if (e.Result == UpdateServerResult.Error_Excute_IExplore)
                             {
                                 TalretecMsgBox.Show(Properties.Resources.ResStr_Error_Excute_IExplore,
                                     DialogBoxType.DlgOK);
@@ -618,7 +618,7 @@ namespace Talretec.Update.Updater
                             break;
                         case PagePhase.IsContinue:
                             TraceUtil.OutLine("Status : on IsCOntinue in MainWindow");
-                            if ((e.Result == UpdateServerResult.Error_NetConnect) ||
+                            if ((e.Result == UpdateServerResult.Error_Cannot_Connect_Network) ||
                                 (e.Result == UpdateServerResult.Error_NetFileDown))
                             {
                                 TraceUtil.OutLine("Status : Network Error on IsCOntinue in MainWindow");
@@ -883,7 +883,7 @@ namespace Talretec.Update.Updater
 
         private void SetPage(PhaseData phaseData)
         {
-            UpdateLog.WriteLog(true, String.Format("SetPage(): phaseData: {0}", phaseData.ToString()), UpdateServerResult.Success);
+            UpdateLog.WriteLog(true, String.Format("SetPage(): phaseData: {0}", phaseData.ToString()), UpdateServerResult.OK);
 
            BackgroundWorker worker = new BackgroundWorker();
             worker.DoWork += new DoWorkEventHandler(Thread_SetPageFunc);
@@ -914,9 +914,9 @@ namespace Talretec.Update.Updater
         // delegate that invoking function_slide directly
         void Thread_SetPageFunc(object sender, DoWorkEventArgs e)
         {
-            UpdateLog.WriteLog(true, "Thread_SetPageFunc()", UpdateServerResult.Success);
+            UpdateLog.WriteLog(true, "Thread_SetPageFunc()", UpdateServerResult.OK);
             PhaseData phaseData = (PhaseData)e.Argument;
-            UpdateLog.WriteLog(true, String.Format("Thread_SetPageFunc(): phaseData: {0}", phaseData.ToString()), UpdateServerResult.Success);
+            UpdateLog.WriteLog(true, String.Format("Thread_SetPageFunc(): phaseData: {0}", phaseData.ToString()), UpdateServerResult.OK);
 
             if (m_currentPhaseData != null)
             {
@@ -937,13 +937,13 @@ namespace Talretec.Update.Updater
 
         public void Function_OpenSlide(int temparg)
         {
-            UpdateLog.WriteLog(true, String.Format("Function_OpenSlide(): m_currentPhaseData: {0}", m_currentPhaseData.ToString()), UpdateServerResult.Success);
+            UpdateLog.WriteLog(true, String.Format("Function_OpenSlide(): m_currentPhaseData: {0}", m_currentPhaseData.ToString()), UpdateServerResult.OK);
             while (m_currentPhaseData.Initialize() == false)
             {
                 m_currentPhaseData = GetNextPhase(m_currentPhaseData);
                 if (m_currentPhaseData == null)
                     break;
-                UpdateLog.WriteLog(true, String.Format("Function_OpenSlide(): m_currentPhaseData: {0}", m_currentPhaseData.ToString()), UpdateServerResult.Success);
+                UpdateLog.WriteLog(true, String.Format("Function_OpenSlide(): m_currentPhaseData: {0}", m_currentPhaseData.ToString()), UpdateServerResult.OK);
             }
 
             OpenPhaseUISlide();
@@ -955,13 +955,13 @@ namespace Talretec.Update.Updater
 
             if (m_currentPhaseData == null)
             {
-                UpdateLog.WriteLog(true, "OpenPhaseUISlide(): m_currentPhaseData: null", UpdateServerResult.Success);
+                UpdateLog.WriteLog(true, "OpenPhaseUISlide(): m_currentPhaseData: null", UpdateServerResult.OK);
                 this.m_aniCompleteEvent[0].Set();
                 this.Close();
                 return;
             }
 
-            UpdateLog.WriteLog(true, String.Format("OpenPhaseUISlide(): m_currentPhaseData: {0}", m_currentPhaseData.ToString()), UpdateServerResult.Success);
+            UpdateLog.WriteLog(true, String.Format("OpenPhaseUISlide(): m_currentPhaseData: {0}", m_currentPhaseData.ToString()), UpdateServerResult.OK);
             UIElement uiElement = m_currentPhaseData.GetUiElement();
 
             if(uiElement == null)
@@ -1001,7 +1001,7 @@ namespace Talretec.Update.Updater
         // UI부분 Header만
         private void openSlideStory_Completed(object sender, EventArgs e)
         {
-            UpdateLog.WriteLog(true, "openSlideStory_Completed()", UpdateServerResult.Success);
+            UpdateLog.WriteLog(true, "openSlideStory_Completed()", UpdateServerResult.OK);
             this.MainPage.Initialize(m_currentPhaseData);
             m_currentPhaseData.Begin();
             this.m_aniCompleteEvent[0].Set();
@@ -1009,7 +1009,7 @@ namespace Talretec.Update.Updater
 
         public void Function_CloseSlide(int temparg)
         {
-            UpdateLog.WriteLog(true, String.Format("Function_CloseSlide(): m_currentPhaseData: {0}", m_currentPhaseData.ToString()), UpdateServerResult.Success);
+            UpdateLog.WriteLog(true, String.Format("Function_CloseSlide(): m_currentPhaseData: {0}", m_currentPhaseData.ToString()), UpdateServerResult.OK);
             m_currentPhaseData.End();
             this.ClosePhaseUISlide();
             m_currentPhaseData.Finalize();
@@ -1017,7 +1017,7 @@ namespace Talretec.Update.Updater
 
         void ClosePhaseUISlide()
         {
-            UpdateLog.WriteLog(true, "ClosePhaseUISlide()", UpdateServerResult.Success);
+            UpdateLog.WriteLog(true, "ClosePhaseUISlide()", UpdateServerResult.OK);
             if (this.PhaseUIPlacement.Children.Count == 0)
             {
                 this.m_aniCompleteEvent[0].Set();
@@ -1034,7 +1034,7 @@ namespace Talretec.Update.Updater
 
         void closeSlideStory_Completed(object sender, EventArgs e)
         {
-            UpdateLog.WriteLog(true, "closeSlideStory_Completed()", UpdateServerResult.Success);
+            UpdateLog.WriteLog(true, "closeSlideStory_Completed()", UpdateServerResult.OK);
             this.PhaseGrid.Width = 0;
 
             this.PhaseUIPlacement.Children.Clear();

@@ -23,7 +23,7 @@ namespace Talretec.Update.Updater.Page
         private System.Uri m_updateInfo;
 
         public static readonly System.Windows.DependencyProperty ItemTextProperty
-            = System.Windows.DependencyProperty.Register("ProductText", typeof(String), typeof(EndUpdateItem));
+            = System.Windows.DependencyProperty.Register("ItemText", typeof(String), typeof(EndUpdateItem));
 
         public string ItemText
         {

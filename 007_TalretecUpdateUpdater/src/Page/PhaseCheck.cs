@@ -58,13 +58,13 @@ namespace Talretec.Update.Updater.Page
 		 */
 		override public void Begin()
 		{
-			UpdateLog.WriteLog(true, "DEBUG: Entering PhaseCheck.Begin()", UpdateServerResult.None);
+			UpdateLog.WriteLog(true, "DEBUG: Entering PhaseCheck.Begin()", UpdateServerResult.OK);
 
 			if (CheckHostFile())
 			{
 				DialogBoxResult ret = TalretecWarnMsgBox.Show(Properties.Resources.Str_Warn_HostFile, DialogBoxType.DlgYesNo);
 				
-				if (ret != DialogBoxResult.Yes)
+				if (ret != DialogBoxResult.ButtonYes)
 					OnAbort();
 				else
 				{
@@ -95,8 +95,8 @@ namespace Talretec.Update.Updater.Page
 			}
 			catch (Exception ex)
 			{
-				UpdateLog.WriteLog(true, string.Format("DEBUG: m_thread.ThreadState: {0}", m_thread.ThreadState.ToString()), UpdateServerResult.None);
-				UpdateLog.WriteLog(true, string.Format("DEBUG: Exception: {0}", ex.ToString()), UpdateServerResult.None);
+				UpdateLog.WriteLog(true, string.Format("DEBUG: m_thread.ThreadState: {0}", m_thread.ThreadState.ToString()), UpdateServerResult.OK);
+				UpdateLog.WriteLog(true, string.Format("DEBUG: Exception: {0}", ex.ToString()), UpdateServerResult.OK);
 			}
 		}
 
@@ -190,9 +190,9 @@ namespace Talretec.Update.Updater.Page
 		 */
 		private void Thread_UpdateCheck()
 		{	
-			UpdateLog.WriteLog(true, "DEBUG: Entering PhaseCheck.Thread_UpdateCheck()", UpdateServerResult.None);
+			UpdateLog.WriteLog(true, "DEBUG: Entering PhaseCheck.Thread_UpdateCheck()", UpdateServerResult.OK);
 			UpdateCore.GetInstance().GetServer().Research();
-			UpdateLog.WriteLog(true, "DEBUG: Leaving PhaseCheck.Thread_UpdateCheck()", UpdateServerResult.None);
+			UpdateLog.WriteLog(true, "DEBUG: Leaving PhaseCheck.Thread_UpdateCheck()", UpdateServerResult.OK);
 		}
 
 		/**
@@ -217,7 +217,7 @@ namespace Talretec.Update.Updater.Page
 			switch ( e.State )
 			{
 			    // 갱신을 종료하고 라이센스 인증 페이지로...
-				case UpdateControlEventArgs.States.OnlyLicenseRequest:
+				case UpdateControlEventArgs.States.Abort:
 			    {
 				    m_threadEventRaise_NoAbort = true;
 
@@ -246,11 +246,11 @@ namespace Talretec.Update.Updater.Page
 					break;
 				}
                 // 체크 완료
-				case UpdateControlEventArgs.States.Complete:
+				case UpdateControlEventArgs.States.Success:
 				{
 					m_threadEventRaise_NoAbort = true;
 
-					if( e.Result == UpdateServerResult.Unspecified_Info_NoUpdate )
+					if( e.Result == UpdateServerResult.Success_No_Update )
 					{
 						if(	UpdateMain.m_No_Update &&
 							UpdateMain.m_FrontNotice )
@@ -262,7 +262,7 @@ namespace Talretec.Update.Updater.Page
 							RaiseEvent_Ended(	this, PageEventArgs.States.NextPage );
 						}
 					}
-                    else if( e.Result == UpdateServerResult.Unspecified_Info_Delay )
+                    else if( e.Result == UpdateServerResult.OK_Delay )
                     {
                         RaiseEvent_Ended(   this, PageEventArgs.States.Delay );
                     }
@@ -273,7 +273,7 @@ namespace Talretec.Update.Updater.Page
 					break;
 				}
                 // 업데이트가 필요함.
-				case UpdateControlEventArgs.States.WaitingUpdateOrInstallCommand:
+				case UpdateControlEventArgs.States.Download:
 				{
 					// 중단 OK를 설정해준다. (라이센스 인증이 필요한 상태이다.)
 					m_threadEventRaise_NoAbort = true;
@@ -281,7 +281,7 @@ namespace Talretec.Update.Updater.Page
 					break;
 				}
                 // 자신만 업데이트 할 수 있음.
-				case UpdateControlEventArgs.States.WaitingSelfUpdateOrCopying:
+				case UpdateControlEventArgs.States.SelfUpdate:
 				{
 					RaiseEvent_Ended( this, PageEventArgs.States.SelfUpdate );
 					break;
@@ -291,7 +291,7 @@ namespace Talretec.Update.Updater.Page
 				case UpdateControlEventArgs.States.OnlyLicenseRequestForESign:
 					break;
                 // 라이센스 인증용으로만 사용
-				case UpdateControlEventArgs.States.LightSizeProductLicenseRequest:
+				case UpdateControlEventArgs.States.OnlySelfUpdate:
 				{
 					RaiseEvent_Ended( this, PageEventArgs.States.OnlySelfUpdate );
 					break;
@@ -316,7 +316,7 @@ namespace Talretec.Update.Updater.Page
 			// 메시지 알림
 			DialogBoxResult ret = TalretecMsgBox.Show( Properties.Resources.Str_Question_UpdateCancel, DialogBoxType.DlgYesNo );
 
-			if (ret == DialogBoxResult.Yes)
+			if (ret == DialogBoxResult.ButtonYes)
 			{
 				UpdateCore.GetInstance().GetServer().Abort();
 				m_enbleAbort = true;
@@ -331,7 +331,7 @@ namespace Talretec.Update.Updater.Page
 
 		private bool CheckHostFile()
 		{
-			UpdateLog.WriteLog("Hosts File Check Start : ", UpdateServerResult.None);
+			UpdateLog.WriteLog("Hosts File Check Start : ", UpdateServerResult.OK);
 
 			string HostFile = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.System), @"drivers\etc\hosts");
 			string HostFileText = "";
@@ -346,13 +346,13 @@ namespace Talretec.Update.Updater.Page
 				}
 				catch (Exception)
 				{
-					UpdateLog.WriteLog(true, "hosts File Check :: Hosts File Read Failed", UpdateServerResult.None);
+					UpdateLog.WriteLog(true, "hosts File Check :: Hosts File Read Failed", UpdateServerResult.OK);
 					return false;																						// 파일은 있지만 read fail
 				}
 			}
 			else
 			{
-				UpdateLog.WriteLog(true, "hosts File Check :: Hosts File Not Exists", UpdateServerResult.None);
+				UpdateLog.WriteLog(true, "hosts File Check :: Hosts File Not Exists", UpdateServerResult.OK);
 				return false;																						// hosts file not exists
 			}
 
@@ -379,12 +379,12 @@ namespace Talretec.Update.Updater.Page
 			System.Globalization.CultureInfo UpperCasefix = new System.Globalization.CultureInfo("en-US");
 			if (HostFileText.ToLower(UpperCasefix).Contains("update.softhouse.example") || HostFileText.ToLower(UpperCasefix).Contains("cdn.softhouse.example"))		// update server host check
 			{
-				UpdateLog.WriteLog(true, "hosts File Check :: update.softhouse.example exist!", UpdateServerResult.None);
+				UpdateLog.WriteLog(true, "hosts File Check :: update.softhouse.example exist!", UpdateServerResult.OK);
 				return true;
 			}
 			else
 			{
-				UpdateLog.WriteLog(true, "hosts File Check :: update.softhouse.example Not exist!", UpdateServerResult.None);
+				UpdateLog.WriteLog(true, "hosts File Check :: update.softhouse.example Not exist!", UpdateServerResult.OK);
 				return false;
 			}
 		}

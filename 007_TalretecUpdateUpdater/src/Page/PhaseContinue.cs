@@ -71,7 +71,7 @@ namespace Talretec.Update.Updater.Page
                 m_checkDuplicateClick = false;
 
             }
-            else if (resultcode == UpdateServerResult.NoError)
+            else if (resultcode == UpdateServerResult.OK)
             {
                 if (clickBtnID == 1)
                 {

@@ -170,7 +170,7 @@ namespace Talretec.Update.Updater.Page
 
             UpdateCore.GetInstance().GetServer().HoldUpdate();
             
-            DialogBoxResult dlgResult = DialogBoxResult.MessageBoxNo;
+            DialogBoxResult dlgResult = DialogBoxResult.ButtonNo;
             if( type == AbortType.System)
             {
                 dlgResult = TalretecMsgBox.Show(Resources.Str_AppExit, DialogBoxType.DlgYesNo);
@@ -179,7 +179,7 @@ namespace Talretec.Update.Updater.Page
             {
                 dlgResult = TalretecMsgBox.Show(Resources.Str_Question_UpdateCancel, DialogBoxType.DlgYesNo);
             }
-            if (dlgResult == DialogBoxResult.MessageBoxYes)
+            if (dlgResult == DialogBoxResult.ButtonYes)
             {
                 UpdateCore.GetInstance().GetServer().Abort();
                 m_enbleAbort = true;
@@ -201,7 +201,7 @@ namespace Talretec.Update.Updater.Page
 
             UpdateCore.GetInstance().GetServer().HoldUpdate();
             DialogBoxResult dlgResult = TalretecMsgBox.Show(Resources.ResStr_Error_DisconnectNetwork + "\n" + Resources.Str_Question_UpdateCancel, DialogBoxType.DlgYesNo);
-            if (dlgResult == DialogBoxResult.MessageBoxYes)
+            if (dlgResult == DialogBoxResult.ButtonYes)
             {//Cancel
                 UpdateCore.GetInstance().GetServer().Abort();
                 m_enbleAbort = true;
@@ -240,12 +240,12 @@ namespace Talretec.Update.Updater.Page
                 }
                 break;
 
-            case UpdateControlEventArgs.States.CompleteDownload:
+            case UpdateControlEventArgs.States.Download:
                 RaiseEvent_Ended(this, PageEventArgs.States.Download);
                 break;
 
             case UpdateControlEventArgs.States.Error:
-                if (e.Result == UpdateServerResult.DISCONNECT_NETWORK)
+                if (e.Result == UpdateServerResult.Error_Dissconnect_Network)
                 {
                     TalretecMsgBox.Show(Resources.Str_PageMessage_Error + "\n" + Resources.ResStr_Error_DisconnectNetwork,
                         DialogBoxType.DlgOK);
@@ -260,7 +260,7 @@ namespace Talretec.Update.Updater.Page
                     PageUtil.ErrorCodeToMessage(e.Result), e.Result);
                 break;
 
-            case UpdateControlEventArgs.States.Complete:
+            case UpdateControlEventArgs.States.Success:
                 m_threadEventRaise_NoAbort = true;
                 m_ui.CompleteStep();
                 RaiseEvent_Ended(this, PageEventArgs.States.Complete);
@@ -292,7 +292,7 @@ namespace Talretec.Update.Updater.Page
                 }
                 break;
 
-            case UpdateControlEventArgs.States.ChangeProgress:
+            case UpdateControlEventArgs.States.Step:
                 if (e.Value.GetType() == typeof(DoUpdateStep))
                 {
                     DoUpdateStep step = (DoUpdateStep)e.Value;

@@ -86,7 +86,7 @@ namespace Talretec.Update.Updater.Page
 		 */
 		override public void Begin()
 		{
-			UpdateLog.WriteLog(true, "DEBUG: Entering PhaseEnd.Begin()", UpdateServerResult.None);
+			UpdateLog.WriteLog(true, "DEBUG: Entering PhaseEnd.Begin()", UpdateServerResult.OK);
 
 			switch (m_state)
 			{

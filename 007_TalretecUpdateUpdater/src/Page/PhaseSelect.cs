@@ -51,7 +51,7 @@ namespace Talretec.Update.Updater.Page
 		 */
 		override public void Begin()
 		{
-			UpdateLog.WriteLog(true, "DEBUG: Entering PhaseSelect.Begin()", UpdateServerResult.None);
+			UpdateLog.WriteLog(true, "DEBUG: Entering PhaseSelect.Begin()", UpdateServerResult.OK);
 
 			this.m_ui.SelectItem();
 		}
@@ -129,7 +129,7 @@ namespace Talretec.Update.Updater.Page
                 UpdateMain reader = UpdateCore.GetInstance().GetServer();
                 UpdateServerResult result = reader.IsPrepareDoUpdate();
 
-                if (result != UpdateServerResult.None)
+                if (result != UpdateServerResult.OK)
                 {
                     // 오류시 에러메시지를 표시하고, 다시 선택할 수 있게 한다.
                     TalretecMsgBox.Show(PageUtil.ErrorCodeToMessage(result));

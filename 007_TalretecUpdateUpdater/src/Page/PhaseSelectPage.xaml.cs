@@ -10,30 +10,6 @@ using Talretec.Update.Updater.Page.Web;
 
 namespace Talretec.Update.Updater.Page
 {
-    public class SelectCategoryItem
-    {
-        UpdateItem m_productInfo;
-
-        public SelectCategoryItem(UpdateItem productInfo)
-        {
-            m_productInfo = productInfo;
-        }
-
-        public Uri GetInfoUrl()
-        {
-            if (m_productInfo != null)
-            {
-                return m_productInfo.GetUpdaetInfoUri();
-            }
-            return null;
-        }
-
-        public UpdateItem GetProductInfo()
-        {
-            return m_productInfo;
-        }
-    }
-
     /// <summary>
     /// PhaseSelectPage.xaml에 대한 상호 작용 논리
     /// </summary>
@@ -183,13 +159,13 @@ namespace Talretec.Update.Updater.Page
                         connectUrl = connectUrl.Replace("/index.html", "/");
                         connectUrl = connectUrl + "details/HOfficeNEO_update.htm";
 
-                        UpdateLog.WriteLog(true, "UpdateInformationHyperLink : ConnectUrl: " + connectUrl, UpdateServerResult.Success);
+                        UpdateLog.WriteLog(true, "UpdateInformationHyperLink : ConnectUrl: " + connectUrl, UpdateServerResult.OK);
                     }
                 }
                 else if (link.Name == "NoticeHyperLink")
                 {
                     connectUrl = UpdateCore.GetInstance().GetServer().GetInformation().GetSelectNoticeUrl();
-                    UpdateLog.WriteLog(true, "NoticeHyperLink : ConnectUrl: " + connectUrl, UpdateServerResult.Success);
+                    UpdateLog.WriteLog(true, "NoticeHyperLink : ConnectUrl: " + connectUrl, UpdateServerResult.OK);
                 }
                 else
                     return;
@@ -200,7 +176,7 @@ namespace Talretec.Update.Updater.Page
 
             if (connectUrl != null && connectUrl != "")
             {
-                UpdateLog.WriteLog(true, "Process.Start : ConnectUrl: " + connectUrl, UpdateServerResult.Success);
+                UpdateLog.WriteLog(true, "Process.Start : ConnectUrl: " + connectUrl, UpdateServerResult.OK);
                 Process.Start(connectUrl);
             }
         }

@@ -43,5 +43,10 @@ namespace Talretec.Update.Updater.Page
             }
             return null;
         }
+
+        public UpdateItem GetProductInfo()
+        {
+            return m_productInfo;
+        }
     }
 }

@@ -13,7 +13,7 @@ namespace Talretec.Update.Updater.Page
     public partial class SelectUpdateItem : UserControl
     {
         public static DependencyProperty ItemTextProperty = DependencyProperty.Register
-                            ("ProductText", typeof(string), typeof(SelectUpdateItem));
+                            ("ItemText", typeof(string), typeof(SelectUpdateItem));
 
         public static DependencyProperty IsUpdateSelectProperty = DependencyProperty.Register
                             ("IsUpdateSelect", typeof(bool), typeof(SelectUpdateItem));

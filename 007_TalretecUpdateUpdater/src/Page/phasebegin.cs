@@ -21,7 +21,7 @@ namespace Talretec.Update.Updater.Page
 
         public override void Begin() 
         {
-            UpdateLog.WriteLog(true, "DEBUG: Entering PhaseBegin.Begin()", UpdateServerResult.Succeeded);
+            UpdateLog.WriteLog(true, "DEBUG: Entering PhaseBegin.Begin()", UpdateServerResult.OK);
             m_ux.WebBrowserVisible(); 
         }
 

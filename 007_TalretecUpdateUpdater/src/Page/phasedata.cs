@@ -216,7 +216,7 @@ namespace Talretec.Update.Updater.Page
                     if (Auth == "True" || _Auth == "True" || iCount != 0)
                     {
                         // Launcher 인증, Netffice 인증, Netffice Client Excute(완료)
-                        UpdateLog.WriteLog("Auth is True", UpdateServerResult.Succeeded);
+                        UpdateLog.WriteLog("Auth is True", UpdateServerResult.OK);
 
                         e.State = state;
                         e.Message = message;
@@ -225,21 +225,21 @@ namespace Talretec.Update.Updater.Page
                     {
                         // 최초 실행이거나 인증이 없는경우
                         // 인증 생략인 경우
-                        UpdateLog.WriteLog("Auth is ????", UpdateServerResult.Succeeded);
+                        UpdateLog.WriteLog("Auth is ????", UpdateServerResult.OK);
                         e.State = state;
                         e.Message = message;
                     }
                     else if(iLightSize == 1)
                     {
                         // LightSize Product
-                        UpdateLog.WriteLog("LightSize Product", UpdateServerResult.Succeeded);
+                        UpdateLog.WriteLog("LightSize Product", UpdateServerResult.OK);
                         e.State = PageEventArgs.States.LightSize;
                         e.Message = message;
                     }
                     else 
                     {
                         // Product 인증 화면으로 이동
-                        UpdateLog.WriteLog("Auth is False", UpdateServerResult.Succeeded);
+                        UpdateLog.WriteLog("Auth is False", UpdateServerResult.OK);
                         e.State = PageEventArgs.States.ProductAuth;
                         e.Message = message;
                     }
