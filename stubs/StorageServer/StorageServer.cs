@@ -8,7 +8,8 @@
  * - every request goes to HandleYandex, HandleDrive, HandleDropbox in turn until one sets handled;
  *   an unhandled request gets 404, an exception 500; the response is closed after the handler.
  * - tokens: POST /oauth/token (form: service, scope) issues one to the sign-in stand-in
- *   (stubs/Talretec.OAuth) as {access_token, refresh_token, token_type, expires_in};
+ *   (stubs/Talretec.OAuth, which finds this server under HKCU Software\Talretec\CloudStorage,
+ *   value <service>OAuthUrl) as {access_token, refresh_token, token_type, expires_in};
  *   POST /oauth/revoke refuses the token in the Authorization header from then on.
  *   A handler calls CheckToken(ctx) first: it takes the last word of the Authorization header
  *   ("OAuth x", "Bearer x"), and on a token it did not issue answers 401 and returns false.

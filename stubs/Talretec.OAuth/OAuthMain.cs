@@ -1,8 +1,9 @@
 /*
  * Stand-in for the Talretec.OAuth sign-in library (the storage services' browser sign-in is not rebuilt).
  * No window: RunAuthorization asks the storage stand-in (stubs/StorageServer) to issue a token,
- * POST {OAuthUrl}/oauth/token with "service" and "scope", where OAuthUrl is the string value of
- * HKCU Software\Talretec\CloudStorage (e.g. http://127.0.0.1:8765). Without that value, or when the
+ * POST {address}/oauth/token with "service" and "scope". The address is the string value named after
+ * the service given to SetService plus "OAuthUrl" (YandexOAuthUrl, DropboxOAuthUrl, ...) under
+ * HKCU Software\Talretec\CloudStorage, e.g. http://127.0.0.1:8765. Without that value, or when the
  * server cannot be reached, the sign-in fails. Abort cancels a sign-in that is running.
  */
 using System;
@@ -85,7 +86,7 @@ namespace Talretec.OAuth
             string baseUrl;
             using (RegistryKey key = Registry.CurrentUser.OpenSubKey(SettingsKey))
             {
-                baseUrl = key?.GetValue("OAuthUrl") as string;
+                baseUrl = key?.GetValue(service + "OAuthUrl") as string;
             }
             if (string.IsNullOrEmpty(baseUrl))
             {
