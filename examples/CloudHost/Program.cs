@@ -59,7 +59,10 @@ namespace CloudHost
             switch (w[0])
             {
                 case "open":
-                    Console.WriteLine("open: {0} ({1})", Call(main, "Open"), Call(main, "GetErrorCode"));
+                    object opened = Call(main, "Open");
+                    // 001 and 002 report a code (GetErrorCode), 008 a message (GetLastErrorMessage).
+                    string error = main.GetType().GetMethod("GetErrorCode") != null ? "GetErrorCode" : "GetLastErrorMessage";
+                    Console.WriteLine("open: {0} ({1})", opened, Call(main, error));
                     break;
                 case "account":
                     Console.WriteLine("account: {0}", Call(main, "GetAccountEMail"));
