@@ -91,7 +91,7 @@ namespace Talretec.YandexDisk
             UrlParameters parms = new UrlParameters();
             parms.Add("path", Util.ConvertYandiskPath(uploadURL));
             parms.Add("overwrite", overwrite.ToString().ToLower());
-            string url = string.Format("https://cloud-api.yandex.net/v1/disk/resources/upload?{0}", parms.GetUrlParametrs());
+            string url = Define.ApiURL + string.Format("/v1/disk/resources/upload?{0}", parms.GetUrlParametrs());
 
             HttpWebRequest httpWebRequest = Util.CreateHttpWebRequest("GET", url, token);
 
@@ -148,7 +148,7 @@ namespace Talretec.YandexDisk
 
             UrlParameters parms = new UrlParameters();
             parms.Add("path", Util.ConvertYandiskPath(downloadURL));
-            string url = string.Format("https://cloud-api.yandex.net/v1/disk/resources/download?{0}", parms.GetUrlParametrs());
+            string url = Define.ApiURL + string.Format("/v1/disk/resources/download?{0}", parms.GetUrlParametrs());
 
             HttpWebRequest httpWebRequest = Util.CreateHttpWebRequest("GET", url, token);
 
@@ -190,40 +190,40 @@ namespace Talretec.YandexDisk
             return false;
         }
 
-        private class UrlParameters
+    }
+
+    class UrlParameters
+    {
+        private Dictionary<string, string> parameters = new Dictionary<string, string>();
+
+        public void Add(string key, string value)
         {
-            private Dictionary<string, string> parameters = new Dictionary<string, string>();
+            if (string.IsNullOrEmpty(key) || string.IsNullOrEmpty(value))
+                return;
 
-            public void Add(string key, string value)
-            {
-                if (string.IsNullOrEmpty(key) || string.IsNullOrEmpty(value))
-                    return;
-
-                if (!parameters.ContainsKey(key))
-                    parameters.Add(key, value);
-                else
-                    parameters[key] = value;
-            }
-
-            public string GetUrlParametrs()
-            {
-                string ret = "";
-
-                foreach (KeyValuePair<string, string> item in parameters)
-                {
-                    string itemValue = Uri.EscapeDataString(item.Value);
-                    string param = string.Format("{0}={1}", item.Key, itemValue);
-
-                    if (!string.IsNullOrEmpty(ret))
-                    {
-                        ret += "&";
-                    }
-                    ret += param;
-                }
-
-                return ret;
-            }
+            if (!parameters.ContainsKey(key))
+                parameters.Add(key, value);
+            else
+                parameters[key] = value;
         }
 
+        public string GetUrlParametrs()
+        {
+            string ret = "";
+
+            foreach (KeyValuePair<string, string> item in parameters)
+            {
+                string itemValue = Uri.EscapeDataString(item.Value);
+                string param = string.Format("{0}={1}", item.Key, itemValue);
+
+                if (!string.IsNullOrEmpty(ret))
+                {
+                    ret += "&";
+                }
+                ret += param;
+            }
+
+            return ret;
+        }
     }
 }

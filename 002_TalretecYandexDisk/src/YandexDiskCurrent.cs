@@ -88,7 +88,7 @@ namespace Talretec.YandexDisk
 
             d.Add("limit", "0");
 
-            string CommandString = string.Format("https://cloud-api.yandex.net/v1/disk/resources/?{0}", d.GetUrlParametrs());
+            string CommandString = Define.ApiURL + string.Format("/v1/disk/resources/?{0}", d.GetUrlParametrs());
 
             HttpWebRequest httpWebRequest = (HttpWebRequest)WebRequest.Create(CommandString);
             httpWebRequest.ProtocolVersion = HttpVersion.Version11;
@@ -220,7 +220,7 @@ namespace Talretec.YandexDisk
             UrlParameters d = new UrlParameters();
             d.Add("path", Util.ConvertYandiskPath(newFolderUrl));
 
-            string CommandString = string.Format("https://cloud-api.yandex.net/v1/disk/resources?{0}", d.GetUrlParametrs());
+            string CommandString = Define.ApiURL + string.Format("/v1/disk/resources?{0}", d.GetUrlParametrs());
 
             HttpWebRequest httpWebRequest = Util.CreateHttpWebRequest("PUT", CommandString, token);
             // json array obj
@@ -265,7 +265,7 @@ namespace Talretec.YandexDisk
             UrlParameters d = new UrlParameters();
             d.Add("path", Util.ConvertYandiskPath(url));
 
-            string CommandString = string.Format("https://cloud-api.yandex.net/v1/disk/resources?{0}", d.GetUrlParametrs());
+            string CommandString = Define.ApiURL + string.Format("/v1/disk/resources?{0}", d.GetUrlParametrs());
 
             HttpWebRequest httpWebRequest = Util.CreateHttpWebRequest("DELETE", CommandString, token);
 
@@ -311,7 +311,7 @@ namespace Talretec.YandexDisk
             d.Add("from", convert);
             d.Add("path", moveUrl);
 
-            string CommandString = string.Format("https://cloud-api.yandex.net/v1/disk/resources/move?{0}", d.GetUrlParametrs());
+            string CommandString = Define.ApiURL + string.Format("/v1/disk/resources/move?{0}", d.GetUrlParametrs());
 
             HttpWebRequest httpWebRequest = Util.CreateHttpWebRequest("POST", CommandString, token);
             // 이름 변경 json
@@ -369,7 +369,7 @@ namespace Talretec.YandexDisk
 
                 d.Add("offset", offset.ToString());
 
-                string CommandString = string.Format("https://cloud-api.yandex.net/v1/disk/resources/?{0}", d.GetUrlParametrs());
+                string CommandString = Define.ApiURL + string.Format("/v1/disk/resources/?{0}", d.GetUrlParametrs());
 
                 HttpWebRequest httpWebRequest = Util.CreateHttpWebRequest("GET", CommandString, token);
                 if (httpWebRequest == null)

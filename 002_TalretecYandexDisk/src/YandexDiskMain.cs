@@ -237,7 +237,7 @@ namespace Talretec.YandexDisk
             UrlParameters urlParams = new UrlParameters();
             urlParams.Add("path", path);
             urlParams.Add("limit", "0");
-            string requestString = string.Format("https://cloud-api.yandex.net/v1/disk/resources/?{0}",
+            string requestString = Define.ApiURL + string.Format("/v1/disk/resources/?{0}",
                 urlParams.GetUrlParametrs());
 
             HttpWebRequest hwRequest = Util.CreateHttpWebRequest("GET", requestString, this.token);
@@ -332,7 +332,7 @@ namespace Talretec.YandexDisk
             string consString = string.Format("format=json");
             string retAccount = null;
 
-            string postUrl = "https://login.yandex.ru/info";
+            string postUrl = Define.LoginURL + "/info";
             HttpWebRequest hwRequest = Util.CreateHttpWebRequest("POST", postUrl, this.token);
             if (hwRequest == null)
             {
