@@ -58,6 +58,8 @@ namespace Talretec.YandexDisk
             request.Method = method;
             request.ContentType = "application/x-www-form-urlencoded";
             request.Headers.Add(string.Format("Authorization: OAuth {0}", token.AccessToken));
+            if (method != "GET")
+                request.ContentLength = 0; // sent by .NET on Windows for a request without body; not by Mono
             return request;
         }
 
