@@ -9,7 +9,9 @@ using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
 using System.Net;
+using System.Net.NetworkInformation;
 using System.Runtime.InteropServices;
+using Microsoft.Win32;
 
 namespace Talretec.GoogleDrive
 {
@@ -149,13 +151,33 @@ namespace Talretec.GoogleDrive
 		}
 		static public bool IsReadyToInternet()
 		{
-			int status;
-			bool ret = InternetGetConnectedState(out status, 0);
-			// A set offline flag forces false even when the call itself succeeds.
-			if ((status & (int)(ConnectionState.INTERNET_CONNECTION_OFFLINE)) != 0)
-				ret = false;
- 
-			return ret;
+			try
+			{
+				int status;
+				bool ret = InternetGetConnectedState(out status, 0);
+				// A set offline flag forces false even when the call itself succeeds.
+				if ((status & (int)(ConnectionState.INTERNET_CONNECTION_OFFLINE)) != 0)
+					ret = false;
+
+				return ret;
+			}
+			catch (Exception e) when (e is DllNotFoundException || e is EntryPointNotFoundException)
+			{
+				// No wininet (Mono on Linux): ask the network interfaces instead.
+				return NetworkInterface.GetIsNetworkAvailable();
+			}
+		}
+		/// <summary>
+		/// The Drive API address, HKCU Software\Talretec\CloudStorage value GoogleDriveApiUrl
+		/// (e.g. "http://127.0.0.1:8765/drive/v3/"); null when absent, which keeps Google's own.
+		/// </summary>
+		static public string GetDriveApiUrl()
+		{
+			using (RegistryKey key = Registry.CurrentUser.OpenSubKey(@"Software\Talretec\CloudStorage"))
+			{
+				string value = key?.GetValue("GoogleDriveApiUrl") as string;
+				return string.IsNullOrEmpty(value) ? null : value.TrimEnd('/') + "/";
+			}
 		}
 		/// <summary>
 		/// Set only while a probe runs, so that AbortkConnectedToGoogleDrive can cancel a blocking
@@ -164,7 +186,7 @@ namespace Talretec.GoogleDrive
 		static HttpWebRequest httpGoogleRequest;
 		static public bool CheckConnectedToGoogleDrive()
 		{
-			httpGoogleRequest = WebRequest.Create("http://drive.google.com") as HttpWebRequest;
+			httpGoogleRequest = WebRequest.Create(GetDriveApiUrl() ?? "http://drive.google.com") as HttpWebRequest;
 
 			HttpWebResponse httpResponse;
 			try
