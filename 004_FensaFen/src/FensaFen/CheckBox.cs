@@ -412,12 +412,12 @@ namespace FensaFen
             get { return m_WordWrap; }
         }
 
-        public override bool ShowFocusCues
+        protected override bool ShowFocusCues
         {
             get { return true; }
         }
 
-        public override bool ShowKeyboardCues
+        protected override bool ShowKeyboardCues
         {
             get { return true; }
         }

@@ -149,14 +149,14 @@ namespace FensaFen {
             }
         }
 
-        public override bool ShowFocusCues {
+        protected override bool ShowFocusCues {
             [return: MarshalAs(UnmanagedType.U1)]
             get {
                 return true;
             }
         }
 
-        public override bool ShowKeyboardCues {
+        protected override bool ShowKeyboardCues {
             [return: MarshalAs(UnmanagedType.U1)]
             get {
                 return true;

@@ -178,7 +178,7 @@ namespace FensaFen {
             }
         }
 
-        public override bool ShowKeyboardCues {
+        protected override bool ShowKeyboardCues {
             [return: MarshalAs(UnmanagedType.U1)]
             get {
                 return true;

@@ -57,7 +57,7 @@ namespace FensaFen
 		{
 			get { return m_pClass; }
 		}
-		public override bool ShowFocusCues
+		protected override bool ShowFocusCues
 		{
             get { return true; }
         }

@@ -202,12 +202,12 @@ namespace FensaFen
 			get { return m_ThreeState; }		
 		}
 
-		public override bool ShowFocusCues
+		protected override bool ShowFocusCues
 		{
             get { return true; }
         }
 
-		public override bool ShowKeyboardCues
+		protected override bool ShowKeyboardCues
 		{
             get { return true; }
         }

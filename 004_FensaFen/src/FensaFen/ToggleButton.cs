@@ -300,7 +300,7 @@ namespace FensaFen
             }
         }
 
-		public override bool ShowFocusCues
+		protected override bool ShowFocusCues
 		{
 			get
 			{
@@ -308,7 +308,7 @@ namespace FensaFen
 			}
 		}
 
-		public override bool ShowKeyboardCues
+		protected override bool ShowKeyboardCues
 		{
 			get
 			{

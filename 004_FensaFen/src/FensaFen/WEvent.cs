@@ -8,7 +8,7 @@ using System.Windows.Forms;
 
 namespace FensaFen
 {
-    public unsafe class WEvent : NativeWindow, IDisposable
+    public unsafe partial class WEvent : NativeWindow, IDisposable
     {
 	#region constructor
 	public WEvent()

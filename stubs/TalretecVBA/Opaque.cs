@@ -1,0 +1,273 @@
+// Stand-in for the native TalretecVBA engine: its types, laid out as the form controls' 32-bit offsets read them.
+// Not the engine: opaque types are empty structs, reached only through pointers. Pointer slots inside the engine's
+// memory are 32-bit ints, so that memory must be placed below 4 GB by the host.
+global using TalretecVBA;
+global using TalretecVBA.VariantUtil;
+global using TalretecVBA.VariantUtil.Internal;
+global using TalretecVBA.Storage.Forms;
+global using gcroot_ComboBox_ = aha;
+global using FormControl = FensaFen.Form;
+global using IControl = FensaFen.IControl;
+global using ahg = std.ahg;
+global using ahj = std.ahj;
+global using ahl = std.ahl;
+global using ahm = std.ahm;
+global using aho = std.aho;
+global using ahr = std.ahr;
+global using aht = std.aht;
+global using ahx = std.ahx;
+global using gm = std.gm;
+using System;
+using System.Runtime.InteropServices;
+
+
+public struct CTalretecPath { }
+public struct CTalretecVBAFormsCCheckBox { }
+public struct CTalretecVBAFormsCComboBox { }
+public struct CTalretecVBAFormsCCommandButton { }
+public struct CTalretecVBAFormsCControl { }
+public struct CTalretecVBAFormsCControls { }
+public struct CTalretecVBAFormsCDataObject { }
+public struct CTalretecVBAFormsCFrame { }
+public struct CTalretecVBAFormsCImage { }
+public struct CTalretecVBAFormsCLabel { }
+public struct CTalretecVBAFormsCListBox { }
+public struct CTalretecVBAFormsCMultiPage { }
+public struct CTalretecVBAFormsCNewFont { }
+public struct CTalretecVBAFormsCOptionButton { }
+public struct CTalretecVBAFormsCPage { }
+public struct CTalretecVBAFormsCPages { }
+public struct CTalretecVBAFormsCPicture { }
+public struct CTalretecVBAFormsCScrollBar { }
+public struct CTalretecVBAFormsCSpinButton { }
+public struct CTalretecVBAFormsCTab { }
+public struct CTalretecVBAFormsCTabStrip { }
+public struct CTalretecVBAFormsCTabs { }
+public struct CTalretecVBAFormsCTextBox { }
+public struct CTalretecVBAFormsCToggleButton { }
+public struct CTalretecVBAFormsCUserForm { }
+public struct CTalretecVBAFormsCheckBox { }
+public struct CTalretecVBAFormsComboBox { }
+public struct CTalretecVBAFormsCommandButton { }
+public struct CTalretecVBAFormsControl { }
+public struct CTalretecVBAFormsControls { }
+public struct CTalretecVBAFormsDataObject { }
+public struct CTalretecVBAFormsFont { }
+public struct CTalretecVBAFormsFrame { }
+public struct CTalretecVBAFormsICommandButton { }
+public struct CTalretecVBAFormsIControl { }
+public struct CTalretecVBAFormsIDataAutoWrapper { }
+public struct CTalretecVBAFormsIImage { }
+public struct CTalretecVBAFormsILabelControl { }
+public struct CTalretecVBAFormsIMdcCheckBox { }
+public struct CTalretecVBAFormsIMdcCombo { }
+public struct CTalretecVBAFormsIMdcList { }
+public struct CTalretecVBAFormsIMdcOptionButton { }
+public struct CTalretecVBAFormsIMdcText { }
+public struct CTalretecVBAFormsIMdcToggleButton { }
+public struct CTalretecVBAFormsIMultiPage { }
+public struct CTalretecVBAFormsIOptionFrame { }
+public struct CTalretecVBAFormsIPage { }
+public struct CTalretecVBAFormsIScrollBar { }
+public struct CTalretecVBAFormsISpinbutton { }
+public struct CTalretecVBAFormsITabStrip { }
+public struct CTalretecVBAFormsImage { }
+public struct CTalretecVBAFormsLabel { }
+public struct CTalretecVBAFormsListBox { }
+public struct CTalretecVBAFormsMultiPage { }
+public struct CTalretecVBAFormsNewFont { }
+public struct CTalretecVBAFormsOptionButton { }
+public struct CTalretecVBAFormsPage { }
+public struct CTalretecVBAFormsPages { }
+public struct CTalretecVBAFormsPicture { }
+public struct CTalretecVBAFormsScrollBar { }
+public struct CTalretecVBAFormsSpinButton { }
+public struct CTalretecVBAFormsTab { }
+public struct CTalretecVBAFormsTabStrip { }
+public struct CTalretecVBAFormsTabs { }
+public struct CTalretecVBAFormsTextBox { }
+public struct CTalretecVBAFormsToggleButton { }
+public struct CTalretecVBAFormsUserForm { }
+public struct CTalretecVBAForms_IUserForm { }
+public struct CTalretecVBAForms_UserForm { }
+public struct CTalretecVBAInternalClass { }
+public struct CTalretecVBAOleColor { }
+public struct CTalretecVBATypeLib { }
+public struct FormScrollBarFlags { }
+public struct HINSTANCE__ { }
+public struct HKEY__ { }
+public struct HWND__ { }
+public struct IClassInfo { }
+public struct IFuncInfo { }
+public struct ITalretecVBAUnknown { }
+public struct ITypeLib { }
+public struct TalretecUnicodeIterator { }
+public struct WCheckBox { }
+public struct WComboBox { }
+public struct WCommandButton { }
+public struct WControlEventListener { }
+public struct WControlExtenalEvent { }
+public struct WFrame { }
+public struct WLabel { }
+public struct WListBox { }
+public struct WMultiPage { }
+public struct WOptionButton { }
+public struct WPage { }
+public struct WPages { }
+public struct WPicture { }
+public struct _Iterator_base0 { }
+public struct _Nil { }
+public struct _stControlInfos { }
+public struct _stTControlDataEx { }
+public struct _variant_t { }
+public struct agx { }
+public struct aha { }
+public struct ahb { }
+public struct ahi { }
+public struct aia { }
+public struct aib { }
+public struct aic { }
+public struct aid { }
+public struct aif { }
+public struct aig { }
+public struct aih { }
+public struct aii { }
+public struct aik { }
+public struct ail { }
+public struct aip { }
+public struct air { }
+public struct ait { }
+public struct aiu { }
+public struct aiv { }
+public struct aiw { }
+public struct aix { }
+public struct aiy { }
+public struct aiz { }
+public struct aja { }
+public struct ajb { }
+public struct ajc { }
+public struct ajd { }
+public struct aje { }
+public struct ajf { }
+public struct ajg { }
+public struct ajh { }
+public struct aji { }
+public struct ajj { }
+public struct ajk { }
+public struct ajl { }
+public struct ajm { }
+public struct ajn { }
+public struct ajo { }
+public struct ajp { }
+public struct ajq { }
+public struct ajr { }
+public struct ajs { }
+public struct ajt { }
+public struct aju { }
+public struct ajv { }
+public struct ama { }
+public struct amd { }
+public struct amg { }
+public struct amh { }
+public struct ami { }
+public struct amj { }
+public struct amk { }
+public struct amm { }
+public struct amn { }
+public struct eg { }
+public struct gcroot_CheckBox_ { }
+public struct gcroot_Control_ { }
+public struct gcroot_Stream_ { }
+public struct mm { }
+public struct re { }
+public struct tagSIZE { }
+public struct tagVARIANT { }
+namespace std {
+  public struct String_val_DoubleByte_ { }
+  public struct String_val_Unicode_ { }
+  public struct _Container_base12 { }
+  public struct _Ignore { }
+  public struct _Iterator_base12 { }
+  public struct _System_error { }
+  public struct agz { }
+  public struct ahg { }
+  public struct ahh { }
+  public struct ahj { }
+  public struct ahk { }
+  public struct ahl { }
+  public struct ahm { }
+  public struct ahn { }
+  public struct aho { }
+  public struct ahp { }
+  public struct ahq { }
+  public struct ahr { }
+  public struct ahs { }
+  public struct aht { }
+  public struct ahu { }
+  public struct ahv { }
+  public struct ahx { }
+  public struct ajw { }
+  public struct allocator_DoubleByte_ { }
+  public struct allocator_DoubleByte_Rebound_ { }
+  public struct allocator_Element_ { }
+  public struct allocator_Unicode_ { }
+  public struct allocator_Unicode_Rebound_ { }
+  public struct basic_string_DoubleByte_ { }
+  public struct basic_string_DoubleByte_u_t { }
+  public struct basic_string_Unicode_ { }
+  public struct basic_string_Unicode_u_t { }
+  public struct error_category { }
+  public struct error_code { }
+  public struct error_condition { }
+  public struct exception { }
+  public struct exception_ptr { }
+  public struct gd { }
+  public struct gm { }
+  public struct gn { }
+  public struct ios_base { public struct failure { } }
+  public struct runtime_error { }
+  public struct system_error { }
+}
+namespace ATL {
+  public struct CAtlBaseModule { }
+  public struct CAtlException { }
+  public struct CAtlReleaseManagedClassFactories { }
+  public struct CAtlTransactionManager { }
+  public struct CComBSTR { }
+  public struct CComCriticalSection { }
+  public struct CComTypeInfoHolder { public struct stringdispid { } }
+  public struct CComVariant { }
+  public struct CHandle { }
+  public struct CRegKey { }
+  public struct CSimpleArray_wchar_ { }
+  public struct CTraceCategory { }
+  public struct CTraceCategory1 { }
+  public struct CTraceCategory10 { }
+  public struct CTraceCategory11 { }
+  public struct CTraceCategory12 { }
+  public struct CTraceCategory13 { }
+  public struct CTraceCategory14 { }
+  public struct CTraceCategory15 { }
+  public struct CTraceCategory16 { }
+  public struct CTraceCategory17 { }
+  public struct CTraceCategory18 { }
+  public struct CTraceCategory19 { }
+  public struct CTraceCategory2 { }
+  public struct CTraceCategory20 { }
+  public struct CTraceCategory21 { }
+  public struct CTraceCategory22 { }
+  public struct CTraceCategory23 { }
+  public struct CTraceCategory3 { }
+  public struct CTraceCategory4 { }
+  public struct CTraceCategory5 { }
+  public struct CTraceCategory6 { }
+  public struct CTraceCategory7 { }
+  public struct CTraceCategory8 { }
+  public struct CTraceCategory9 { }
+  public struct _ATL_WIN_MODULE70 { }
+}
+public struct HDC__ { }
+public struct _Container_base0 { }
+public struct _RTL_CRITICAL_SECTION { }
+public struct ajx { }
+public struct akp { }
