@@ -1,0 +1,101 @@
+using System;
+using System.IO;
+using Microsoft.Win32;
+using Talretec.Update.Control;
+using Talretec.Update.Updater;
+using Xunit;
+
+namespace Updater.Tests
+{
+    /// <summary>
+    /// PageUtil turns the engine's result codes into the page texts and records the code under
+    /// HKLM Software\Talretec\Shared\TalretecUpdate\ErrCode. The tests give this process its own
+    /// machine registry folder.
+    /// </summary>
+    public class PageUtilTests
+    {
+        const string KeyPath = @"Software\Talretec\Shared\TalretecUpdate";
+
+        static PageUtilTests()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "Updater.Tests." + System.Diagnostics.Process.GetCurrentProcess().Id);
+            Directory.CreateDirectory(folder);
+            Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", folder);
+            Registry.LocalMachine.CreateSubKey(KeyPath).Close();
+        }
+
+        static string ErrCode()
+        {
+            using (RegistryKey key = Registry.LocalMachine.OpenSubKey(KeyPath))
+            {
+                return (string)key.GetValue("ErrCode");
+            }
+        }
+
+        [Theory]
+        [InlineData(UpdateServerResult.Error_Dissconnect_Network, "ResStr_Error_DisconnectNetwork", "Error_Dissconnect_Network")]
+        [InlineData(UpdateServerResult.Error_No_Exit_Update_Target, "ResStr_Message_NoExitUpdateTarget", "Error_No_Exit_Update_Target")]
+        [InlineData(UpdateServerResult.Error_Cannot_Create_Update_Engnie, "ResStr_Error_CannotCreateEngine", "Error_Cannot_Create_Update_Engnie")]
+        [InlineData(UpdateServerResult.Error_UserAbort, "Str_UpdateCancel", "Error_UserAbort")]
+        public void EngineErrorGivesItsTextAndRecordsItsCode(UpdateServerResult result, string textKey, string errCode)
+        {
+            lock (typeof(PageUtilTests))
+            {
+                string message = PageUtil.ErrorCodeToMessage(result);
+
+                Assert.Equal(Talretec.Update.Updater.Properties.Resources.ResourceManager.GetString(textKey), message);
+                Assert.False(string.IsNullOrEmpty(message));
+                Assert.Equal(errCode, ErrCode());
+            }
+        }
+
+        [Fact]
+        public void PacketErrorsShareOneTextButKeepTheirOwnCodes()
+        {
+            lock (typeof(PageUtilTests))
+            {
+                string received = PageUtil.ErrorCodeToMessage(UpdateServerResult.Error_Recevie_Packet);
+                Assert.Equal("Error_Recevie_Packet", ErrCode());
+                string unknown = PageUtil.ErrorCodeToMessage(UpdateServerResult.Error_Unknown_Update_Server);
+                Assert.Equal("Error_Unknown_Update_Server", ErrCode());
+                Assert.Equal(received, unknown);
+            }
+        }
+
+        [Fact]
+        public void NoUpdateIsNoErrorAndClearsTheRecordedCode()
+        {
+            lock (typeof(PageUtilTests))
+            {
+                PageUtil.ErrorCodeToMessage(UpdateServerResult.Error_Packet);
+                string message = PageUtil.ErrorCodeToMessage(UpdateServerResult.Success_No_Update);
+
+                Assert.Equal(Talretec.Update.Updater.Properties.Resources.ResStr_Message_NoUpdate, message);
+                Assert.Equal("", ErrCode());
+            }
+        }
+
+        [Fact]
+        public void ResultWithoutTextIsShownByName()
+        {
+            lock (typeof(PageUtilTests))
+            {
+                Assert.Equal("Error_Invalid_Digital_Signature", PageUtil.ErrorCodeToMessage(UpdateServerResult.Error_Invalid_Digital_Signature));
+            }
+        }
+    }
+
+    public class PageEventArgsTests
+    {
+        [Fact]
+        public void NewArgsReportNothingHappenedWithoutError()
+        {
+            PageEventArgs e = new PageEventArgs();
+
+            Assert.Equal(PageEventArgs.States.None, e.State);
+            Assert.Equal(UpdateServerResult.OK, e.Result);
+            Assert.Equal(string.Empty, e.Message);
+            Assert.False(e.Terminate || e.NoReport || e.UserEvent);
+        }
+    }
+}
