@@ -4,7 +4,8 @@
  * and calls the plug-in's interfaces late-bound by method name, as the suite does through IDispatch.
  *   mono CloudHost.exe <plug-in.dll> <ProgId>      then one command a line on standard input:
  *   open | account | close | exists P | cd P | ls | mkdir P | rename P NEWNAME | rm P
- *   put LOCALFILE P | get P LOCALFILE                (P starting with "/" is put under GetRootURL)
+ *   put LOCALFILE P [ID] | get P LOCALFILE           (P starting with "/" is put under GetRootURL;
+ *   ID: the target folder or file id where the plug-in takes one, as 001 does; ls shows the ids)
  */
 using System;
 using System.IO;
@@ -84,8 +85,9 @@ namespace CloudHost
                     for (int i = 0; i < count; i++)
                     {
                         object it = Call(current, "GetItemAt", i);
-                        Console.WriteLine("{0}\t{1}\t{2}\t{3}\t{4}", (bool)Call(it, "IsFile") ? "file" : "dir",
-                            Call(it, "GetSize"), Call(it, "GetLastModifiedTime"), Call(it, "GetName"), Call(it, "GetPath"));
+                        Console.WriteLine("{0}\t{1}\t{2}\t{3}\t{4}{5}", (bool)Call(it, "IsFile") ? "file" : "dir",
+                            Call(it, "GetSize"), Call(it, "GetLastModifiedTime"), Call(it, "GetName"), Call(it, "GetPath"),
+                            it.GetType().GetMethod("GetFileId") != null ? "\t" + Call(it, "GetFileId") : "");
                     }
                     Console.WriteLine("ls: {0} items in {1}", count, Call(current, "GetCurrentPath"));
                     break;
@@ -99,7 +101,7 @@ namespace CloudHost
                     Console.WriteLine("rm: {0}", Call(Current(), "Delete", Url(w[1])));
                     break;
                 case "put":
-                    Console.WriteLine("put: {0}", Call(Call(main, "GetFileTransfer"), "Upload", Path.GetFullPath(w[1]), "", Url(w[2]), true));
+                    Console.WriteLine("put: {0}", Call(Call(main, "GetFileTransfer"), "Upload", Path.GetFullPath(w[1]), w.Length > 3 ? w[3] : "", Url(w[2]), true));
                     break;
                 case "get":
                     Console.WriteLine("get: {0}", Call(Call(main, "GetFileTransfer"), "Download", Url(w[1]), Path.GetFullPath(w[2]), true));
