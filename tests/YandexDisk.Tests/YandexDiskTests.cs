@@ -19,9 +19,13 @@ namespace YandexDisk.Tests
         public StorageServer.StorageServer Server { get; private set; }
         public string Root { get; } = Path.Combine(Path.GetTempPath(), "yandex-tests-" + Guid.NewGuid().ToString("N"));
         private readonly int port;
+        private readonly string[] names = { "YandexDiskApiUrl", "YandexLoginUrl", "YandexOAuthUrl" };
+        private readonly object[] saved;
 
         public DiskFixture()
         {
+            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(SettingsKey))
+                saved = names.Select(n => key.GetValue(n)).ToArray();
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
             port = ((IPEndPoint)probe.LocalEndpoint).Port;
@@ -54,10 +58,21 @@ namespace YandexDisk.Tests
             }
         }
 
+        // Gives the settings back as they were before the tests.
         public void Dispose()
         {
             Server.Stop();
             Directory.Delete(Root, true);
+            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(SettingsKey))
+            {
+                for (int i = 0; i < names.Length; i++)
+                {
+                    if (saved[i] == null)
+                        key.DeleteValue(names[i], false);
+                    else
+                        key.SetValue(names[i], saved[i]);
+                }
+            }
         }
     }
 
