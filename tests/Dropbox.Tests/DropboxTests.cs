@@ -12,6 +12,8 @@ namespace Dropbox.Tests
     public class StoreFixture : IDisposable
     {
         public StorageServer.StorageServer Server { get; }
+        private readonly string[] names = { "DropboxApiUrl", "DropboxContentUrl", "DropboxOAuthUrl" };
+        private readonly object[] saved;
 
         public StoreFixture()
         {
@@ -25,16 +27,30 @@ namespace Dropbox.Tests
             string url = "http://127.0.0.1:" + port;
             using (RegistryKey key = Registry.CurrentUser.CreateSubKey(@"Software\Talretec\CloudStorage"))
             {
-                key.SetValue("DropboxApiUrl", url);
-                key.SetValue("DropboxContentUrl", url);
-                key.SetValue("DropboxOAuthUrl", url);
+                saved = Array.ConvertAll(names, name => key.GetValue(name));
+                foreach (string name in names)
+                {
+                    key.SetValue(name, url);
+                }
             }
         }
 
+        // Gives the settings back as they were before the tests.
         public void Dispose()
         {
             Server.Stop();
             Directory.Delete(Server.Root, true);
+            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(@"Software\Talretec\CloudStorage"))
+            {
+                for (int i = 0; i < names.Length; i++)
+                {
+                    if (saved[i] == null)
+                        key.DeleteValue(names[i], false);
+                    else
+                        key.SetValue(names[i], saved[i]);
+                }
+                key.Flush();
+            }
         }
     }
 
