@@ -19,6 +19,9 @@ namespace Talretec.Update.Control
 			Download,
 			SelfUpdate,
 			OnlySelfUpdate,
+			OnlyLicenseRequestQuick,
+			OnlyNewConfigurationsExist,
+			OnlyLicenseRequestForESign,
 		}
 		public States State { get; set; }
 		public UpdateServerResult Result { get; set; }

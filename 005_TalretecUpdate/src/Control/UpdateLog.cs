@@ -150,6 +150,9 @@ namespace Talretec.Update.Control {
 		public static void WriteLog(string message, object result) {
 			_WriteLog(message+" : "+result.ToString(), null);
 		}
+		public static void WriteLog(bool success, string message) {
+			WriteLog(success, message, UpdateServerResult.OK);
+		}
 		public static void WriteLog(bool success, string message, UpdateServerResult result) {
 			string state = string.Format("({0})_{1}//{2}", success?"S":"F", message, result.ToString());
 			_WriteLog(state, null);
