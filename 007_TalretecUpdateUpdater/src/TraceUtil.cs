@@ -1,16 +1,10 @@
 /*
- * Static trace helpers that accept a format string and arguments but write nothing.
+ * Static trace helpers that accept a format string and arguments but write nothing. The one copy
+ * lives in 005 (Talretec.Update.Util.TraceUtil); this name keeps the window's callers as they are.
  */
 namespace Talretec.Update.Updater
 {
-    class TraceUtil
+    class TraceUtil : Talretec.Update.Util.TraceUtil
     {
-        public static void OutLine(string format, params object[] args)
-		{
-		}
-
-		public static void FileOutLine(string format, params object[] args)
-		{
-		}
     }
 }

@@ -14,14 +14,22 @@ namespace Updater.Tests
     /// </summary>
     public class PageUtilTests
     {
-        const string KeyPath = @"Software\Talretec\Shared\TalretecUpdate";
+        internal const string KeyPath = @"Software\Talretec\Shared\TalretecUpdate";
 
+        /// <summary>
+        /// Gives this process its own machine registry and work folder, with the update root key.
+        /// </summary>
         static PageUtilTests()
         {
             string folder = Path.Combine(Path.GetTempPath(), "Updater.Tests." + System.Diagnostics.Process.GetCurrentProcess().Id);
             Directory.CreateDirectory(folder);
             Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", folder);
+            Environment.SetEnvironmentVariable("TMPDIR", folder);
             Registry.LocalMachine.CreateSubKey(KeyPath).Close();
+        }
+
+        internal static void Prepare()
+        {
         }
 
         static string ErrCode()
@@ -81,6 +89,42 @@ namespace Updater.Tests
             lock (typeof(PageUtilTests))
             {
                 Assert.Equal("Error_Invalid_Digital_Signature", PageUtil.ErrorCodeToMessage(UpdateServerResult.Error_Invalid_Digital_Signature));
+            }
+        }
+    }
+
+    /// <summary>
+    /// The check job: the page's worker calls Research on UpdateCore's engine, and the engine's
+    /// result comes back to the window through UpdateCore's handler.
+    /// </summary>
+    public class UpdateCoreTests : IEngineNotify
+    {
+        UpdateControlEventArgs m_received;
+
+        void IEngineNotify.HandlingEngineNotify(UpdateControlEventArgs e)
+        {
+            m_received = e;
+        }
+
+        [Fact]
+        public void CheckResultReachesTheWindowsHandler()
+        {
+            PageUtilTests.Prepare();
+            lock (typeof(PageUtilTests))
+            {
+                // An ftp server setting without an ftp address: the engine cannot set up its protocol.
+                using (RegistryKey key = Registry.LocalMachine.CreateSubKey(PageUtilTests.KeyPath))
+                {
+                    key.SetValue("Protocol", "ftp");
+                }
+                UpdateCore.GetInstance().SetEngineNotifyHandler(this);
+
+                UpdateCore.GetInstance().GetServer().Research();
+
+                Assert.NotNull(m_received);
+                Assert.Equal(UpdateControlEventArgs.States.Error, m_received.State);
+                Assert.Equal(UpdateServerResult.Error_Fail_Protocol_Initialize, m_received.Result);
+                Assert.Equal(Talretec.Update.Updater.Properties.Resources.ResStr_Error_Fail_Ftp_Init, PageUtil.ErrorCodeToMessage(m_received.Result));
             }
         }
     }
