@@ -16,7 +16,6 @@ namespace FensaFen
         {
             m_pClass = (IClass*)(*(int*)((byte*)pDispatch + 8));
             m_pEvents = new WFormEvent(pDispatch, pControl);
-            AutoScroll = true;
         }
 
         public unsafe IClass* talretecVBAClass
@@ -30,17 +29,17 @@ namespace FensaFen
             get { return m_pEvents != null && m_pEvents.LayoutEvent; }
         }
 
-        // The scroll area and position, in pixels.
+        // The scroll area and position, in pixels; a scroll area makes the form scroll.
         public int ScrollWidth
         {
             get { return AutoScrollMinSize.Width; }
-            set { AutoScrollMinSize = new Size(value, AutoScrollMinSize.Height); }
+            set { AutoScroll = true; AutoScrollMinSize = new Size(value, AutoScrollMinSize.Height); }
         }
 
         public int ScrollHeight
         {
             get { return AutoScrollMinSize.Height; }
-            set { AutoScrollMinSize = new Size(AutoScrollMinSize.Width, value); }
+            set { AutoScroll = true; AutoScrollMinSize = new Size(AutoScrollMinSize.Width, value); }
         }
 
         public int ScrollLeft
@@ -155,9 +154,10 @@ namespace FensaFen
                 pControl.MouseUp += (s, e) => Mouse(pControl, 1, TransparentEventType.SupportUpDown, e);
                 pControl.MouseMove += (s, e) => Mouse(pControl, 2, TransparentEventType.Mouse, e);
                 pControl.MouseLeave += (s, e) => { if (AllowToolTip && m_pParent != null) FormToolTip.Hide(m_pParent); };
+                // Sys covers the key messages a control may take over itself (its PreProcessMessage); characters always pass.
                 pControl.KeyDown += (s, e) => { if (Has(pControl, TransparentEventType.Sys)) m_pEvents.OnEvent_KeyDown(m_pParent, e); };
                 pControl.KeyUp += (s, e) => { if (Has(pControl, TransparentEventType.Sys)) m_pEvents.OnEvent_KeyUp(m_pParent, e); };
-                pControl.KeyPress += (s, e) => { if (Has(pControl, TransparentEventType.Sys)) m_pEvents.OnEvent_KeyPress(m_pParent, e); };
+                pControl.KeyPress += (s, e) => { if (m_pParent != null) m_pEvents.OnEvent_KeyPress(m_pParent, e); };
             }
             m_Children[pControl] = old | type;
         }

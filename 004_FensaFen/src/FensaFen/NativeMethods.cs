@@ -39,6 +39,16 @@ namespace FensaFen
 		public static extern bool PostMessage(IntPtr hWnd, int msg, IntPtr wParam, IntPtr lParam);
 
 		[DllImport("user32.dll", EntryPoint = "SendMessageW")]
-		public static extern IntPtr SendMessage(IntPtr hWnd, int msg, IntPtr wParam, IntPtr lParam);
+		private static extern IntPtr SendMessageW(IntPtr hWnd, int msg, IntPtr wParam, IntPtr lParam);
+
+		// Without user32 (Mono), the message goes to the control's own handling of it.
+		public static unsafe IntPtr SendMessage(IntPtr hWnd, int msg, IntPtr wParam, IntPtr lParam)
+		{
+			try { return SendMessageW(hWnd, msg, wParam, lParam); }
+			catch (Exception e) when (e is EntryPointNotFoundException || e is DllNotFoundException)
+			{
+				return (IntPtr)global::Module1.SendMessageW((HWND__*)hWnd, (uint)msg, (uint)wParam, (void*)lParam);
+			}
+		}
 	}
 }

@@ -172,7 +172,8 @@ namespace FensaFen
 					return;
 				}
 				IntPtr lParam = m.LParam;
-				if (lParam.ToPointer() == null)
+				// Under Mono lParam of a paint message is no device context.
+				if (lParam.ToPointer() == null || Type.GetType("Mono.Runtime") != null)
 				{
 					return;
 				}
