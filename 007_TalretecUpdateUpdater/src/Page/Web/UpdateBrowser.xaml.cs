@@ -307,6 +307,7 @@ namespace Talretec.Update.Updater.Page.Web
                 m_errorOccured = true;
                 return false;
             }
+            m_errorOccured = false;
 
             if (CheckUri(uri) == true)
             {
