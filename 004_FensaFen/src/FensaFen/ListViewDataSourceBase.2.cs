@@ -79,7 +79,7 @@ namespace FensaFen
             uint nRows = _Rows(m_pDataSource);
             uint nColumns = Math.Max(Math.Max(_Columns(m_pDataSource), (uint)m_pListView.Columns.Count), 1u);
             if (index > nRows)
-                index = nRows;
+                return;
             _Resize(nColumns, nRows + 1, index, 1);
             _SetText((tagTVariant*)m_pDataSource->pvData + index, text);
         }

@@ -360,6 +360,7 @@ public class ScrollBar : UserControl, IControl
 		base.Paint += ScrollBar_Paint;
 		vScrollBar.Scroll += m_pEvents.OnEvent_Scroll;
 		hScrollBar.Scroll += m_pEvents.OnEvent_Scroll;
+		m_pEvents.OnEvent_Loaded(this, EventArgs.Empty);
 	}
 
 	public virtual void OnClick()
