@@ -22,6 +22,7 @@ namespace Talretec.Update.Control
 		private string m_path = string.Empty;
 		private string m_updateVersion = string.Empty;
 		private string m_installVersion = string.Empty;
+		private string m_oldVersion = string.Empty;
 		private string m_newVersion = string.Empty;
 		private string m_cdnPath = string.Empty;
 		private string m_encodingKey = string.Empty;
@@ -70,9 +71,10 @@ namespace Talretec.Update.Control
 				m_name = Convert.ToString(key.GetValue(productNameValue) ?? key.GetValue(REG_PRODUCT_NAME));
 				m_path = Convert.ToString(key.GetValue(_RegistryProduct.Key.Path.ToString()));
 				m_updateVersion = Convert.ToString(key.GetValue(REG_UPDATE_VERSION));
-				m_installVersion = string.Format("{0};{1};{2}", m_name,
-					Convert.ToString(key.GetValue(_RegistryPackage.Key.Project.ToString())),
-					Convert.ToString(key.GetValue(_RegistryPackage.Key.Delta.ToString())));
+				string project = Convert.ToString(key.GetValue(_RegistryPackage.Key.Project.ToString()));
+				string delta = Convert.ToString(key.GetValue(_RegistryPackage.Key.Delta.ToString()));
+				m_installVersion = string.Format("{0};{1};{2}", m_name, project, delta);
+				m_oldVersion = project + "." + delta;
 				return true;
 			}
 			finally
@@ -147,7 +149,7 @@ namespace Talretec.Update.Control
 
 		public bool IsEnableUserSelect() { return m_productItem == null || m_productItem.IsEnableUserSelect(); }
 		public bool IsShow() { return m_productItem == null || m_productItem.IsShowItem(); }
-		public string GetOldVersion() { return m_productItem != null ? m_productItem.GetOldVersion() : m_installVersion; }
+		public string GetOldVersion() { return m_productItem != null ? m_productItem.GetOldVersion() : m_oldVersion; }
 		public string GetNewVersion() { return m_productItem != null ? m_productItem.GetNewVersion() : m_newVersion; }
 
 		/// <summary>The products of the package that the check found, as UpdateItems.</summary>

@@ -570,6 +570,10 @@ namespace Talretec.Update.Control.Core
         // Authenticode 서명 및 인증서 체인 검증 (WINTRUST_ACTION_GENERIC_VERIFY_V2)
         private static bool IsAuthenticodeValid(string filePath)
         {
+            if (!Authenticode.IsWindows)
+            {
+                return Authenticode.Verify(filePath);
+            }
             int p = IntPtr.Size;
             int fileInfoSize = 4 * p;
             int dataSize = (p == 8) ? 80 : 48;
@@ -614,7 +618,7 @@ namespace Talretec.Update.Control.Core
                 {
                     return false;
                 }
-                X509Certificate2 ts = new X509Certificate2(item.DownloadPath);
+                X509Certificate2 ts = Authenticode.GetSigner(item.DownloadPath);
                 Debug.WriteLine(ts.SubjectName);
                 Debug.WriteLine(ts.Thumbprint);
 
