@@ -6,7 +6,7 @@ unsafe partial class FormControlHandler
     // The owner window of a UserForm, kept by the engine as a 32-bit handle.
     IntPtr GetWindowHandle(uint hwnd)
     {
-        return Control.FromHandle((IntPtr)hwnd) != null ? (IntPtr)hwnd : IntPtr.Zero;
+        return new IntPtr(hwnd);
     }
 
     IClass* GetControlClass(uint hwnd)

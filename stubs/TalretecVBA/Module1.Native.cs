@@ -124,7 +124,7 @@ internal unsafe partial class Module1
             case VT_I8: value = *(long*)p; return true;
             case VT_UI8: value = *(ulong*)p; return true;
             case VT_BSTR:
-                ushort* s = byRef ? *(ushort**)(uint*)p : v->bstrVal;
+                ushort* s = byRef ? (ushort*)*(uint*)p : v->bstrVal;
                 string text = s == null ? "" : new string((char*)s).Trim();
                 if (double.TryParse(text, NumberStyles.Float, CultureInfo.CurrentCulture, out value)
                     || double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out value))
@@ -157,7 +157,7 @@ internal unsafe partial class Module1
         string text;
         if (vt == VT_BSTR)
         {
-            ushort* s = (v->vt & VT_BYREF) != 0 ? *(ushort**)(uint*)v->byref : v->bstrVal;
+            ushort* s = (v->vt & VT_BYREF) != 0 ? (ushort*)*(uint*)v->byref : v->bstrVal;
             *result = s == null ? TalretecVBA.EngineMemory.AllocString("") : TalretecVBA.EngineMemory.AllocString(s, TalretecVBA.EngineMemory.StringByteLength(s));
             return 0;
         }

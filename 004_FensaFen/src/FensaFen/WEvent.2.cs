@@ -30,7 +30,7 @@ namespace FensaFen
         // The block lies in the engine's memory, where its 32-bit pointer slots can reach.
         protected int _invokeEvent(int dispId, int argc, tagTVariant* argv)
         {
-            CTalretecVBAInternalEventsListener* listener = eventListener;
+            CTalretecVBAInternalEventsListener* listener = m_pDispatch == null ? null : eventListener;
             if (listener == null || listener->pfnFireEvent == IntPtr.Zero)
                 return 0;
             var fire = (FireEventProc)Marshal.GetDelegateForFunctionPointer(listener->pfnFireEvent, typeof(FireEventProc));
