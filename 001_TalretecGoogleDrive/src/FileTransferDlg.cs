@@ -466,14 +466,14 @@ namespace Talretec.GoogleDrive
         private void worker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             // Abort is the default; OK needs an uncancelled run whose written file has exactly
-            // translateFileSize bytes.
+            // translateFileSize bytes, or any bytes for an export, which has no size to expect.
             this.DialogResult = DialogResult.Abort;
             if (e.Cancelled == false && System.IO.File.Exists(this.LocalPath))
             {
                 System.IO.FileStream file = System.IO.File.Open(this.LocalPath, FileMode.Open);
                 if (file != null)
                 {
-                    if ((long)this.translateFileSize == file.Length)
+                    if ((long)this.translateFileSize == file.Length || (this.FileData.Size == null && file.Length > 0))
                     {
                         this.DialogResult = DialogResult.OK;
                     }

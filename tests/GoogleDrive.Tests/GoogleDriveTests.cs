@@ -228,6 +228,14 @@ namespace GoogleDrive.Tests
         }
 
         [Fact]
+        public void Get_ExportsAGoogleDocument()
+        {
+            File.WriteAllText(Stored("A/Plan.gdoc"), "document");
+            Assert.True(main.GetFileTransfer().Download(Id("A/Plan.gdoc"), Path.Combine(local, "Plan"), true));
+            Assert.Equal("document", File.ReadAllText(Path.Combine(local, "Plan.docx")));
+        }
+
+        [Fact]
         public void Close_SignsOutAndDropsTheToken()
         {
             main.Close();
