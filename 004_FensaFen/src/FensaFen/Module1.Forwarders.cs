@@ -8,7 +8,7 @@ namespace FensaFen
     // Inside namespace FensaFen, Module1 means this class: these hand the calls on to the global Module1.
     internal unsafe partial class Module1
     {
-        // The tab strip's row count, kept between its two messages.
+        // The tab selected when a tab strip starts changing its selection, to go back to when the change is cancelled.
         internal static int bqb;
 
         internal static void hpk(Control pControl, int mousePointer) => global::Module1.hpk(pControl, mousePointer);
