@@ -985,14 +985,14 @@ namespace Talretec.Update.Control
                     string strPara = " \"{0}\" \"{1}\" \"{2}\" \"{3}\" \"{4}\" \"{5}\"";
 
                     string resPara = string.Format(strPara, Path.AddBackslash(uifPath) + p_item.GetProduct(), nSelfProject, nSelfDelta, nUtilsProject, nUtilsDelta, onlySelfUpdate);
-                    Process.Start(fullpath, resPara);
+                    Process.Start(System.IO.Path.GetFullPath(fullpath), resPara);
                 }
                 else
                 {
                     fullpath = Path.AddBackslash(uifPath) + path;
                     if (File.Exists(fullpath))
                     {
-                        Process.Start(fullpath, para);
+                        Process.Start(System.IO.Path.GetFullPath(fullpath), para);
                     }
                 }
             }
@@ -1000,7 +1000,7 @@ namespace Talretec.Update.Control
 
         private bool extract_evBeforeCopyFile(CabLib.Extract.kCabinetFileInfo k_Info)
         {
-            return k_Info.s_SubFolder.ToUpper().StartsWith("HNCUPDATE" + "\\");
+            return k_Info.s_SubFolder.ToUpper().StartsWith("TALRETECUPDATE" + "\\");
         }
 
         public bool IsAbnormalStopped()

@@ -67,6 +67,17 @@ xmlcab "$P/Delta3/Writer.cab" Writer.xml "<Main>\
 <Execute Path=\"PostInstall.exe\" Para=\"updated to delta 3\"/>\
 <Delete Path=\"old.txt\"/></Main>"
 
+# the self-update: a package configuration that also offers the updater (product TalretecUpdate), whose
+# cabinet holds the new updater under TalretecUpdate\
+S=$OUT/cdn/hoffice90-self; mkdir -p "$S/Main/TalretecUpdate" src/self/TalretecUpdate
+xmlcab "$S/hoffice90.cab" hoffice90.xml "<Main><VersionInfo Version=\"96\" Package=\"hoffice90\" Project=\"9.0.1.100\" Delta=\"3\"/><Product>\
+<TalretecUpdate Project=\"9.0.1.101\" Begin=\"9.0.1.101\" End=\"Delta0\" NewVersion=\"9.6.0.1\" SelfUpdate=\"True\" Update=\"Always\"/></Product></Main>"
+xmlcab "$S/Main/TalretecUpdate.cab" TalretecUpdate.xml "<Main><DownLoad Name=\"TalretecUpdate.cab\" Mode=\"Special_SelfUpdate\"/>\
+<Execute Path=\"TalretecUpdateUpdater.exe\" SelfUpdate=\"True\"/></Main>"
+program src/self/TalretecUpdate/TalretecUpdateUpdater.exe 9.6.0.1 \
+	'System.IO.File.WriteAllText(System.AppDomain.CurrentDomain.BaseDirectory + "selfupdate.txt", string.Join("|", args));'
+(cd src/self && gcab -c "$S/Main/TalretecUpdate/TalretecUpdate.cab" TalretecUpdate/TalretecUpdateUpdater.exe)
+
 # the catalogs of the update server: product url key project delta
 {
 	echo "Torrolix $CDN/main - - -"
@@ -74,6 +85,7 @@ xmlcab "$P/Delta3/Writer.cab" Writer.xml "<Main>\
 } > catalog-base.txt
 { cat catalog-base.txt; echo "hoffice90 $CDN/hoffice90 - 9.0.1.100 3"; } > catalog.txt
 { cat catalog-base.txt; echo "hoffice90 $CDN/hoffice90 - 9.0.1.100 2"; } > catalog-latest.txt
+{ cat catalog-base.txt; echo "hoffice90 $CDN/hoffice90-self - 9.0.1.100 3"; } > catalog-self.txt
 
 # the registry (Mono's file registry, key names in lower case)
 value() { printf '<value name="%s"\ntype="%s">%s</value>\n' "$1" "$2" "$3"; }
