@@ -24,6 +24,9 @@ namespace GoogleDrive.Tests
         public string ApiUrl { get; }
         private readonly string[] names = { "GoogleDriveApiUrl", "GoogleOAuthUrl" };
         private readonly object[] saved;
+        // Held open while the tests run: Mono reloads a key's values from its file once no handle is
+        // open, and other test processes rewrite that file.
+        private readonly RegistryKey settings = Registry.CurrentUser.CreateSubKey(@"Software\Talretec\CloudStorage");
 
         public DriveFixture()
         {
@@ -34,29 +37,23 @@ namespace GoogleDrive.Tests
             Server = new StorageServer.StorageServer(Path.Combine(Path.GetTempPath(), "gdrive-tests-" + Guid.NewGuid().ToString("N")), port, "drive@example.com");
             Server.Start();
             ApiUrl = "http://127.0.0.1:" + port + "/drive/v3/";
-            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(@"Software\Talretec\CloudStorage"))
-            {
-                saved = Array.ConvertAll(names, name => key.GetValue(name));
-                key.SetValue(names[0], ApiUrl);
-                key.SetValue(names[1], "http://127.0.0.1:" + port);
-            }
+            saved = Array.ConvertAll(names, name => settings.GetValue(name));
+            settings.SetValue(names[0], ApiUrl);
+            settings.SetValue(names[1], "http://127.0.0.1:" + port);
         }
 
         public void Dispose()
         {
             Server.Stop();
             Directory.Delete(Server.Root, true);
-            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(@"Software\Talretec\CloudStorage"))
+            for (int i = 0; i < names.Length; i++)
             {
-                for (int i = 0; i < names.Length; i++)
-                {
-                    if (saved[i] == null)
-                        key.DeleteValue(names[i], false);
-                    else
-                        key.SetValue(names[i], saved[i]);
-                }
-                key.Flush();
+                if (saved[i] == null)
+                    settings.DeleteValue(names[i], false);
+                else
+                    settings.SetValue(names[i], saved[i]);
             }
+            settings.Close();
         }
     }
 
