@@ -1,10 +1,12 @@
 /*
- * HTTP downloads from the CDN: a GET into "<local>.part" that resumes with a Range request, then a
- * move into place; and a HEAD request that tells whether a file is there and its length.
+ * HTTP downloads from the CDN. The transfer is 003's LPM.DownloadClient (GET into a temporary file that
+ * resumes with a Range request, then a move into place); HttpService asks the length first with a HEAD
+ * request, which also tells whether the file is there, and checks the length of what arrived.
  */
 using System;
 using System.IO;
 using System.Net;
+using LPM;
 using Talretec.Update.Control;
 using Talretec.Update.Control.Core;
 
@@ -14,78 +16,52 @@ namespace Talretec.Update.Protocol.Download
 	{
 		private static readonly int TIMEOUT = 30000;
 
-		/// <summary>OK, NO_Complete when the transfer broke off (the part is kept for the next try),
-		/// Error_Cannot_Connect_Network when the server can't be reached, Error_Cannot_Download_File otherwise.</summary>
+		/// <summary>OK; NO_Complete when the transfer broke off; Error_Cannot_Connect_Network when the
+		/// server can't be reached; Error_Cannot_Download_File when it has no such file.</summary>
 		public static UpdateServerResult DownloadEx(string url, string localPath)
 		{
 			DeltaPhase.m_ReadByteException = false;
-			string partPath = localPath + ".part";
+			long length;
+			HttpStatusCode? status = Head(url, out length);
+			if (status == null)
+				return UpdateServerResult.Error_Cannot_Connect_Network;
+			if (status != HttpStatusCode.OK)
+				return UpdateServerResult.Error_Cannot_Download_File;
+
+			DownloadClient client = new DownloadClient(url);
 			try
 			{
-				Directory.CreateDirectory(new FileInfo(localPath).DirectoryName);
-				long have = File.Exists(partPath) ? new FileInfo(partPath).Length : 0;
-
-				HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
-				request.Timeout = TIMEOUT;
-				request.ReadWriteTimeout = TIMEOUT;
-				if (have > 0)
-					request.AddRange(have);
-
-				using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
-				{
-					bool append = have > 0 && response.StatusCode == HttpStatusCode.PartialContent;
-					long expected = response.ContentLength < 0 ? -1 : response.ContentLength + (append ? have : 0);
-					using (Stream input = response.GetResponseStream())
-					using (FileStream output = new FileStream(partPath, append ? FileMode.Append : FileMode.Create))
-					{
-						byte[] buffer = new byte[65536];
-						int read;
-						try
-						{
-							while ((read = input.Read(buffer, 0, buffer.Length)) > 0)
-							{
-								output.Write(buffer, 0, read);
-							}
-						}
-						catch (IOException)
-						{
-							DeltaPhase.m_ReadByteException = true;
-							return UpdateServerResult.NO_Complete;
-						}
-						if (expected >= 0 && output.Length != expected)
-							return UpdateServerResult.NO_Complete;
-					}
-				}
-				if (File.Exists(localPath))
-				{
-					File.SetAttributes(localPath, FileAttributes.Normal);
-					File.Delete(localPath);
-				}
-				File.Move(partPath, localPath);
-				return UpdateServerResult.OK;
+				long written;
+				client.DownloadFromUrl(localPath, out written, DownloadClient.DownloadOption.OverwriteFile | DownloadClient.DownloadOption.Resume);
 			}
-			catch (WebException e)
+			catch (WebException)
 			{
-				if (e.Status == WebExceptionStatus.ProtocolError)
-				{
-					HttpWebResponse response = e.Response as HttpWebResponse;
-					if (response != null && response.StatusCode == HttpStatusCode.RequestedRangeNotSatisfiable && File.Exists(partPath))
-					{
-						File.Delete(partPath);
-						return DownloadEx(url, localPath);
-					}
-					return UpdateServerResult.Error_Cannot_Download_File;
-				}
 				return UpdateServerResult.Error_Cannot_Connect_Network;
 			}
 			catch (IOException)
 			{
 				return UpdateServerResult.Error_Invalid_Local_Path;
 			}
+
+			FileInfo file = new FileInfo(localPath);
+			if (!file.Exists || (length >= 0 && file.Length != length))
+			{
+				DeltaPhase.m_ReadByteException = true;
+				if (file.Exists)
+					file.Delete();
+				return UpdateServerResult.NO_Complete;
+			}
+			return UpdateServerResult.OK;
 		}
 
 		/// <summary>True when the server has the file; length is its Content-Length.</summary>
 		public static bool IsExist(string url, out long length)
+		{
+			return Head(url, out length) == HttpStatusCode.OK;
+		}
+
+		/// <summary>The status of a HEAD request; null when the server can't be reached.</summary>
+		private static HttpStatusCode? Head(string url, out long length)
 		{
 			length = 0;
 			try
@@ -96,12 +72,13 @@ namespace Talretec.Update.Protocol.Download
 				using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
 				{
 					length = response.ContentLength;
-					return response.StatusCode == HttpStatusCode.OK;
+					return response.StatusCode;
 				}
 			}
-			catch (WebException)
+			catch (WebException e)
 			{
-				return false;
+				HttpWebResponse response = e.Response as HttpWebResponse;
+				return response == null ? (HttpStatusCode?)null : response.StatusCode;
 			}
 		}
 	}
