@@ -36,7 +36,14 @@ namespace UpdateHost
 				Console.WriteLine("> " + command);
 				if (command == "quit")
 					break;
-				Run(command);
+				try
+				{
+					Run(command);
+				}
+				catch (Exception e)
+				{
+					Console.WriteLine("{0}: {1}", command, e.Message);
+				}
 			}
 			Wait();
 		}
