@@ -110,7 +110,7 @@ namespace TalretecUpdate.Tests
 		{
 			using (Stand stand = new Stand())
 			{
-				string output = stand.Host("check", "update", "pause", "~", "continue", "wait");
+				string output = stand.Host("check", "update", "pause", "~", "~", "continue", "wait");
 				int resumed = output.IndexOf("continued");
 				Assert.True(output.IndexOf("Step OK Download") < resumed);
 				Assert.True(resumed < output.IndexOf("Step OK Apply"));
