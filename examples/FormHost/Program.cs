@@ -87,7 +87,6 @@ static unsafe class Program
     [STAThread]
     static int Main()
     {
-        Application.ThreadException += (s, e) => Console.WriteLine("exception {0} in {1}.{2}", e.Exception.GetType().Name, e.Exception.TargetSite?.DeclaringType?.Name, e.Exception.TargetSite?.Name);
         s_fire = OnEvent;
         s_listener = (CTalretecVBAInternalEventsListener*)TalretecVBA.EngineMemory.Alloc(16);
         s_listener->pfnFireEvent = Marshal.GetFunctionPointerForDelegate(s_fire);

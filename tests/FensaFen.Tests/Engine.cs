@@ -19,12 +19,6 @@ namespace FensaFen.Tests
         static readonly CTalretecVBAInternalEventsListener* s_listener = NewListener();
         static readonly Dictionary<long, Engine> s_owners = new Dictionary<long, Engine>();
 
-        // Mono hands WM_WINDOWPOSCHANGED a null lParam, which some controls read: the engine's host keeps running.
-        static Engine()
-        {
-            Application.ThreadException += (s, e) => { };
-        }
-
         public readonly List<(string Name, int Id, int[] Args)> Events = new List<(string, int, int[])>();
         public readonly System.Windows.Forms.Form Form = new System.Windows.Forms.Form();
         readonly Dictionary<long, string> m_names = new Dictionary<long, string>();

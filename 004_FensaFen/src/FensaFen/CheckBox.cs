@@ -92,7 +92,7 @@ namespace FensaFen
         unsafe protected override void WndProc(ref System.Windows.Forms.Message m)
         {
             base.WndProc(ref m);
-            if (m.Msg == WEvent.WM_WINDOWPOSCHANGED &&
+            if (m.Msg == WEvent.WM_WINDOWPOSCHANGED && m.LParam != IntPtr.Zero &&
                 this.FindForm() == null && m_pEvents != null)
             {
                 // WM_WINDOWPOSCHANGED

@@ -265,7 +265,7 @@ namespace FensaFen
 
 			if (m.Msg == WM_WINDOWPOSCHANGED)
 			{
-				if (FindForm() == null && m_pEvents != null)
+				if (FindForm() == null && m_pEvents != null && m.LParam != IntPtr.Zero)
 				{
 					IntPtr lp = m.LParam;
 					NativeMethods.WINDOWPOS* pWindowPos = (NativeMethods.WINDOWPOS*)lp.ToPointer();

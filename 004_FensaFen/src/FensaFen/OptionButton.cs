@@ -350,7 +350,7 @@ namespace FensaFen
 			base.WndProc(ref m);
 			
 			// from IUIControl::WindowProc 함수 WM_WINDOWPOSCHANGED 메세지의 확장 내용입니다.
-			if (m.Msg == WM_WINDOWPOSCHANGED && FindForm() == null && m_pEvents != null)
+			if (m.Msg == WM_WINDOWPOSCHANGED && m.LParam != IntPtr.Zero && FindForm() == null && m_pEvents != null)
 			{
 				IntPtr lp = m.LParam;
 				NativeMethods.WINDOWPOS* pWindowPos = (NativeMethods.WINDOWPOS*)lp.ToPointer();

@@ -516,7 +516,7 @@ namespace FensaFen
 
             if (m.Msg == 0x47)
             {
-                if(this.FindForm() == null && this.m_pEvents != null)
+                if(this.FindForm() == null && this.m_pEvents != null && m.LParam != IntPtr.Zero)
                 {
                     tagWINDOWPOS* windowPos = (tagWINDOWPOS*)m.LParam.ToPointer();
                     SizeF newSize = new SizeF(*((int*)((int)windowPos + 0x10)), *((int*)((int)windowPos + 0x14)));                  

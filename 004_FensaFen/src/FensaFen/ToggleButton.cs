@@ -394,7 +394,7 @@ namespace FensaFen
 		protected override void WndProc(ref Message m)
 		{
 			base.WndProc(ref m);
-			if (m.Msg == WM_WINDOWPOSCHANGED && FindForm() == null && m_pEvents != null)
+			if (m.Msg == WM_WINDOWPOSCHANGED && m.LParam != IntPtr.Zero && FindForm() == null && m_pEvents != null)
 			{
 				unsafe
 				{
