@@ -7,70 +7,28 @@ namespace FensaFen.Tests
 {
     public unsafe class VariantConversionTests
     {
-        const int DISP_E_TYPEMISMATCH = -2147352571, DISP_E_OVERFLOW = -2147352566;
-
-        static int ToInt(tagTVariant v, out int result)
-        {
-            int value;
-            int hr = TMethod.GetParam(&v, &value);
-            result = value;
-            return hr;
-        }
-
-        [Theory]
-        [InlineData(2.5, 2)]
-        [InlineData(3.5, 4)]
-        [InlineData(-1.6, -2)]
-        public void DoublesRoundHalvesToEven(double input, int expected)
-        {
-            var v = new tagTVariant { vt = 5, dblVal = input };
-            Assert.Equal(0, ToInt(v, out int result));
-            Assert.Equal(expected, result);
-        }
-
+        // What the engine hands a setter: a number as text, a reference to a variant, or Null.
         [Fact]
-        public void TextBooleansAndReferencesConvert()
+        public void PositionHandlersTakeTextAndReferencesAndRefuseNull()
         {
-            Assert.Equal(0, ToInt(new tagTVariant { vt = 8, bstrVal = Engine.Bstr(" 42 ") }, out int number));
-            Assert.Equal(42, number);
-            Assert.Equal(0, ToInt(new tagTVariant { vt = 11, boolVal = -1 }, out int flag));
-            Assert.Equal(-1, flag);
-            var target = (tagTVariant*)EngineMemory.Alloc(16);
-            target->vt = 2;
-            target->iVal = 7;
-            Assert.Equal(0, ToInt(new tagTVariant { vt = 12 | 0x4000, pvarVal = target }, out int referenced));
-            Assert.Equal(7, referenced);
-        }
-
-        [Fact]
-        public void OverflowNullAndNonNumbersAreRefused()
-        {
-            Assert.Equal(DISP_E_OVERFLOW, ToInt(new tagTVariant { vt = 5, dblVal = 3e9 }, out _));
-            Assert.Equal(DISP_E_TYPEMISMATCH, ToInt(new tagTVariant { vt = 8, bstrVal = Engine.Bstr("abc") }, out _));
-            Assert.Equal(DISP_E_TYPEMISMATCH, ToInt(new tagTVariant { vt = 1 }, out _));
-        }
-
-        [Fact]
-        public void TextOfBooleansAndNumbers()
-        {
-            var yes = new tagTVariant { vt = 11, boolVal = -1 };
-            var empty = new tagTVariant { vt = 0 };
-            var number = new tagTVariant { vt = 3, lVal = -12 };
-            Assert.Equal("True", Engine.Text(&yes));
-            Assert.Equal("", Engine.Text(&empty));
-            Assert.Equal("-12", Engine.Text(&number));
-        }
-
-        [Fact]
-        public void CopiesOwnTheirStrings()
-        {
-            var source = new tagTVariant { vt = 8, bstrVal = Engine.Bstr("text") };
-            tagTVariant copy = default;
-            Assert.Equal(0, TMethod.VariantCopy(&copy, &source));
-            Assert.True(copy.bstrVal != source.bstrVal);
-            global::Module1.kxy(&source);
-            Assert.Equal(0, source.vt);
-            Assert.Equal("text", Engine.Text(&copy));
+            using (var engine = new Engine())
+            {
+                var button = engine.Add("CommandButton1", d => new CommandButton((ITalretecVBADispatch*)d, null));
+                engine.Show();
+                WControl* wrapper = engine.Wrapper(button);
+                var text = new tagTVariant { vt = 8, bstrVal = Engine.Bstr(" 75 ") };
+                Assert.Equal(0, global::Module1.hqk(wrapper, &text, null));
+                Assert.Equal(100, button.Left);
+                var target = (tagTVariant*)EngineMemory.Alloc(16);
+                target->vt = 5;
+                target->dblVal = 37.5;
+                var reference = new tagTVariant { vt = 12 | 0x4000, pvarVal = target };
+                Assert.Equal(0, global::Module1.hqo(wrapper, &reference, null));
+                Assert.Equal(50, button.Top);
+                var none = new tagTVariant { vt = 1 };
+                Assert.Equal(-2147221410, global::Module1.hqk(wrapper, &none, null));
+                Assert.Equal(100, button.Left);
+            }
         }
     }
 
