@@ -65,26 +65,6 @@ namespace FensaFen
             get { return m_pEvents != null && m_pEvents.LoadedResource; }
         }
 
-        public virtual Size ControlSize
-        {
-            set
-            {
-                if (m_pEvents != null)
-                    m_pEvents.OrgSize = value;
-                ClientSize = value;
-            }
-        }
-
-        public virtual Font ControlFont
-        {
-            set
-            {
-                if (m_pEvents != null)
-                    m_pEvents.OrgFont = value;
-                Font = value;
-            }
-        }
-
         public virtual void OnLoadedResource()
         {
             m_pEvents.initializeEvents(this);

@@ -1,5 +1,4 @@
 using System;
-using System.Drawing;
 using System.Windows.Forms;
 
 namespace FensaFen
@@ -8,25 +7,13 @@ namespace FensaFen
     public interface IControl
     {
         bool IsLoadedResource { get; }
-        Size ControlSize { set; }
-        Font ControlFont { set; }
         void OnLoadedResource();
         void OnClick();
     }
 
-    /// <summary>The list API shared by ListBox, ComboBox and the list data sources.</summary>
-    public unsafe interface IListViewDataSource
+    /// <summary>Marks ListBox, ComboBox and the list data sources; nothing is called through it.</summary>
+    public interface IListViewDataSource
     {
-        tagSAFEARRAY* DataSource { get; set; }
-        tagSAFEARRAY* ColumnData { get; set; }
-        tagSAFEARRAY* ListData { get; set; }
-        void AddItem(uint index, ushort* text);
-        void PutItem(uint row, uint col, ushort* text);
-        void RemoveItem(uint index);
-        void GetValue(int column, tagTVariant* pResult);
-        bool SetValue(int column, ushort* text);
-        int GetColumnItems(int col, int row, tagTVariant* pResult);
-        int GetRowsItems(int col, int row, tagTVariant* pResult);
     }
 
     [Flags]
