@@ -15,8 +15,6 @@ namespace CabLib
 		public struct kHeaderInfo
 		{
 			public UInt16 u16_Files;
-			public UInt16 u16_Folders;
-			public Int32 s32_TotalSize;
 		}
 
 		public struct kCabinetFileInfo
@@ -27,8 +25,6 @@ namespace CabLib
 			public string s_RelPath;
 			/// <summary>The path the file is extracted to.</summary>
 			public string s_FullPath;
-			public string s_File;
-			public Int32 s32_Size;
 		}
 
 		/// <summary>Return false to skip the file.</summary>
@@ -52,8 +48,6 @@ namespace CabLib
 						return false;
 				if (header[0] != 'M' || header[1] != 'S' || header[2] != 'C' || header[3] != 'F')
 					return false;
-				k_HeaderInfo.s32_TotalSize = BitConverter.ToInt32(header, 8);
-				k_HeaderInfo.u16_Folders = BitConverter.ToUInt16(header, 26);
 				k_HeaderInfo.u16_Files = BitConverter.ToUInt16(header, 28);
 				return true;
 			}
@@ -95,10 +89,8 @@ namespace CabLib
 					kCabinetFileInfo info = new kCabinetFileInfo();
 					info.s_RelPath = relPath;
 					info.s_SubFolder = split < 0 ? string.Empty : relPath.Substring(0, split + 1);
-					info.s_File = relPath.Substring(split + 1);
 					info.s_FullPath = folder + "/" + relPath.Replace('\\', '/');
 					string extracted = System.IO.Path.Combine(work, relPath.Replace('\\', '/'));
-					info.s32_Size = (int)new FileInfo(extracted).Length;
 					if (evBeforeCopyFile != null && !evBeforeCopyFile(info))
 						continue;
 					Directory.CreateDirectory(System.IO.Path.GetDirectoryName(info.s_FullPath));
