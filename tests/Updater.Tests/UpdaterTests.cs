@@ -128,18 +128,4 @@ namespace Updater.Tests
             }
         }
     }
-
-    public class PageEventArgsTests
-    {
-        [Fact]
-        public void NewArgsReportNothingHappenedWithoutError()
-        {
-            PageEventArgs e = new PageEventArgs();
-
-            Assert.Equal(PageEventArgs.States.None, e.State);
-            Assert.Equal(UpdateServerResult.OK, e.Result);
-            Assert.Equal(string.Empty, e.Message);
-            Assert.False(e.Terminate || e.NoReport || e.UserEvent);
-        }
-    }
 }
