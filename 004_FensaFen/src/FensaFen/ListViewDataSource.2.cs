@@ -8,12 +8,11 @@ namespace FensaFen
         private void _LoadListData()
         {
             m_pListView.Items.Clear();
-            uint nRows = _Rows(m_pDataSource), nColumns = _Columns(m_pDataSource);
+            uint nRows = _Rows(m_pDataSource);
             for (uint row = 0; row < nRows; row++)
             {
-                ListViewItem item = new ListViewItem(_Text(row, 0));
-                for (uint col = 1; col < nColumns; col++)
-                    item.SubItems.Add(_Text(row, col));
+                ListViewItem item = new ListViewItem();
+                GetItems(row, item);
                 m_pListView.Items.Add(item);
             }
         }
