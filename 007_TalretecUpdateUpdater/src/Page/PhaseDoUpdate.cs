@@ -65,8 +65,6 @@ namespace Talretec.Update.Updater.Page
 				return;
             }
 
-            // A new run: the abort and close answers of an earlier run no longer hold.
-            m_enbleAbort = m_isApproveClose = m_threadEventRaise_NoAbort = m_checkDuplicateClick = false;
             if (m_thread.ThreadState != ThreadState.Unstarted)
                 m_thread = new Thread(Thread_DoUpdate);
 

@@ -52,7 +52,6 @@ namespace Talretec.Update.Updater.Page
 		override public void Begin()
 		{
 			UpdateLog.WriteLog(true, "DEBUG: Entering PhaseSelect.Begin()", UpdateServerResult.OK);
-			m_checkDuplicateClick = false;
 
 			this.m_ui.SelectItem();
 		}
@@ -152,7 +151,6 @@ namespace Talretec.Update.Updater.Page
 		{
 			UpdateMain reader = UpdateCore.GetInstance().GetServer();
 			ArrayList list = reader.GetUpdateList();
-			m_ui.UpdateProduct.Items.Clear();
 
 			foreach(object obj in list)
 			{

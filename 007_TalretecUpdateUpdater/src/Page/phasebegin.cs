@@ -22,7 +22,6 @@ namespace Talretec.Update.Updater.Page
         public override void Begin() 
         {
             UpdateLog.WriteLog(true, "DEBUG: Entering PhaseBegin.Begin()", UpdateServerResult.OK);
-            m_checkDuplicateClick = false;
             m_ux.WebBrowserVisible(); 
         }
 

@@ -307,7 +307,6 @@ namespace Talretec.Update.Updater.Page.Web
                 m_errorOccured = true;
                 return false;
             }
-            m_errorOccured = false;
 
             if (CheckUri(uri) == true)
             {
