@@ -190,40 +190,40 @@ namespace Talretec.YandexDisk
             return false;
         }
 
-    }
-
-    class UrlParameters
-    {
-        private Dictionary<string, string> parameters = new Dictionary<string, string>();
-
-        public void Add(string key, string value)
+        internal class UrlParameters
         {
-            if (string.IsNullOrEmpty(key) || string.IsNullOrEmpty(value))
-                return;
+            private Dictionary<string, string> parameters = new Dictionary<string, string>();
 
-            if (!parameters.ContainsKey(key))
-                parameters.Add(key, value);
-            else
-                parameters[key] = value;
-        }
-
-        public string GetUrlParametrs()
-        {
-            string ret = "";
-
-            foreach (KeyValuePair<string, string> item in parameters)
+            public void Add(string key, string value)
             {
-                string itemValue = Uri.EscapeDataString(item.Value);
-                string param = string.Format("{0}={1}", item.Key, itemValue);
+                if (string.IsNullOrEmpty(key) || string.IsNullOrEmpty(value))
+                    return;
 
-                if (!string.IsNullOrEmpty(ret))
-                {
-                    ret += "&";
-                }
-                ret += param;
+                if (!parameters.ContainsKey(key))
+                    parameters.Add(key, value);
+                else
+                    parameters[key] = value;
             }
 
-            return ret;
+            public string GetUrlParametrs()
+            {
+                string ret = "";
+
+                foreach (KeyValuePair<string, string> item in parameters)
+                {
+                    string itemValue = Uri.EscapeDataString(item.Value);
+                    string param = string.Format("{0}={1}", item.Key, itemValue);
+
+                    if (!string.IsNullOrEmpty(ret))
+                    {
+                        ret += "&";
+                    }
+                    ret += param;
+                }
+
+                return ret;
+            }
         }
+
     }
 }

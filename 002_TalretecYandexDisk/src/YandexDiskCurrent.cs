@@ -9,6 +9,7 @@ using System.Windows;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Talretec.OAuth;
+using static Talretec.YandexDisk.FileTransfer;
 using System.Runtime.InteropServices;
 using System.Collections.ObjectModel;
 

@@ -7,6 +7,7 @@ using System.Net;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using Talretec.OAuth;
+using static Talretec.YandexDisk.FileTransfer;
 using System.Globalization;
 
 namespace Talretec.YandexDisk
