@@ -117,7 +117,7 @@ namespace Dropbox.Api
         }
     }
 
-    public interface IDownloadResponse<T> : IDisposable
+    public interface IDownloadResponse<T>
     {
         T Response { get; }
 

@@ -66,11 +66,7 @@ namespace Dropbox.Api.Files
 
         public string PathDisplay { get; internal set; }
 
-        public string PathLower { get; internal set; }
-
         public bool IsFile { get { return this is FileMetadata; } }
-
-        public bool IsFolder { get { return this is FolderMetadata; } }
 
         public FileMetadata AsFile { get { return this as FileMetadata; } }
 
@@ -93,7 +89,6 @@ namespace Dropbox.Api.Files
             }
             metadata.Name = (string)json["name"];
             metadata.PathDisplay = (string)json["path_display"];
-            metadata.PathLower = (string)json["path_lower"];
             return metadata;
         }
     }
@@ -231,11 +226,6 @@ namespace Dropbox.Api.Files
             public Task<Stream> GetContentAsStreamAsync()
             {
                 return response.Content.ReadAsStreamAsync();
-            }
-
-            public void Dispose()
-            {
-                response.Dispose();
             }
         }
     }
