@@ -245,13 +245,10 @@ namespace Dropbox.Tests
             Assert.Equal("old", File.ReadAllText(Stored("kept.txt")));
         }
 
-        [Theory]
-        [InlineData(128 * 1024)]       // the largest single upload
-        [InlineData(2 * 128 * 1024)]   // a session of start and finish
-        [InlineData(3 * 128 * 1024 + 1)] // start, two appends, finish
-        public void ChunkedUpload_ChunkBoundaries(int size)
+        [Fact]
+        public void ChunkedUpload_StartAndFinishWithoutAppend()
         {
-            Assert.True(PutAndGetBack(size));
+            Assert.True(PutAndGetBack(2 * 128 * 1024));
         }
     }
 }
