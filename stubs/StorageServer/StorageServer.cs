@@ -9,8 +9,7 @@
  *   an unhandled request gets 404, an exception 500; the response is closed after the handler.
  * - tokens: POST /oauth/token (form: service, scope) issues one to the sign-in stand-in
  *   (stubs/Talretec.OAuth, which finds this server under HKCU Software\Talretec\CloudStorage,
- *   value <service>OAuthUrl) as {access_token, refresh_token, token_type, expires_in};
- *   POST /oauth/revoke refuses the token in the Authorization header from then on.
+ *   value <service>OAuthUrl) as {access_token, refresh_token, token_type, expires_in}.
  *   A handler calls CheckToken(ctx) first: it takes the last word of the Authorization header
  *   ("OAuth x", "Bearer x"), and on a token it did not issue answers 401 and returns false.
  * - helpers: Root (the folder), Email (the account), LocalPath("/a/b") (the file or folder under
@@ -155,11 +154,6 @@ namespace StorageServer
                         ["token_type"] = "bearer",
                         ["expires_in"] = 31536000
                     });
-                }
-                else if (path == "/oauth/revoke" && ctx.Request.HttpMethod == "POST")
-                {
-                    RevokeToken(GetToken(ctx));
-                    WriteJson(ctx, 200, new JObject());
                 }
                 else
                 {

@@ -50,8 +50,7 @@ namespace StorageServer
             }
             else if (route == "/v1/disk")
             {
-                long used = new DirectoryInfo(Root).GetFiles("*", SearchOption.AllDirectories).Sum(f => f.Length);
-                WriteJson(ctx, 200, new JObject { ["total_space"] = 10L << 30, ["used_space"] = used, ["user"] = new JObject { ["login"] = Email } });
+                WriteJson(ctx, 200, new JObject()); // the plug-in's check of the token reads only the status
             }
             else if (route == "/v1/disk/resources" && method == "GET")
             {
