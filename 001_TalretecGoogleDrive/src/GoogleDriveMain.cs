@@ -2,8 +2,8 @@
  * The class the host creates (ProgId Talretec.GoogleDrive.Main). Open signs in through
  * Talretec.OAuth when no token is kept, builds the DriveService on the token (at the address of
  * Util.GetDriveApiUrl), reads the account and the root folder id, and hands the service on to
- * GoogleDriveCurrent, CrawlingList and FileTransfer. The token is kept between runs in a
- * FileDataStore; Close drops it.
+ * GoogleDriveCurrent, CrawlingList and FileTransfer. The token and the account's e-mail are kept
+ * between runs in a FileDataStore; Close drops them.
  */
 using System;
 using System.Globalization;
@@ -42,6 +42,7 @@ namespace Talretec.GoogleDrive
         public GoogleDriveMain()
         {
             token = tokenStore.GetAsync<TokenResponse>(TokenKey).Result;
+            accountEmail = tokenStore.GetAsync<string>(TokenKey).Result;
             this.SetLCID(0x409);
         }
 
@@ -75,6 +76,7 @@ namespace Talretec.GoogleDrive
             if (isOpen)
             {
                 tokenStore.StoreAsync(TokenKey, token).Wait();
+                tokenStore.StoreAsync(TokenKey, accountEmail).Wait();
             }
             return isOpen;
         }
@@ -108,6 +110,7 @@ namespace Talretec.GoogleDrive
             {
                 lastUpdateStamp = now;
                 token = tokenStore.GetAsync<TokenResponse>(TokenKey).Result;
+                accountEmail = tokenStore.GetAsync<string>(TokenKey).Result;
             }
 
             return token != null;
@@ -320,7 +323,7 @@ namespace Talretec.GoogleDrive
             {
                 token = null;
                 accountEmail = null;
-                tokenStore.DeleteAsync<TokenResponse>(TokenKey).Wait();
+                tokenStore.ClearAsync().Wait();
             }
         }
 

@@ -108,6 +108,7 @@ namespace GoogleDrive.Tests
             Assert.Equal(MessageCode.None, other.GetErrorCode());
             Assert.False(string.IsNullOrEmpty(StoredToken().AccessToken));
             Assert.True(other.IsOpen());
+            Assert.Equal("drive@example.com", new GoogleDriveMain().GetAccountEMail());
         }
 
         [Fact]
@@ -237,6 +238,7 @@ namespace GoogleDrive.Tests
         {
             main.Close();
             Assert.Null(StoredToken());
+            Assert.Null(new GoogleDriveMain().GetAccountEMail());
             Assert.False(main.IsOpen());
             Assert.Null(main.GetCurrent());
         }
