@@ -62,7 +62,7 @@ internal unsafe partial class Module1
     #endregion
 
     #region WControl property handlers
-    // The value a setter is given: a ByRef variant is followed, as the shipped handlers do.
+    // The value a setter is given: a ByRef variant is followed, as Module1.hqa (ControlTipText) does.
     static tagTVariant* Argument(tagTVariant* args)
     {
         if ((args->vt & 4095) == VT_VARIANT && (args->vt & VT_BYREF) != 0 && (args->vt & VT_ARRAY) == 0)

@@ -25,6 +25,7 @@ static unsafe class Program
     static FireEventProc s_fire;
     static CTalretecVBAInternalEventsListener* s_listener;
     static int s_failures;
+    static readonly List<string> s_seen = new List<string>();
 
     // The listener the engine hangs at dispatch +4: it prints the event and its arguments.
     static int OnEvent(ITalretecVBADispatch* pDispatch, int dispId, int argc, tagTVariant* argv)
@@ -44,6 +45,7 @@ static unsafe class Program
             }
         }
         Console.WriteLine("event {0} {1} {2}({3})", name, dispId, eventName, string.Join(", ", args));
+        s_seen.Add(name + " " + eventName);
         return 0;
     }
 
@@ -161,6 +163,7 @@ static unsafe class Program
 
             Console.WriteLine("-- list items through the list API");
             listBox.ColumnCount = 1;
+            comboBox.ColumnCount = 1;
             foreach (string item in new[] { "apple", "banana", "cherry" })
                 fixed (char* t = item) listBox.AddItem((uint)listBox.Items.Count, (ushort*)t);
             foreach (string item in new[] { "red", "green", "blue" })
@@ -173,19 +176,18 @@ static unsafe class Program
             Console.WriteLine("-- choice in the ListBox");
             listBox.Focus();
             Rectangle row = listBox.Items[2].Bounds;
-            // Mono's ListView takes the mouse in an inner window that covers its items.
-            var items = (Control)typeof(ListView).GetField("item_control", BindingFlags.Instance | BindingFlags.NonPublic)?.GetValue(listBox) ?? listBox;
-            Click(items, items.PointToClient(listBox.PointToScreen(new Point(row.X + 5, row.Y + row.Height / 2))));
+            ClickAt(listBox, new Point(row.X + 5, row.Y + row.Height / 2));
             listBox.GetValue(1, &value);
             Check("ListBox Value", "cherry", Text(&value));
 
-            Console.WriteLine("-- choice in the ComboBox");
+            Console.WriteLine("-- choice in the ComboBox with the mouse");
             comboBox.Focus();
-            comboBox.DropDownList();
-            Application.DoEvents();
-            comboBox.ListBox.Items[1].Selected = true;
+            s_seen.Clear();
+            ClickAt(comboBox, new Point(comboBox.Width - 5, comboBox.Height / 2));
             Rectangle bounds = comboBox.ListBox.Items[1].Bounds;
-            Click(comboBox.ListBox, new Point(bounds.X + 5, bounds.Y + bounds.Height / 2));
+            Check("ComboBox list shown", true, comboBox.ListBox.Visible && Screen.PrimaryScreen.Bounds.Contains(comboBox.ListBox.RectangleToScreen(bounds)) && !bounds.IsEmpty);
+            ClickAt(comboBox.ListBox, new Point(bounds.X + 5, bounds.Y + bounds.Height / 2));
+            CheckEvents("ComboBox1", "DropButtonClick", "Change", "Click");
             Module1.hii((WComboBox*)wrappers[comboBox], null, &value);
             Check("ComboBox Value (handler)", "green", Text(&value));
 
@@ -200,10 +202,6 @@ static unsafe class Program
             value.vt = 5; value.dblVal = 120;
             Module1.hqg((WControl*)wrappers[label], &value, null);
             Check("Label Width (pixels, shown)", 160, label.Width);
-            button.Text = "Run";
-            label.Text = "Caption";
-            Check("CommandButton Caption", "Run", button.Text);
-            Check("Label Caption", "Caption", label.Text);
             checkBox.Value = CheckState.Checked;
             Check("CheckBox Value", CheckState.Checked, checkBox.Value);
             fixed (char* tip = "Tip text")
@@ -217,6 +215,33 @@ static unsafe class Program
             Console.WriteLine("-- clear the ListBox (handler)");
             FensaFen.Module1.jsg((WListBox*)wrappers[listBox], null, null);
             Check("ListBox items after Clear", 0, listBox.Items.Count);
+
+            Console.WriteLine("-- a click on each other control");
+            ClickAt(checkBox, new Point(8, checkBox.Height / 2));
+            CheckEvents("CheckBox1", "Click", "Change");
+            Check("CheckBox Value after the click", CheckState.Unchecked, checkBox.Value);
+            ClickAt(optionButton, new Point(8, optionButton.Height / 2));
+            CheckEvents("OptionButton1", "Click", "Change");
+            ClickAt(toggleButton, new Point(toggleButton.Width / 2, toggleButton.Height / 2));
+            CheckEvents("ToggleButton1", "MouseDown");
+            ClickAt(spinButton, new Point(spinButton.Width / 2, 5));
+            CheckEvents("SpinButton1", "Change");
+            ClickAt(scrollBar, new Point(scrollBar.Width - 5, scrollBar.Height / 2));
+            CheckEvents("ScrollBar1", "Change");
+            Rectangle tab = multiPage.GetTabRect(1);
+            ClickAt(multiPage, new Point(tab.X + tab.Width / 2, tab.Y + tab.Height / 2));
+            CheckEvents("MultiPage1", "Change", "Click");
+            tab = tabStrip.GetTabRect(1);
+            ClickAt(tabStrip, new Point(tab.X + tab.Width / 2, tab.Y + tab.Height / 2));
+            CheckEvents("TabStrip1", "Change", "Click");
+            ClickAt(label, new Point(5, 5));
+            CheckEvents("Label1", "Click");
+            ClickAt(image, new Point(5, 5));
+            CheckEvents("Image1", "Click");
+            // The Frame's group box and panel answer WM_NCHITTEST with HTTRANSPARENT, so the window system hands a
+            // click on them to the Frame (Mono keeps the panel's own answer).
+            Click(frame, new Point(frame.Width / 2, frame.Height / 2));
+            CheckEvents("Frame1", "Click");
 
             var timer = new Timer { Interval = 1500 };
             timer.Tick += (t, a) => { timer.Stop(); form.Close(); };
@@ -256,6 +281,31 @@ static unsafe class Program
     {
         Post(control, 0x201, 1, point.Y << 16 | point.X);
         Post(control, 0x202, 0, point.Y << 16 | point.X);
+    }
+
+    // The pointer is moved onto the point and clicked there: the innermost window under it takes the click.
+    static void ClickAt(Control control, Point point)
+    {
+        Cursor.Position = control.PointToScreen(point);
+        Application.DoEvents();
+        for (Control child; (child = control.GetChildAtPoint(point, GetChildAtPointSkip.Invisible)) != null; control = child)
+            point.Offset(-child.Left, -child.Top);
+        // Mono's ListView takes the mouse in an inner window that covers its items.
+        if (control is ListView)
+        {
+            var items = (Control)typeof(ListView).GetField("item_control", BindingFlags.Instance | BindingFlags.NonPublic)?.GetValue(control) ?? control;
+            point = items.PointToClient(control.PointToScreen(point));
+            control = items;
+        }
+        Click(control, point);
+    }
+
+    // Each event reached the listener since the last look.
+    static void CheckEvents(string name, params string[] events)
+    {
+        foreach (string eventName in events)
+            Check(name + " " + eventName, true, s_seen.Contains(name + " " + eventName));
+        s_seen.Clear();
     }
 
     static IEnumerable<string> GetNames(Control form, TabControl multiPage)

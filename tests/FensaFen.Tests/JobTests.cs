@@ -116,6 +116,7 @@ namespace FensaFen.Tests
                 engine.Events.Clear();
                 comboBox.DropDownList();
                 Application.DoEvents();
+                Assert.True(comboBox.ListBox.Visible);
                 comboBox.ListBox.Items[2].Selected = true;
                 Rectangle row = comboBox.ListBox.Items[2].Bounds;
                 Engine.Post(comboBox.ListBox, 0x201, 1, (row.Y + 3) << 16 | (row.X + 3));

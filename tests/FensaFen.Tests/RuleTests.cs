@@ -154,6 +154,26 @@ namespace FensaFen.Tests
 
     public unsafe class EventRuleTests
     {
+        // Mono's ButtonBase raises a click of its own, and its paint message carries no device context.
+        [Fact]
+        public void UnderMonoAClickTogglesTheCheckBoxOnceAndPaintLeavesTheTextBoxWhole()
+        {
+            using (var engine = new Engine())
+            {
+                var checkBox = engine.Add("CheckBox1", d => new CheckBox((ITalretecVBADispatch*)d, null));
+                var textBox = engine.Add("TextBox1", d => new TextBox((ITalretecVBADispatch*)d, null));
+                textBox.Top = 40;
+                engine.Show();
+                checkBox.OnLoadedResource();
+                Engine.Post(checkBox, 0x201, 1, 5 << 16 | 5);
+                Engine.Post(checkBox, 0x202, 0, 5 << 16 | 5);
+                Assert.Equal(CheckState.Checked, checkBox.Value);
+                Assert.Equal(new[] { 2, -600 }, engine.Ids("CheckBox1").Where(id => id == 2 || id == -600));
+                Engine.Post(textBox, 0x0F, 0, 1);
+                Assert.True(textBox.Created);
+            }
+        }
+
         [Fact]
         public void CancelInBeforeUpdateKeepsAfterUpdateBack()
         {

@@ -470,7 +470,7 @@ namespace FensaFen
 
         private void InitializeComponent()
         {
-            this.SetStyle(ControlStyles.StandardClick | ControlStyles.StandardDoubleClick, true);
+            this.SetStyle(ControlStyles.StandardClick | ControlStyles.StandardDoubleClick, Type.GetType("Mono.Runtime") == null); // Mono's ButtonBase raises the click itself as well
             this.SetStyle(ControlStyles.UserPaint |
                 ControlStyles.ResizeRedraw | ControlStyles.SupportsTransparentBackColor |
                 ControlStyles.AllPaintingInWmPaint | ControlStyles.OptimizedDoubleBuffer, true);

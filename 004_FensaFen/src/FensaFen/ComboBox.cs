@@ -859,6 +859,7 @@ namespace FensaFen
             {
                 this.m_pListViewDataSource.Dispose();
             }
+            this.popUpList.Dispose(); // a window of its own, not among the controls
         }
 
         protected override void OnLoad(EventArgs e)
@@ -1039,7 +1040,7 @@ namespace FensaFen
             {
                 DropShadowEnabled = false,
                 TopLevel = true,
-                Visible = true,
+                Visible = Type.GetType("Mono.Runtime") == null, // Windows cancels showing a drop-down with no items; Mono shows it
                 Capture = false
             };
             this.popUpList.Items.Add(this.controlHost);

@@ -534,7 +534,7 @@ namespace FensaFen
                 {
                     hasHdc = false;
                 }
-                if (hasHdc)
+                if (hasHdc && Type.GetType("Mono.Runtime") == null) // under Mono lParam of a paint message is no device context
                 {
                     Graphics graphics = Graphics.FromHdc(m.LParam);
                     Rectangle clientRect = ClientRectangle;
