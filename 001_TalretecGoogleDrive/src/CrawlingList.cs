@@ -131,7 +131,7 @@ namespace Talretec.GoogleDrive
             if (searchPath.IndexOf("/") == 0)
                 searchPath = searchPath.Substring(1);
 
-            if (searchPath.LastIndexOf("/") == searchPath.Length - 1)
+            if (searchPath.Length > 0 && searchPath.LastIndexOf("/") == searchPath.Length - 1)
                 searchPath = searchPath.Remove(searchPath.Length - 1);
 
             while (true)
@@ -180,6 +180,8 @@ namespace Talretec.GoogleDrive
                 foreach (var file in path.Files)
                 {
                     bool nextSearch = false;
+                    if (file.Parents == null)
+                        continue;
                     foreach (string fileParent in file.Parents)
                     {
                         foreach (string searchParent in parentsFileId)
@@ -237,8 +239,9 @@ namespace Talretec.GoogleDrive
                     if (file.Id.CompareTo(fileId) == 0)
                     {
                         resultList.Add(file);
-                        fileId = file.Parents[0];
-                        found = true;
+                        found = file.Parents != null;
+                        if (found)
+                            fileId = file.Parents[0];
                         break;
                     }
                 }
