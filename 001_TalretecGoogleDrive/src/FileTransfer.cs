@@ -185,6 +185,7 @@ namespace Talretec.GoogleDrive
 
             if (DialogResult != DialogResult.OK)
             {
+                fileTransferDlg.Dispose();
                 return false;
             }
 
@@ -197,6 +198,7 @@ namespace Talretec.GoogleDrive
                 if(item != null)
                     lastUploadedItemUrl = item.GetURL();
             }
+            fileTransferDlg.Dispose();
             return true;
         }
 
@@ -259,7 +261,8 @@ namespace Talretec.GoogleDrive
             string localDir = System.IO.Path.GetDirectoryName(localPath);
             // The target folder is created first because the dialog writes the file with
             // FileMode.Create, which needs the folder to exist.
-            Directory.CreateDirectory(localDir);
+            if (!string.IsNullOrEmpty(localDir))
+                Directory.CreateDirectory(localDir);
 
             // req
             FileTransferDlg dlg = new FileTransferDlg(driveService, FileTransferDlg.TransType.Download);
@@ -276,6 +279,8 @@ namespace Talretec.GoogleDrive
             {
                 DialogResult = dlg.ShowDialog();
             }   
+
+            dlg.Dispose();
 
             // The dialog sets OK only when the written file exists with the expected length.
             if (DialogResult != DialogResult.OK) {
