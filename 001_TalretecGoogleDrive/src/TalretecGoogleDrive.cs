@@ -80,7 +80,7 @@ namespace Talretec.GoogleDrive
                     Console.WriteLine(target.Message);
                 }
 
-                if ((TargetFileInfo != null) && (TargetFileInfo.Parents != null))
+                if ((TargetFileInfo != null) && (TargetFileInfo.Parents != null) && (this.crawlingList != null))
                 {
                     string parentId = TargetFileInfo.Parents.Count == 0 ? Define.RootFileId : TargetFileInfo.Parents[0];
                     parentPath = this.crawlingList.GetPath(parentId);
@@ -471,6 +471,8 @@ namespace Talretec.GoogleDrive
                 }
                 catch (Exception) 
                 {
+                    this.items.Clear();
+                    return;
                 }
 
                 nextPageToken = null;
@@ -628,7 +630,7 @@ namespace Talretec.GoogleDrive
             {
                 if (this.fileInfo.ModifiedTime.HasValue)
                 {
-                    DateTime date = this.fileInfo.ModifiedTime.Value;
+                    DateTime date = this.fileInfo.ModifiedTime.Value.ToUniversalTime();
                     string rfc1123 = date.ToString("ddd, dd MMM yyyy HH':'mm':'ss 'GMT'", System.Globalization.CultureInfo.CreateSpecificCulture("en-US"));
                     return rfc1123;
                 }
