@@ -124,6 +124,7 @@ namespace Talretec.YandexDisk
                     dlgRet = transfer.ShowDialog(Util.GetWin32Handle());
                 else
                     dlgRet = transfer.ShowDialog();
+                transfer.Dispose();
 
                 if (dlgRet == System.Windows.Forms.DialogResult.OK)
                     ret = true;
@@ -182,6 +183,7 @@ namespace Talretec.YandexDisk
                     dlgRet = transfer.ShowDialog(Util.GetWin32Handle());
                 else
                     dlgRet = transfer.ShowDialog();
+                transfer.Dispose();
 
                 if (dlgRet == System.Windows.Forms.DialogResult.OK)
                     return true;
