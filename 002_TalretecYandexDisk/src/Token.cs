@@ -62,7 +62,7 @@ namespace Talretec.YandexDisk
             if (regKey == null)
             {
                 // !!! 설정이 강제로 삭제 된 경우에는 현재 토큰도 무효화
-                if (tokenStamp != 0 || string.IsNullOrEmpty(AccessToken))
+                if (tokenStamp != 0 || !string.IsNullOrEmpty(AccessToken))
                     DeleteToken();
 
                 return;
@@ -172,11 +172,6 @@ namespace Talretec.YandexDisk
             byte[] tokenData;
             string encryptedToken;
             tokenData = regKey.GetValue(RegistryName_Token) as byte[];
-            if (tokenData != null)
-            {
-                encryptedToken = Encoding.UTF8.GetString(tokenData);
-                AccessToken = Decrypt256(encryptedToken, stamp.ToString());
-            }
 
             bool isValid = false;
             tokenStampString = regKey.GetValue(RegistryName_Hash) as string;
@@ -189,6 +184,12 @@ namespace Talretec.YandexDisk
 
             if (isValid)
             {
+                if (tokenData != null)
+                {
+                    encryptedToken = Encoding.UTF8.GetString(tokenData);
+                    AccessToken = Decrypt256(encryptedToken, stamp.ToString());
+                }
+
                 tokenData = regKey.GetValue(RegistryName_Refresh) as byte[];
                 if (tokenData != null)
                 {
