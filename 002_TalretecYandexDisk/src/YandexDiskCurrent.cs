@@ -113,7 +113,7 @@ namespace Talretec.YandexDisk
             }
             catch (WebException e)
             {
-
+                return null;
             }
 
             if (d2 != null)
@@ -275,8 +275,10 @@ namespace Talretec.YandexDisk
             {
                 try
                 {
-                    HttpWebResponse resp = (HttpWebResponse)httpWebRequest.GetResponse();
-                    t = resp.StatusCode;
+                    using (HttpWebResponse resp = (HttpWebResponse)httpWebRequest.GetResponse())
+                    {
+                        t = resp.StatusCode;
+                    }
                 }
                 catch (WebException e)
                 {
@@ -394,6 +396,7 @@ namespace Talretec.YandexDisk
                 catch (WebException e)
                 {
                     //요청 오류
+                    return;
                 }
                 // 갱신이 되면?
                 if (deserializeD != null)
