@@ -73,7 +73,7 @@ namespace Talretec.YandexDisk
 
         public string GetLastModifiedTime()
         {
-            string lastModified = Modified.ToString("ddd, dd MMM yyyy HH':'mm':'ss 'GMT'", CultureInfo.CreateSpecificCulture("en-US"));
+            string lastModified = Modified.ToUniversalTime().ToString("ddd, dd MMM yyyy HH':'mm':'ss 'GMT'", CultureInfo.CreateSpecificCulture("en-US"));
             return lastModified;
         }
 
