@@ -33,6 +33,7 @@ namespace Talretec.YandexDisk
             token = new Token();
             token.Init();
             AppDomain currentDomain = AppDomain.CurrentDomain;
+            currentDomain.AssemblyResolve -= new ResolveEventHandler(AssemblyResolveEventHandler);
             currentDomain.AssemblyResolve += new ResolveEventHandler(AssemblyResolveEventHandler);
             this.SetLCID(0x409);
         }
@@ -342,12 +343,13 @@ namespace Talretec.YandexDisk
 
             byte[] _postData = Encoding.ASCII.GetBytes(consString);
             hwRequest.ContentLength = _postData.Length;
-            Stream _stream = hwRequest.GetRequestStream();
-            _stream.Write(_postData, 0, _postData.Length);
-            _stream.Close();
-
             try
             {
+                using (Stream _stream = hwRequest.GetRequestStream())
+                {
+                    _stream.Write(_postData, 0, _postData.Length);
+                }
+
                 WebResponse hwRes = hwRequest.GetResponse();
                 using (StreamReader responseReader = new StreamReader(hwRes.GetResponseStream()))
                 {
@@ -357,6 +359,9 @@ namespace Talretec.YandexDisk
                 }
             }
             catch (WebException)
+            {
+            }
+            catch (IOException)
             {
             }
 
@@ -423,7 +428,7 @@ namespace Talretec.YandexDisk
         }
 
         [ComVisible(false)]
-        private System.Reflection.Assembly AssemblyResolveEventHandler(object sender, ResolveEventArgs args)
+        private static System.Reflection.Assembly AssemblyResolveEventHandler(object sender, ResolveEventArgs args)
         {
             int commaIndex = args.Name.IndexOf(",");
             string shortAssemblyName = commaIndex < 0 ? args.Name : args.Name.Substring(0, commaIndex);
