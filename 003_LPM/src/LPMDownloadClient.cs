@@ -274,7 +274,10 @@ namespace LPM
                         bw.Write(rb);
                         cntWritten += rb.Length;
                     } catch (Exception) {
-                        break;
+                        br.Close();
+                        fs.Close();
+                        Close();
+                        return;
                     }
 
                     if (Program.delay) System.Threading.Thread.Sleep(10);
@@ -321,7 +324,14 @@ namespace LPM
             cntWritten = 0;
 
             PrepareFile(out start);
+            if (File.Exists(m_localFilePath))
+                return HttpStatusCode.OK;
             var result = PrepareDownload(start, ref cntWritten);
+            if (result == null)
+            {
+                Close();
+                return result;
+            }
 
             // Read from HTTP Response and write to File.
             // (stream -> stream)
@@ -505,11 +515,16 @@ namespace LPM
             long start = 0;
             long cntWritten = 0;
             PrepareFile(out start);
+            var result = PrepareDownload(start, ref cntWritten);
+            if (result == null)
+            {
+                Close();
+                return result;
+            }
             PrepareRegistry();
 
             m_localFilePath = m_localFilePath + "_";
 
-            var result = PrepareDownload(start, ref cntWritten);
             DownloadToFile(out cntWritten);
 
             LPMRegistry.SetString(LPMRegistryTarget.Download, subkey, "VerifyProgress", "True");
@@ -520,7 +535,7 @@ namespace LPM
             if (FileVerifier.VerifyFile(m_localFilePath) == false)
             {
                 Program.WriteLine("Verification failed: " + m_target.LangTag + " installer may be broken");
-                File.Create(dstFilePath);
+                File.Create(dstFilePath).Close();
             }
             else
             {
