@@ -73,7 +73,7 @@ namespace LPM
             using (RegistryKey rk = OpenKey(regTarget, subPath, true))
             {
                 if (rk == null) return;
-                rk.DeleteValue(name);
+                rk.DeleteValue(name, false);
             }
         }
     }
