@@ -16,7 +16,8 @@ unsafe struct DataObjectHandler
     }
     public int SetData(WDataObject _pThis, tagTVariant* _Params, tagTVariant* _Result)
     {
-        System.Windows.Forms.Clipboard.SetDataObject(_pThis.handler);
+        if (_pThis.handler != null)
+            System.Windows.Forms.Clipboard.SetDataObject(_pThis.handler);
         return 0;
     }
 
