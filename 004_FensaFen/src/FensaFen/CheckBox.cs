@@ -248,6 +248,17 @@ namespace FensaFen
         {
             set
             {
+                if (m_Accelerator.Length > 0)
+                {
+                    int nOld = this.Text.ToLower().IndexOf("&" + m_Accelerator.ToLower());
+                    if (nOld != -1)
+                        this.Text = this.Text.Remove(nOld, 1);
+                }
+                if (value.Length == 0)
+                {
+                    m_Accelerator = "";
+                    return;
+                }
                 string accel = value.Substring(0, 1);
                 m_Accelerator = accel;
 
@@ -293,7 +304,7 @@ namespace FensaFen
                 if (this.Enabled)
                     base.ForeColor = m_ForeColor;
                 else
-                    base.ForeColor = Color.Red;
+                    base.ForeColor = m_ForeColor;
             }
             get
             {
@@ -310,7 +321,8 @@ namespace FensaFen
 
                 if (value == 0)
                 {	// VBAWin32::BackStyleType::fmBackStyleTransparent
-                    m_BackColor = BackColor;
+                    if (BackColor != Color.Transparent)
+                        m_BackColor = BackColor;
                     base.BackColor = Color.Transparent;
                 }
                 else
