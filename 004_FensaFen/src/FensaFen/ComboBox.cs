@@ -137,7 +137,8 @@ namespace FensaFen
                 if (value == 0)
                 {
                     Color backColor = this.BackColor;
-                    this.m_BackColor = backColor;
+                    if (backColor != Color.Transparent)
+                        this.m_BackColor = backColor;
                     this.BackColor = Color.Transparent;
                     return;
                 }
@@ -535,13 +536,15 @@ namespace FensaFen
                 int num = -1;
                 if (this.ListBox.Items.Count > 0)
                 {
-                    num = ~num;
+                    num = (this.ListBox.TopItem != null) ? this.ListBox.TopItem.Index : this.m_TopIndex;
                 }
                 return num;
             }
             set
             {
                 this.m_TopIndex = value;
+                if (value >= 0 && value < this.ListBox.Items.Count)
+                    this.ListBox.TopItem = this.ListBox.Items[value];
             }
         }
 
@@ -768,13 +771,14 @@ namespace FensaFen
             int num2 = 0;
             int num3 = this.ListBox.Columns.Count - 1;
             bool flag2 = false;
+            int removed = 0;
             for (int i = 0; i <= num3; i++)
             {
                 int width2 = this.ListBox.Columns[i].Width;
                 float temp;
-                if (this.m_ColumnWidth.Count > i)
+                if (this.m_ColumnWidth.Count > i + removed)
                 {
-                    temp = this.m_ColumnWidth[i];
+                    temp = this.m_ColumnWidth[i + removed];
                 }
                 else
                 {
@@ -838,8 +842,9 @@ namespace FensaFen
                 }
                 else
                 {
-                    this.ListBox.Columns.RemoveAt(num3);
+                    this.ListBox.Columns.RemoveAt(i);
                     num3--;
+                    removed++;
                     i--;
                 }
             }
@@ -1141,6 +1146,8 @@ namespace FensaFen
                             SolidBrush brush = new SolidBrush(color);
                             e.Graphics.DrawRectangle(pen, rect);
                             e.Graphics.FillRectangle(brush, rect);
+                            pen.Dispose();
+                            brush.Dispose();
                         }
                     }
                     else
@@ -1162,6 +1169,8 @@ namespace FensaFen
                         e.Graphics.FillRectangle(brush2, rect3);
                         e.Graphics.DrawRectangle(pen2, rect4);
                         e.Graphics.FillRectangle(brush2, rect4);
+                        pen2.Dispose();
+                        brush2.Dispose();
                     }
                 }
                 else
@@ -1183,6 +1192,8 @@ namespace FensaFen
                     SolidBrush brush3 = new SolidBrush(color);
                     e.Graphics.DrawPolygon(pen3, points);
                     e.Graphics.FillPolygon(brush3, points);
+                    pen3.Dispose();
+                    brush3.Dispose();
                 }
             }
         }
@@ -1607,6 +1618,7 @@ namespace FensaFen
                 Size size4 = new Size(num, num3);
                 this.ListBox.Size = size4;
             }
+            this.m_pListViewDataSource.ReloadColumnData();
             this.ListBox_ColumnChanged();
         }
 
