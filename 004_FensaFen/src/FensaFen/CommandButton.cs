@@ -22,6 +22,7 @@ namespace FensaFen {
         private int m_BackStyle;
         private int m_PicturePosition;
         private int m_MousePointer;
+        private Cursor m_CustomCursor;
         private Container components;
 
         // Methods
@@ -70,12 +71,12 @@ namespace FensaFen {
                 return this.m_Accelerator;
             }
             set {
-                this.m_Accelerator = value.Substring(0, 1);
-                int num = this.Text.IndexOf(this.m_Accelerator);
-                if (num == -1)
-                    num = this.Text.ToLower().IndexOf(this.m_Accelerator.ToLower());
-                if (num != -1)
-                    this.Text = this.Text.Insert(num, "&");
+                this.m_Accelerator = value.Length > 0 ? value.Substring(0, 1) : value;
+                string text = this.Text.Replace("&&", "\0").Replace("&", "").Replace("\0", "&&");
+                int num = this.m_Accelerator.Length == 0 ? -1 : text.IndexOf(this.m_Accelerator);
+                if (num == -1 && this.m_Accelerator.Length > 0)
+                    num = text.ToLower().IndexOf(this.m_Accelerator.ToLower());
+                this.Text = num != -1 ? text.Insert(num, "&") : text;
             }
         }
 
@@ -121,7 +122,8 @@ namespace FensaFen {
             set {
                 this.m_BackStyle = value;
                 if (value == 0) {
-                    this.m_BackColor = base.BackColor;
+                    if (base.BackColor != Color.Transparent)
+                        this.m_BackColor = base.BackColor;
                     base.BackColor = Color.Transparent;
                 } else if (!this.m_BackColor.IsEmpty) {
                     base.BackColor = this.m_BackColor;
@@ -221,6 +223,8 @@ namespace FensaFen {
                 this.m_pImage.Close();
             if (this.m_pMouseIcon != null)
                 this.m_pMouseIcon.Close();
+            if (this.m_CustomCursor != null)
+                this.m_CustomCursor.Dispose();
         }
 
         protected override unsafe void WndProc(ref Message m) {
@@ -269,8 +273,12 @@ namespace FensaFen {
         
         private void CustomMouseIcon() {
             if (this.m_MousePointer == 99 && this.m_pMouseIcon != null) {
-                this.Cursor = new Cursor(this.m_pMouseIcon);
+                Cursor oldCursor = this.m_CustomCursor;
+                this.m_CustomCursor = new Cursor(this.m_pMouseIcon);
+                this.Cursor = this.m_CustomCursor;
                 this.m_pMouseIcon.Position = 0;
+                if (oldCursor != null)
+                    oldCursor.Dispose();
             }
         }
         private void CommandButton_Paint(object sender, PaintEventArgs e) {
