@@ -27,6 +27,7 @@ namespace FensaFen
 		private int m_scrollBars;
 		private bool m_PictureTiling;
 		private Control.ControlCollection m_pControls;
+		private Cursor m_customCursor;
 
 		public unsafe Frame(ITalretecVBADispatch* pDispatch, WControl* pControl)
 		{
@@ -92,7 +93,7 @@ namespace FensaFen
 				this.m_pImage = value;
 				if (this.Created)
 				{
-					this.Invalidate();
+					this.Invalidate(true);
 				}
 			}
 		}
@@ -206,7 +207,7 @@ namespace FensaFen
 				this.m_PictureTiling = value;
 				if (this.Created)
 				{
-					this.Invalidate();
+					this.Invalidate(true);
 				}
 			}
 		}
@@ -437,7 +438,13 @@ namespace FensaFen
 				Stream pMouseIcon = this.m_pMouseIcon;
 				if (pMouseIcon != null)
 				{
-					this.Cursor = new Cursor(pMouseIcon);
+					Cursor cursor = new Cursor(pMouseIcon);
+					this.Cursor = cursor;
+					if (this.m_customCursor != null)
+					{
+						this.m_customCursor.Dispose();
+					}
+					this.m_customCursor = cursor;
 					this.m_pMouseIcon.Position = 0L;
 				}
 			}
