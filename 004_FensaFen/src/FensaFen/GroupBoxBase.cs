@@ -147,7 +147,7 @@ namespace FensaFen
 
             titleRect = m_InnerRectangle;
             titleRect.Y = ClientRectangle.Y;
-            if (!Application.RenderWithVisualStyles && !UseCompatibleTextRendering)
+            if (!UseCompatibleTextRendering)
             {
                 grfx2 = g.Save();
 
@@ -170,7 +170,10 @@ namespace FensaFen
                 titleRect.Inflate(2, 0);
                 g.SetClip(titleRect);
 
-                g.FillRectangle(new SolidBrush(this.BackColor), titleRect);
+                using (SolidBrush backBrush = new SolidBrush(this.BackColor))
+                {
+                    g.FillRectangle(backBrush, titleRect);
+                }
 
                 titleRect.Inflate(-4, 0);
 
