@@ -16,6 +16,7 @@ namespace FensaFen
         private WUIControlEvent m_pEvents;
         private Stream m_pImage;
         private Stream m_pMouseIcon;
+        private Cursor m_pCustomCursor;
         private Color m_BorderColor;
         private Color m_BackColor;
         private int m_MousePointer;
@@ -46,6 +47,10 @@ namespace FensaFen
             if (m_pMouseIcon != null)
             {
                 m_pMouseIcon.Close();
+            }
+            if (m_pCustomCursor != null)
+            {
+                m_pCustomCursor.Dispose();
             }
 		}
 		#endregion
@@ -151,7 +156,8 @@ namespace FensaFen
                 m_BackStyle = value;
                 if (value == 0)
                 {
-                    m_BackColor = this.BackColor;
+                    if (this.BackColor != Color.Transparent)
+                        m_BackColor = this.BackColor;
                     this.BackColor = Color.Transparent;
                 }
                 else
@@ -268,7 +274,11 @@ namespace FensaFen
             {
                 if (m_pMouseIcon != null)
                 {
-                    this.Cursor = new Cursor(m_pMouseIcon);
+                    Cursor oldCursor = m_pCustomCursor;
+                    m_pCustomCursor = new Cursor(m_pMouseIcon);
+                    this.Cursor = m_pCustomCursor;
+                    if (oldCursor != null)
+                        oldCursor.Dispose();
                     m_pMouseIcon.Position = 0;
                 }
             }
