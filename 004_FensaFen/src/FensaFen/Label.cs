@@ -111,12 +111,12 @@ namespace FensaFen {
                 return this.m_Accelerator;
             }
             set {
-                this.m_Accelerator = value.Substring(0, 1);
-                int num = this.Text.IndexOf(this.m_Accelerator);
-                if (num == -1)
-                    num = this.Text.ToLower().IndexOf(this.m_Accelerator.ToLower());
-                if (num != -1)
-                    this.Text = this.Text.Insert(num, "&");
+                this.m_Accelerator = value.Length > 0 ? value.Substring(0, 1) : value;
+                string text = this.Text.Replace("&&", "\0").Replace("&", "").Replace("\0", "&&");
+                int num = this.m_Accelerator.Length == 0 ? -1 : text.IndexOf(this.m_Accelerator);
+                if (num == -1 && this.m_Accelerator.Length > 0)
+                    num = text.ToLower().IndexOf(this.m_Accelerator.ToLower());
+                this.Text = num != -1 ? text.Insert(num, "&") : text;
             }
         }
 
@@ -127,7 +127,8 @@ namespace FensaFen {
             set {
                 this.m_BackStyle = value;
                 if (value == 0) {
-                    this.m_BackColor = base.BackColor;
+                    if (base.BackColor != Color.Transparent)
+                        this.m_BackColor = base.BackColor;
                     base.BackColor = Color.Transparent;
                 } else
                     base.BackColor = this.m_BackColor;
@@ -309,14 +310,14 @@ namespace FensaFen {
             point = r.Location;
             int num = point.X;
             point2 = r.Location;
-            int top = point2.X;
+            int top = point2.Y;
             if (textFormatFlags.HasFlag(TextFormatFlags.Right)) {
                 Size rightSize = r.Size;
-                num = rightSize.Width - num5;
+                num = r.X + rightSize.Width - num5;
             } else {
                 if (textFormatFlags.HasFlag(TextFormatFlags.HorizontalCenter)) {
                     size = r.Size;
-                    num = (size.Width - num5) / 2;
+                    num = r.X + (size.Width - num5) / 2;
                 }
             }
             Size size4 = new Size(num5, height);
