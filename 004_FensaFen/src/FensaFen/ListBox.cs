@@ -41,6 +41,7 @@ namespace FensaFen
         private bool m_bChangeItem;
         private Rectangle m_BorderRect;
         private float m_DefaultColumnWidth;
+        private Cursor m_CustomCursor;
 
 		#region components
 		// Required designer variable.
@@ -345,12 +346,14 @@ namespace FensaFen
             {
                 int iRet = -1;
                 if (this.Items.Count > 0)
-                    iRet = ~iRet;
+                    iRet = (this.TopItem != null) ? this.TopItem.Index : m_TopIndex;
                 return iRet;
             }
             set
             {
                 m_TopIndex = value;
+                if (value >= 0 && value < this.Items.Count)
+                    this.TopItem = this.Items[value];
             }
         }
 
@@ -533,6 +536,7 @@ namespace FensaFen
             float fWidth;
             bool bIsNull, bIsLast;
             int iWidthNull = 0;
+            int iRemoved = 0;
 
             Size size = this.ClientSize;
             int iCurWidth = size.Width;
@@ -542,8 +546,8 @@ namespace FensaFen
             for (iLoop = 0; iLoop <= iLastCol; iLoop++)
             {
                 iWidth = this.Columns[iLoop].Width;
-                if (m_ColumnWidth.Count > iLoop)
-                    fWidth = m_ColumnWidth[iLoop];
+                if (m_ColumnWidth.Count > iLoop + iRemoved)
+                    fWidth = m_ColumnWidth[iLoop + iRemoved];
                 else
                     fWidth = -1;
                 iWidthPx = (int)fWidth;
@@ -593,7 +597,8 @@ namespace FensaFen
 
                 if (bIsNull && iWidthPx == 0)
                 {
-                    this.Columns.RemoveAt(iLastCol);
+                    this.Columns.RemoveAt(iLoop);
+                    iRemoved++;
                     iLastCol--;
                     iLoop--;
                     continue;
@@ -665,8 +670,12 @@ namespace FensaFen
             {
                 if (m_pMouseIcon != null)
                 {
-                    this.Cursor = new Cursor(m_pMouseIcon);
+                    Cursor oldCursor = m_CustomCursor;
+                    m_CustomCursor = new Cursor(m_pMouseIcon);
+                    this.Cursor = m_CustomCursor;
                     m_pMouseIcon.Position = 0;
+                    if (oldCursor != null)
+                        oldCursor.Dispose();
                 }
             }
         }
