@@ -40,11 +40,11 @@ namespace FensaFen
             {
                 if(m_pDataSource!=value)
                 {
+                    tagSAFEARRAY* pColumnData = value!=null ? CopyInitData(value) : null;
                     ClearDataSource();
 
                     if(value!=null)
                     {
-                        tagSAFEARRAY* pColumnData = CopyInitData(value);
                         m_pColumns = pColumnData;
                         m_pDataSource = _ChangeTransposition(pColumnData);
                     }
@@ -61,11 +61,9 @@ namespace FensaFen
             {
                 if(m_pDataSource!=value)
                 {
+                    tagSAFEARRAY* pListData = value!=null ? CopyInitData(value) : null;
                     ClearDataSource();
-                    if(value!=null)
-                        m_pDataSource = CopyInitData(value);
-                    else
-                        m_pDataSource = null;
+                    m_pDataSource = pListData;
                 }
             }
         }
