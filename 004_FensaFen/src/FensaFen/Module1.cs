@@ -868,6 +868,10 @@ namespace FensaFen
                 {
                 }
             }
+            else
+            {
+                hr = gnp((int*)paletteSlot, result);
+            }
             return hr;
         }
 
