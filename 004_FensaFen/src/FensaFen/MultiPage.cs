@@ -50,7 +50,7 @@ namespace FensaFen
 			finally
 			{
 				if (!sucess)
-					base.Dispose(true);
+					Dispose(true);
 			}
 		}
 		public unsafe IClass* talretecVBAClass
@@ -202,7 +202,7 @@ namespace FensaFen
 					if(string.IsNullOrEmpty(page.Accelerator) == false)
 					{
 						char accelerator = page.Accelerator[0];
-						if(accelerator.Equals((char)keyCode))
+						if(char.ToUpper(accelerator).Equals((char)keyCode))
 						{
 							SelectedTab = page;
 							bRet = true;
