@@ -99,6 +99,17 @@ namespace FensaFen
 			set 
 			{
 				int loc;
+				if (m_Accelerator.Length > 0)
+				{
+					loc = Text.ToLower().IndexOf("&" + m_Accelerator.ToLower());
+					if (loc != -1)
+						Text = Text.Remove(loc, 1);
+				}
+				if (string.IsNullOrEmpty(value))
+				{
+					m_Accelerator = "";
+					return;
+				}
 				string strAccelerator = value.Substring(0, 1);
 				
 				m_Accelerator = strAccelerator;
@@ -125,7 +136,8 @@ namespace FensaFen
                 m_BackStyle = value;
                 if (value == 0)
                 {
-                    m_BackColor = BackColor;
+                    if (BackColor != Color.Transparent)
+                        m_BackColor = BackColor;
                     BackColor = Color.Transparent;
                 }
                 else
@@ -286,7 +298,7 @@ namespace FensaFen
                             if (optButton != null && string.IsNullOrEmpty(optButton.Accelerator) == false)
                             {
                                 char accelerator = optButton.Accelerator[0]; // accelerator 는 한글자니까.
-                                if (accelerator.Equals((char)(ushort)kevent.KeyData))
+                                if (char.ToUpper(accelerator).Equals((char)(ushort)kevent.KeyData))
                                 {
                                     if (NativeMethods.IsWindowVisible(hWnd) == false)
                                     {
@@ -328,12 +340,14 @@ namespace FensaFen
 			}
 			m_pEvents.OnEvent_MouseUp(this, mevent);
 			base.OnMouseUp(mevent);
+			if (mevent.Button != MouseButtons.Left || ClientRectangle.Contains(mevent.Location) == false)
+				return;
 			TEST_ActiveXControlAutoCheck();
 			base.OnClick(mevent);
 			m_pEvents.OnEvent_Click(this, mevent);
 			if (m_pEvents.ChangeValue) 
 			{
-				OnValidating(null);
+				OnValidating(new CancelEventArgs());
 				OnValidated(EventArgs.Empty);
 			}
 		}
