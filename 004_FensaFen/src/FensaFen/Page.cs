@@ -41,7 +41,7 @@ namespace FensaFen
 	public string Accelerator
 	{
 		get{ return m_Accelerator;}
-		set{m_Accelerator = value.Substring(0,1);}
+		set{m_Accelerator = String.IsNullOrEmpty(value) ? value : value.Substring(0,1);}
 	}
 
 	public int TransitionEffect
