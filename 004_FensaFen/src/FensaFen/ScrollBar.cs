@@ -35,6 +35,8 @@ public class ScrollBar : UserControl, IControl
 
 	private Stream m_pMouseIcon;
 
+	private Cursor m_CustomCursor;
+
 	private int m_MousePointer;
 
 	private int m_BackStyle;
@@ -112,6 +114,10 @@ public class ScrollBar : UserControl, IControl
 		{
 			if (vScrollBar.Maximum >= value)
 			{
+				if (hScrollBar.Visible)
+				{
+					hScrollBar.Value = value;
+				}
 				vScrollBar.Value = value;
 				hScrollBar.Value = value;
 				// With no parent form, the control sends message 15 to its own handle right away
@@ -393,6 +399,7 @@ public class ScrollBar : UserControl, IControl
 		// place in tab order.
 		vScrollBar.TabIndex = base.TabIndex;
 		hScrollBar.TabIndex = base.TabIndex;
+		base.OnTabIndexChanged(e);
 	}
 
 	protected override unsafe void WndProc(ref System.Windows.Forms.Message m)
@@ -471,7 +478,10 @@ public class ScrollBar : UserControl, IControl
 		if (m_MousePointer == 99 && m_pMouseIcon != null)
 		{
 			Stream pMouseIcon = m_pMouseIcon;
-			Cursor = new Cursor(pMouseIcon);
+			Cursor cursor = new Cursor(pMouseIcon);
+			Cursor = cursor;
+			m_CustomCursor?.Dispose();
+			m_CustomCursor = cursor;
 			m_pMouseIcon.Position = 0L;
 		}
 	}
@@ -564,9 +574,6 @@ public class ScrollBar : UserControl, IControl
 		m_SmallChange = val;
 		vScrollBar.SmallChange = val;
 		hScrollBar.SmallChange = m_SmallChange;
-		m_LargeChange = val;
-		vScrollBar.LargeChange = val;
-		hScrollBar.LargeChange = m_LargeChange;
 	}
 
 	public void SetLargeChange(int val)
