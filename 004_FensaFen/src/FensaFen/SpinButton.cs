@@ -647,22 +647,22 @@ namespace FensaFen
             if (sender.Equals(this.btnUp))
             {
                 if (this.Value < this.m_Max)
-                    this.Value += this.m_SmallChange;
+                    this.Value = Math.Min(this.Value + this.m_SmallChange, this.m_Max);
             }
             else if (sender.Equals(this.btnDown))
             {
                 if (this.Value > this.m_Min)
-                    this.Value -= this.m_SmallChange;
+                    this.Value = Math.Max(this.Value - this.m_SmallChange, this.m_Min);
             }
             else if (sender.Equals(this.btnLeft))
             {
                 if (this.Value > this.m_Min)
-                    this.Value -= this.m_SmallChange;
+                    this.Value = Math.Max(this.Value - this.m_SmallChange, this.m_Min);
             }
             else if (sender.Equals(this.btnRight))
             {
                 if (this.Value < this.m_Max)
-                    this.Value += this.m_SmallChange;
+                    this.Value = Math.Min(this.Value + this.m_SmallChange, this.m_Max);
             }
 
             Timer continueClick = this.m_ContinueClick;
@@ -671,7 +671,7 @@ namespace FensaFen
                 if (e != null)
                     continueClick.Interval = 500;
                 else
-                    continueClick.Interval = 50;
+                    continueClick.Interval = Math.Max(1, this.m_Delay);
 
                 if ((e != null) && (this.m_ContinueClick.Enabled == false))
                 {
@@ -735,6 +735,7 @@ namespace FensaFen
             num2 = (this.btnUp.Size.Width / 2);
             num = (float)((this.btnUp.Size.Height / 5 * 3) + 0.1);
             e.Graphics.DrawLine(p1, num4, num3, num2, num);
+            p1.Dispose();
         }
 
         /// <summary>
@@ -784,6 +785,7 @@ namespace FensaFen
             num2 = (this.btnDown.Size.Width / 2);
             num = ((this.btnDown.Size.Height / 5 * 2));
             e.Graphics.DrawLine(p1, num4, num3, num2, num);
+            p1.Dispose();
         }
 
         /// <summary>
@@ -832,6 +834,7 @@ namespace FensaFen
             num2 = ((this.btnLeft.Size.Width / 5 * 3));
             num = (this.btnLeft.Size.Height / 2);
             e.Graphics.DrawLine(p1, num4, num3, num2, num);
+            p1.Dispose();
         }
 
         /// <summary>
@@ -880,6 +883,7 @@ namespace FensaFen
             num2 = (this.btnRight.Size.Width / 5 * 2);
             num = (this.btnRight.Size.Height / 2);
             e.Graphics.DrawLine(p1, num4, num3, num2, num);
+            p1.Dispose();
         }
 
         [HandleProcessCorruptedStateExceptions]
