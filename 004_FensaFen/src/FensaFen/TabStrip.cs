@@ -35,6 +35,8 @@ public class TabStrip : TabControl, IControl
 
 	private Stream m_pMouseIcon;
 
+	private Cursor m_pCustomCursor;
+
 	private int m_MousePointer;
 
 	private int m_TabOrientation;
@@ -257,6 +259,7 @@ public class TabStrip : TabControl, IControl
 		// used by the caller after disposal.
 		m_pImage?.Close();
 		m_pMouseIcon?.Close();
+		m_pCustomCursor?.Dispose();
 	}
 
 	protected override unsafe void WndProc(ref System.Windows.Forms.Message m)
@@ -357,7 +360,10 @@ public class TabStrip : TabControl, IControl
 		if (m_MousePointer == 99 && m_pMouseIcon != null)
 		{
 			Stream pMouseIcon = m_pMouseIcon;
-			Cursor = new Cursor(pMouseIcon);
+			Cursor cursor = new Cursor(pMouseIcon);
+			Cursor = cursor;
+			m_pCustomCursor?.Dispose();
+			m_pCustomCursor = cursor;
 			m_pMouseIcon.Position = 0L;
 		}
 	}
