@@ -113,7 +113,7 @@ namespace FensaFen
         {
             get
             {
-                return m_BackColor;
+                return m_BackStyle == 0 ? System.Drawing.Color.Transparent : m_BackColor;
             }
             set
             {
@@ -136,13 +136,17 @@ namespace FensaFen
             {
                 if (value == 0)
                 {
-                    Color color = this.BackColor;
+                    Color color = this.m_BackColor;
                     this.m_BackColor = color;
                     Color transparent = System.Drawing.Color.Transparent;
                     this.BackColor = transparent;
+                    this.m_BackColor = color;
                 }
                 else
+                {
+                    m_BackStyle = value;
                     this.BackColor = this.m_BackColor;
+                }
                 m_BackStyle = value;
             }
         }
@@ -545,6 +549,7 @@ namespace FensaFen
                         this.UpPanel.Location = this.m_BorderRect.Location;
                     if(!this.UpPanel.Size.Equals(this.m_BorderRect.Size))
                         this.UpPanel.Size = this.m_BorderRect.Size;
+                    graphics.Dispose();
                 }
                 else
                 {
@@ -552,6 +557,7 @@ namespace FensaFen
 
                     Rectangle clientRect = ClientRectangle;
                     m_BorderRect = Module1.ctw(graphics, clientRect, this.m_SpecialEffect, this.m_BorderStyle, this.m_BorderColor);
+                    graphics.Dispose();
                     this.richTextBox.InnerMargin = this.m_BorderRect;
 
                     if (!this.UpPanel.Location.Equals(this.m_BorderRect.Location))
@@ -595,7 +601,7 @@ namespace FensaFen
                     string text = data.ToString();
                     if (!String.IsNullOrEmpty(text))
                     {
-                        Point clientPos = this.PointToClient(new Point(drgevent.X, drgevent.Y));
+                        Point clientPos = this.RichTextBox.PointToClient(new Point(drgevent.X, drgevent.Y));
                         int selStart = this.RichTextBox.GetCharIndexFromPosition(clientPos);
                         this.Text = this.RichTextBox.Text.Insert(selStart, text);
                         this.RichTextBox.SelectionStart = selStart;
