@@ -38,6 +38,7 @@ namespace FensaFen
 		private bool m_AutoWordSelect;
 		private bool m_BorderSupress;
 		private bool m_DrawCheckState;
+		private Cursor m_CustomCursor;
 		private MethodInfo GetFlag = null;
 		private System.ComponentModel.Container components;
 		#endregion
@@ -94,17 +95,28 @@ namespace FensaFen
             }
             set
             {
-                m_Accelerator = value.Substring(0, 1);
-                int pos = ((Control)this).Text.IndexOf(m_Accelerator);
+                m_Accelerator = value.Length == 0 ? "" : value.Substring(0, 1);
+                string text = ((Control)this).Text;
+                int amp = text.IndexOf('&');
+                while (amp >= 0 && amp + 1 < text.Length && text[amp + 1] == '&')
+                    amp = text.IndexOf('&', amp + 2);
+                if (amp >= 0)
+                    text = text.Remove(amp, 1);
+                ((Control)this).Text = text;
+                if (m_Accelerator.Length == 0)
+                {
+                    return;
+                }
+                int pos = text.IndexOf(m_Accelerator);
                 if (pos == -1)
                 {
-                    pos = ((Control)this).Text.ToLower().IndexOf(m_Accelerator.ToLower());
+                    pos = text.ToLower().IndexOf(m_Accelerator.ToLower());
                     if (pos == -1)
                     {
                         return;
                     }
                 }
-                ((Control)this).Text = ((Control)this).Text.Insert(pos, "&");
+                ((Control)this).Text = text.Insert(pos, "&");
             }
         }
 		
@@ -147,10 +159,12 @@ namespace FensaFen
 			}
 			set
 			{
+				int oldStyle = m_BackStyle;
 				m_BackStyle = value;
 				if (value == 0)
 				{
-					m_BackColor = BackColor;
+					if (oldStyle != 0)
+						m_BackColor = BackColor;
 					base.BackColor = Color.Transparent;
 				}
 				else
@@ -463,7 +477,11 @@ namespace FensaFen
 		{
 			if ((m_MousePointer == 99) & (m_pMouseIcon != null))
 			{
-				Cursor = new Cursor(m_pMouseIcon);
+				Cursor prev = m_CustomCursor;
+				m_CustomCursor = new Cursor(m_pMouseIcon);
+				Cursor = m_CustomCursor;
+				if (prev != null)
+					prev.Dispose();
 				m_pMouseIcon.Position = 0L;
 			}
 		}
@@ -500,7 +518,7 @@ namespace FensaFen
             }
             else
             {
-                m_DrawCheckState = (m_DrawCheckState != Checked) ? m_DrawCheckState : Checked;
+                m_DrawCheckState = Checked;
                 if (m_DrawCheckState)
                 {
                     ControlPaint.DrawBorder3D(graphics, clientRectangle, Border3DStyle.Sunken);
