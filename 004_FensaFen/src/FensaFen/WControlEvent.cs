@@ -122,18 +122,18 @@ namespace FensaFen
                 switch (e.Type)
                 {
                     case WControlEvent.ZoomEventArgs.ZoomType.Factor:
-                        if (m_OrgFont != null && (e.Size.Width != 1 || e.Size.Height != 1))
+                        if (m_OrgFont != null && e.Size != m_ScaleFactor)
                         {
                             m_ScaleFactor = e.Size;
 
                             newFont = (float)Math.Round(m_OrgFont.SizeInPoints * m_ScaleFactor.Width, 2);
                             if (newFont > .0)
-                                ((Control)sender).Font = new Font(m_OrgFont.FontFamily, newFont, m_OrgFont.Style, m_OrgFont.Unit);
+                                ((Control)sender).Font = new Font(m_OrgFont.FontFamily, newFont, m_OrgFont.Style, GraphicsUnit.Point);
                         }
                         break;
                     case WControlEvent.ZoomEventArgs.ZoomType.Size:
                         if (m_OrgSize != null && !m_OrgSize.IsEmpty &&
-                            !m_OrgSize.Equals(e.Size))
+                            (!m_OrgSize.Equals(e.Size) || m_ScaleFactor != new SizeF(1, 1)))
                         {
                             size = e.Size;
                             m_ScaleFactor = new SizeF(
