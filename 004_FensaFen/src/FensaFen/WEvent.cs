@@ -33,6 +33,12 @@ namespace FensaFen
         private void __disposing()
         {
             this.ReleaseHandle();
+            foreach (object item in m_ArrayPassCtrl)
+            {
+                IDisposable passCtrl = item as IDisposable;
+                if (passCtrl != null)
+                    passCtrl.Dispose();
+            }
             m_ArrayPassCtrl.Clear();
 
             m_pWControl = null;
