@@ -23,12 +23,32 @@ namespace FensaFen
 
         }
 
+        private bool m_ChangePending;
+
+        // The inner bars raise Scroll before they take the new value; a Change held back while the
+        // thumb moves is reported once when the scroll ends.
+        private void RecordScrollType(System.Object sender, ScrollEventArgs e)
+        {
+            m_ScrollEventType = e.Type;
+            if (e.Type == ScrollEventType.EndScroll && m_ChangePending)
+            {
+                m_ChangePending = false;
+                base.OnEvent_Change(sender, e);
+            }
+        }
+
         public override void initializeEvents(Object pObject)
         {
             ContainerControl pContainerControl = pObject as ContainerControl;
             if (pContainerControl != null)
             {
                 pContainerControl.Scroll += OnEvent_Scroll;
+            }
+            ScrollBar pScrollBar = pObject as ScrollBar;
+            if (pScrollBar != null)
+            {
+                pScrollBar.VScrollBar.Scroll += RecordScrollType;
+                pScrollBar.HScrollBar.Scroll += RecordScrollType;
             }
 
             base.initializeEvents(pObject);
@@ -40,6 +60,7 @@ namespace FensaFen
             {
                 case ScrollEventType.ThumbPosition:
                 case ScrollEventType.ThumbTrack:
+                    m_ChangePending = true;
                     break;
 
                 default:
