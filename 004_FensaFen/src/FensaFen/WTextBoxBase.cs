@@ -34,7 +34,11 @@ namespace FensaFen
 			if (margin)
 			{
 				Size size = this.Size;
-				Size size1 = TextRenderer.MeasureText(this.CreateGraphics(), "A", this.Font, size, TextFormatFlags.NoPadding);
+				Size size1;
+				using (Graphics measureGraphics = this.CreateGraphics())
+				{
+					size1 = TextRenderer.MeasureText(measureGraphics, "A", this.Font, size, TextFormatFlags.NoPadding);
+				}
 				ushort width = (ushort)size1.Width;
 
 				Module1.SendMessageW((HWND__*)hwnd.ToPointer(), 211u, 1u, width);
@@ -157,7 +161,7 @@ namespace FensaFen
 			{
 				if (base.FindForm() == null && (m.Msg == 7 || m.Msg == 8))
 				{
-					Control parent = base.Parent.Parent;
+					Control parent = base.Parent != null ? base.Parent.Parent : null;
 					if (parent != null)
 					{
 						IntPtr intPtr = parent.Handle;
@@ -192,6 +196,8 @@ namespace FensaFen
 				Module1.BitBlt((HDC__*)pointer, this.m_InnerMargin.Left, this.m_InnerMargin.Top, rectangle.Width, clientRectangle.Height, (HDC__*)pointer1, 0, 0, 13369376u);
 				graphic1.ReleaseHdc(hdc1);
 				graphic.ReleaseHdc(hdc);
+				graphic1.Dispose();
+				graphic.Dispose();
 				IntPtr handle1 = base.Handle;
 				Module1.ShowCaret((HWND__*)handle1.ToPointer());
 			}
@@ -207,7 +213,7 @@ namespace FensaFen
 				{
 					base.SelectionLength = 0;
 					this.SelectionStart = base.TextLength;
-					IntPtr handle = this.Parent.Parent.Handle;
+					IntPtr handle = (this.Parent != null && this.Parent.Parent != null) ? this.Parent.Parent.Handle : IntPtr.Zero;
 					void* pointer = handle.ToPointer();
 
 
@@ -234,6 +240,7 @@ namespace FensaFen
 			{
 				e.IsInputKey = false;
 			}
+			base.OnPreviewKeyDown(e);
 		}
 
 		protected override void OnKeyDown(KeyEventArgs e)
@@ -254,7 +261,7 @@ namespace FensaFen
 					{
 						if (this.EnterKeyBehavior)
 						{
-							base.OnKeyDown(e);
+							return;
 						}
 						else
 						{
