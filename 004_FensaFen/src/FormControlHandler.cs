@@ -60,7 +60,7 @@ unsafe partial class FormControlHandler
     public int Cls(WForm _pThis, tagTVariant* _Params, tagTVariant* _Result)
 
     {
-        _pThis.form.HideForm();
+        _pThis.form.Refresh();
         return 0;
     }
 
