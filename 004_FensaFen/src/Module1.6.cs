@@ -59,7 +59,7 @@ internal partial class Module1
     {
         a = (WForm*)((IntPtr)a + 4);
         _ = Module1.jdp((eg*)a).Cursor;
-        if (Cursor.Current == Cursors.Help)
+        if (Module1.jdp((eg*)a).Cursor == Cursors.Help)
         {
             Module1.jdp((eg*)a).Cursor = Cursors.Arrow;
         }
