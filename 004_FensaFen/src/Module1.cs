@@ -70,7 +70,12 @@ internal partial class Module1
                     memoryStream = new MemoryStream();
                     IntPtr hicon = bitmap.GetHicon();
                     System.Drawing.Icon.FromHandle(hicon).Save(memoryStream);
+                    NativeDestroyIcon(hicon);
+                    graphics.Dispose();
                 }
+
+                bitmap.Dispose();
+                cursor.Dispose();
             }
 
             memoryStream.Position = 0L;
@@ -83,6 +88,9 @@ internal partial class Module1
         return memoryStream;
     }
 
+    [DllImport("user32.dll", EntryPoint = "DestroyIcon")]
+    private static extern bool NativeDestroyIcon(IntPtr hIcon);
+
     internal static void DrawPicture(Stream pImage, Graphics pGraph, Rectangle dest, ValueType pForeColor, Font pFont, string pText, int picturePosition)
     {
         if (pImage != null)
@@ -91,7 +99,7 @@ internal partial class Module1
             Image image = Image.FromStream(pImage);
             if (image.HorizontalResolution != pGraph.DpiX || image.VerticalResolution != pGraph.DpiY)
             {
-                ((Bitmap)image).SetResolution(pGraph.DpiX, pGraph.DpiY);
+                (image as Bitmap)?.SetResolution(pGraph.DpiX, pGraph.DpiY);
             }
 
             int num = dest.Size.Width - image.Size.Width;
@@ -102,6 +110,7 @@ internal partial class Module1
             int num6 = num2 > 0 ? num2 / 2 : 0;
             Rectangle rectangle = new Rectangle(num5, num6, num3, num4);
             pGraph.DrawImage(image, rectangle, 0, 0, image.Width, image.Height, GraphicsUnit.Pixel);
+            image.Dispose();
         }
     }
 
@@ -114,7 +123,7 @@ internal partial class Module1
             Image image = Image.FromStream(pImage);
             if (image.HorizontalResolution != pGraph.DpiX || image.VerticalResolution != pGraph.DpiY)
             {
-                ((Bitmap)image).SetResolution(pGraph.DpiX, pGraph.DpiY);
+                (image as Bitmap)?.SetResolution(pGraph.DpiX, pGraph.DpiY);
             }
 
             float num = 0f;
@@ -132,6 +141,7 @@ internal partial class Module1
                     if (dest.Size.Width == image.Width && dest.Size.Height == image.Height)
                     {
                         pGraph.DrawImage(image, dest, 0, 0, image.Width, image.Height, GraphicsUnit.Pixel);
+                        image.Dispose();
                         return;
                     }
                     Size size = dest.Size;
@@ -153,6 +163,8 @@ internal partial class Module1
                         graphics.InterpolationMode = InterpolationMode.NearestNeighbor;
                         Rectangle rectangle = new Rectangle(0, 0, size.Width, size.Height);
                         graphics.DrawImage(image, rectangle);
+                        graphics.Dispose();
+                        image.Dispose();
                         image = bitmap;
                     }
                 }
@@ -209,6 +221,7 @@ internal partial class Module1
                 {
                     Point point = new Point((int)num, (int)num2);
                     pGraph.DrawImage(image, point);
+                    image.Dispose();
                     return;
                 }
 
@@ -218,11 +231,14 @@ internal partial class Module1
                 pGraph.TranslateTransform(num, num2);
                 Rectangle rectangle3 = new Rectangle(0, 0, (int)((float)dest.Size.Width - num), (int)((float)dest.Size.Height - num2));
                 pGraph.FillRectangle(textureBrush, rectangle3);
+                textureBrush.Dispose();
             }
             else
             {
                 pGraph.DrawImage(image, dest, 0, 0, image.Width, image.Height, GraphicsUnit.Pixel);
             }
+
+            image.Dispose();
         }
     }
 
@@ -393,9 +409,9 @@ internal partial class Module1
         }
         else
         {
-            *(sbyte*)((IntPtr)self) = (sbyte)(value >> 16);
+            *(sbyte*)((IntPtr)self) = (sbyte)value;
             *(sbyte*)((IntPtr)self + 1) = (sbyte)(value >> 8);
-            *(sbyte*)((IntPtr)self + 2) = (sbyte)value;
+            *(sbyte*)((IntPtr)self + 2) = (sbyte)(value >> 16);
         }
     }
 
