@@ -65,6 +65,7 @@ namespace Talretec.Update.Control.Core
 			{
 				relesaeProject = key.GetValue("Project");
 			}
+			if( key != null ) key.Close();
 
 			foreach( UpdateItem item in m_packageList )
 			{
@@ -228,6 +229,7 @@ namespace Talretec.Update.Control.Core
 				{
 					case DoUpdateStep.Download:
 					{
+						if( item.GetFilter() == null ) break;
 						foreach( Talretec.Update.Filter.IPrdocutItemBase productItem in item.GetFilter().GetProductList() )
 						{
 							if( productItem.IsRemoveMark() ) continue;
@@ -411,7 +413,7 @@ namespace Talretec.Update.Control.Core
 				{
 					if( Talretec.Update.Util.Path.IsIncludedPath( entirePath, exeName ) )
 					{
-						UpdateLog.WriteLog( false, string.Format( "No exit {0}, " + exeName, entirePath ), UpdateServerResult.Not_Set );
+						UpdateLog.WriteLog( false, string.Format( "No exit {0}, {1}", entirePath, exeName ), UpdateServerResult.Not_Set );
 						return false;
 					}
 				}
@@ -429,7 +431,7 @@ namespace Talretec.Update.Control.Core
 					{
 						if( Talretec.Update.Util.Path.IsIncludedPath( entirePath, exeName ) )
 						{
-							UpdateLog.WriteLog( false, string.Format( "No exit {0}, " + exeName, entirePath ), UpdateServerResult.Not_Set );
+							UpdateLog.WriteLog( false, string.Format( "No exit {0}, {1}", entirePath, exeName ), UpdateServerResult.Not_Set );
 							return false;
 						}
 					}
@@ -449,7 +451,8 @@ namespace Talretec.Update.Control.Core
 
 			try
 			{
-				foreach (var process in searcher.Get())
+				using (ManagementObjectCollection results = searcher.Get())
+				foreach (var process in results)
 				{
 					if (process["ExecutablePath"] != null)
 					{
@@ -460,6 +463,7 @@ namespace Talretec.Update.Control.Core
 				}
 			}
 			catch { }
+			finally { searcher.Dispose(); }
 
 			return null;
 		}
@@ -508,7 +512,7 @@ namespace Talretec.Update.Control.Core
 				{
 					if( Talretec.Update.Util.Path.IsIncludedPath( entirePath, exeName ) )
 					{
-						UpdateLog.WriteLog( false, string.Format( "IE No exit {0}, " + exeName, entirePath ), UpdateServerResult.Not_Set );
+						UpdateLog.WriteLog( false, string.Format( "IE No exit {0}, {1}", entirePath, exeName ), UpdateServerResult.Not_Set );
 						return false;
 					}
 				}
@@ -562,7 +566,10 @@ namespace Talretec.Update.Control.Core
 			UpdateLog.WriteLog( "(Begin) Finialize Solution", productList.PackageName );
 
 			foreach( DeltaPhase phase in m_processPhase )
+			{
+				if( item.GetProduct() != phase.GetPackage() ) continue;
 				phase.Finalize();
+			}
 
 			if( productList.GetType() == typeof( Talretec.Update.Filter.Delta.DeltaProductList ) )
 			{
