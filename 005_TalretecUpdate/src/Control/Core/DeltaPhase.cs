@@ -319,6 +319,7 @@ namespace Talretec.Update.Control.Core
                             {
                                 Registry.SetValue(nReg.ToString(), "ErrCode", "Error_ReadByteException", RegistryValueKind.String);
                             }
+                            nReg.Close();
                         }
                     }
                     else
@@ -338,6 +339,7 @@ namespace Talretec.Update.Control.Core
                     if (nnReg != null)
                     {
                         Registry.SetValue(nnReg.ToString(), "ErrCode", "Error_Invalid_Digital_Signature", RegistryValueKind.String);
+                        nnReg.Close();
                     }
                     return UpdateServerResult.Error_Invalid_Digital_Signature;
                 }
@@ -519,6 +521,10 @@ namespace Talretec.Update.Control.Core
                 hr = ExecuteFile(info);
                 UpdateLog.WriteLog(this.m_package, "End execute file");
                 EventManager.RaiseNotifyProgress();
+                if (hr != UpdateServerResult.OK)
+                {
+                    return hr;
+                }
             }
 
             return hr;
@@ -642,6 +648,23 @@ namespace Talretec.Update.Control.Core
             }
             return true;
         }
+
+        private bool IsVerifyDigitalSignatureFile(string filePath)
+        {
+            try
+            {
+                if (!IsAuthenticodeValid(filePath))
+                {
+                    return false;
+                }
+                X509Certificate2 ts = Authenticode.GetSigner(filePath);
+                return ts.SubjectName.Name.IndexOf(SIGNATURE_O) >= 0 && ts.SubjectName.Name.IndexOf(SIGNATURE_CN) >= 0;
+            }
+            catch
+            {
+                return false;
+            }
+        }
         /// <summary>
         /// 설치된 파일 비교
         /// </summary>
@@ -665,16 +688,22 @@ namespace Talretec.Update.Control.Core
             }
 
             System.IO.StreamReader sr = new System.IO.StreamReader(item.VerifyDownloadPath, Encoding.Default);
-            sr.BaseStream.Seek(0, SeekOrigin.Begin);
-            while (sr.Peek() > -1)
+            try
             {
-                string readLine = sr.ReadLine();
-                if (false == this.IsVerifyApplyedOK(readLine))
+                sr.BaseStream.Seek(0, SeekOrigin.Begin);
+                while (sr.Peek() > -1)
                 {
-                    return UpdateServerResult.Not_Set;
+                    string readLine = sr.ReadLine();
+                    if (false == this.IsVerifyApplyedOK(readLine))
+                    {
+                        return UpdateServerResult.Not_Set;
+                    }
                 }
             }
-            sr.Close();
+            finally
+            {
+                sr.Close();
+            }
             return UpdateServerResult.OK;
         }
 
@@ -736,10 +765,17 @@ namespace Talretec.Update.Control.Core
         public string FileMD5Hash(string filepath)
         {
            
-            FileStream file = new FileStream(filepath, FileMode.Open);
+            FileStream file = new FileStream(filepath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
             MD5 md5 = new MD5CryptoServiceProvider();
-            byte[] retVal = md5.ComputeHash(file);
-            file.Close();
+            byte[] retVal;
+            try
+            {
+                retVal = md5.ComputeHash(file);
+            }
+            finally
+            {
+                file.Close();
+            }
 
             StringBuilder sb = new StringBuilder();
             for (int i = 0; i < retVal.Length; i++)
@@ -829,6 +865,7 @@ namespace Talretec.Update.Control.Core
 
             if (m_isDeltaError)
             {
+                bool nReplaceFail = false;
                 foreach (string strErrFolder in m_DeltaErrorList)
                 {
                     UpdateServerResult ndhr = UpdateServerResult.FALSE;
@@ -842,6 +879,14 @@ namespace Talretec.Update.Control.Core
                         UpdateLog.WriteLog(this.m_package, "DeltaErrorFile Replace Success : " + nReplacePath);
                         hr = UpdateServerResult.TRUE;
                     }
+                    else
+                    {
+                        nReplaceFail = true;
+                    }
+                }
+                if (nReplaceFail && hr == UpdateServerResult.TRUE)
+                {
+                    hr = UpdateServerResult.FALSE;
                 }
             }
 
@@ -1253,8 +1298,13 @@ namespace Talretec.Update.Control.Core
                     value = key.GetValue("UpdateRenewal");
                     if (value != null && value.ToString() == "False")
                     {
+                        key.Close();
                         continue;
                     }
+                }
+                if (key != null)
+                {
+                    key.Close();
                 }
 
                 hr = UpdateServerResult.OK;
@@ -1285,8 +1335,13 @@ namespace Talretec.Update.Control.Core
                         UpdateServerResult ndhr = UpdateServerResult.FALSE;
                         string nDownPath = m_TempDirecotry + m_package + "\\BuildFile\\" + "Delta" + productInfo.RleaseDelta.ToString() + "\\" + filepath;
                         string nstrUrl = "\\" + "Delta" + productInfo.RleaseDelta.ToString() + "\\" + filepath;
-                        string nReplacePath = m_installedDirectory + filepath;
+                        string nReplacePath = localPath;
                         ndhr = m_Protocol.DeltaError_DownloadFile(nstrUrl, nDownPath);
+                        if (ndhr == UpdateServerResult.OK && !IsVerifyDigitalSignatureFile(nDownPath))
+                        {
+                            ndhr = UpdateServerResult.Error_Invalid_Digital_Signature;
+                            hr = ndhr;
+                        }
                         if (ndhr == UpdateServerResult.OK)
                         {
                             hr = UpdateServerResult.OK;
