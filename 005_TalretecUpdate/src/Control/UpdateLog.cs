@@ -287,6 +287,7 @@ namespace Talretec.Update.Control {
 						}
 					}
 				}
+				key.Close();
 			}
 
 			try {
