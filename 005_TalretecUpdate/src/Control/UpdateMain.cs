@@ -164,7 +164,8 @@ namespace Talretec.Update.Control
 						return nPriority;
 					}
                 default:
-                    break;
+                    EventManager.GetInstance().RaiseNotifyEvent(result, UpdateControlEventArgs.States.Error);
+                    return 1;
 			}
 
 			return -1;
@@ -355,7 +356,7 @@ namespace Talretec.Update.Control
 					if (regValue != null)
 						info.SetPackageName(regValue.ToString());
 					else
-						info.SetPackageName(DataKey.GetValue("ProductName").ToString());
+						info.SetPackageName(Convert.ToString(DataKey.GetValue("ProductName")));
 					string[] names = DataKey.GetSubKeyNames();
 					foreach (string subkey in names)
 					{
@@ -363,7 +364,7 @@ namespace Talretec.Update.Control
 
 						if (ProductKey != null)
 						{
-							string strPath = ProductKey.GetValue("FilePath").ToString();
+							string strPath = Convert.ToString(ProductKey.GetValue("FilePath"));
 							string version = string.Empty;
 							if (File.Exists(strPath))
 							{
@@ -391,8 +392,10 @@ namespace Talretec.Update.Control
                                     visible = false;                                
 								info.AddProduct(strName, version, uri, visible);
 							}
+							ProductKey.Close();
 						}
 					}
+					DataKey.Close();
 					list.Add(info);
 				}
 			}
@@ -484,7 +487,7 @@ namespace Talretec.Update.Control
 				{
 					if (Path.IsIncludedPath(path, basrunelet))
 					{
-						UpdateLog.WriteLog(false, string.Format("No exit {0}, " + basrunelet, path), UpdateServerResult.Not_Set);
+						UpdateLog.WriteLog(false, string.Format("No exit {0}, {1}", path, basrunelet), UpdateServerResult.Not_Set);
 						return false;
 					}
 				}
@@ -509,7 +512,7 @@ namespace Talretec.Update.Control
 					{
 						if (Path.IsIncludedPath(path, basrunelet))
 						{
-							UpdateLog.WriteLog(false, string.Format("No exit {0}, " + basrunelet, path), UpdateServerResult.Not_Set);
+							UpdateLog.WriteLog(false, string.Format("No exit {0}, {1}", path, basrunelet), UpdateServerResult.Not_Set);
 							return false;
 						}
 					}
@@ -523,10 +526,11 @@ namespace Talretec.Update.Control
 		private string GetMainModuleFilepath(int processId)
 		{
 			string wmiQuery = "SELECT ProcessId, ExecutablePath FROM Win32_Process WHERE ProcessId = " + processId;
-			ManagementObjectSearcher searcher = new ManagementObjectSearcher(wmiQuery);
+			using (ManagementObjectSearcher searcher = new ManagementObjectSearcher(wmiQuery))
 			try
 			{
-				foreach (ManagementObject item in searcher.Get())
+				using (ManagementObjectCollection collection = searcher.Get())
+				foreach (ManagementObject item in collection)
 				{
 					if (item["ExecutablePath"] != null)
 					{
@@ -595,7 +599,7 @@ namespace Talretec.Update.Control
 				{
 					if (Path.IsIncludedPath(path, basrunelet))
 					{
-						UpdateLog.WriteLog(false, string.Format("IE No exit {0}, " + basrunelet, path), UpdateServerResult.Not_Set);
+						UpdateLog.WriteLog(false, string.Format("IE No exit {0}, {1}", path, basrunelet), UpdateServerResult.Not_Set);
 						return false;
 					}
 				}
@@ -660,6 +664,8 @@ namespace Talretec.Update.Control
             {
                 Project = LibraryMap.GetValue("Project");
             }
+            if (LibraryMap != null)
+                LibraryMap.Close();
 
 
             switch (result)
@@ -826,7 +832,8 @@ namespace Talretec.Update.Control
                 UpdateLog.WriteLog("SetProtocol", typeof(ProtocolTCP));
             }
 
-
+            if (m_protocol == null)
+                return UpdateServerResult.Error_Fail_Protocol_Initialize;
             return m_protocol.Initialize();
         }
 
@@ -929,6 +936,7 @@ namespace Talretec.Update.Control
 			if (result != UpdateServerResult.OK)
 			{
 				UpdateLog.WriteLog(true, String.Format("DEBUG: in DeltaProductItem.VerifyUpdateFile(). m_SelfUpdate == true. protocol.DownloadFile() != UpdateServerResult.OK"), UpdateServerResult.OK);
+				return;
 			}			
 			
             string uifPath = Path.GetDownloadTempPath();
@@ -952,6 +960,7 @@ namespace Talretec.Update.Control
             if (!extractor.IsFileCabinet(tmpCabPath, out info))
             {
                 UpdateLog.WriteLog(string.Format("Error. Apply SelfUpdate cabinet fail ({0})", tmpCabPath), UpdateServerResult.Error_No_Cabinet_File);
+                return;
             }
             try
             {
@@ -963,6 +972,7 @@ namespace Talretec.Update.Control
             {
                 UpdateLog.WriteLog(string.Format("Error Message 1. Cannot apply SelfUpdate cabinet file : {0}", uifPath), UpdateServerResult.Error_Cannot_Apply_Cabinet);
                 UpdateLog.WriteLog(string.Format("Error Message 2. Exeception : {0}", e.Message), UpdateServerResult.Error_Cannot_Apply_Cabinet);
+                return;
             }
 
             XmlNodeList execList = XmlManager.getNodes("Main/Execute", real_path);
