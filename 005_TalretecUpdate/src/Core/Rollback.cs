@@ -338,7 +338,12 @@ namespace Talretec.Update.Core
         return;
       }
 
-      AddRegistry( subRegKey );
+      try {
+        AddRegistry( subRegKey );
+      }
+      finally {
+        subRegKey.Close();
+      }
     }
 
     public void AddRegistryValue( RegistryKey regkey, string name )
@@ -375,21 +380,24 @@ namespace Talretec.Update.Core
 
       StreamReader rollbackStream;
       rollbackStream = new StreamReader( m_path, Encoding.Default );
-      rollbackStream.BaseStream.Seek( 0, SeekOrigin.Begin );
+      try {
+        rollbackStream.BaseStream.Seek( 0, SeekOrigin.Begin );
 
-      //  파일 끝까지 읽으며 Rollback을 수행한다.
-      while ( rollbackStream.Peek() > -1 ) {
-        string readLine = rollbackStream.ReadLine();
+        //  파일 끝까지 읽으며 Rollback을 수행한다.
+        while ( rollbackStream.Peek() > -1 ) {
+          string readLine = rollbackStream.ReadLine();
 
-        if ( readLine == BEGIN_REG ) {
-          ApplyRolbackRegistry( rollbackStream );
-        }
-        else {
-          ApplyRollback( readLine );
+          if ( readLine == BEGIN_REG ) {
+            ApplyRolbackRegistry( rollbackStream );
+          }
+          else {
+            ApplyRollback( readLine );
+          }
         }
       }
-
-      rollbackStream.Close();
+      finally {
+        rollbackStream.Close();
+      }
     }
 
     //  read의 형식에 맞추어 Rollback
@@ -468,12 +476,17 @@ namespace Talretec.Update.Core
 
       //  Rollback 수행
       --line;
-      switch ( line ) {
-        case 0: DeleteRegistryKey( regkey ); break;
-        case 1: regkey.DeleteValue( name ); break;
-        //  처리하는 변환시점에서는 value가 string 타입임을 전제하여 작업함
-        case 2: regkey.SetValue( name, value ); break;
-        case 3: regkey.SetValue( name, value, StringToRegistryValueKind( kind ) ); break;
+      try {
+        switch ( line ) {
+          case 0: DeleteRegistryKey( regkey ); break;
+          case 1: regkey.DeleteValue( name ); break;
+          //  처리하는 변환시점에서는 value가 string 타입임을 전제하여 작업함
+          case 2: regkey.SetValue( name, value ); break;
+          case 3: regkey.SetValue( name, value, StringToRegistryValueKind( kind ) ); break;
+        }
+      }
+      finally {
+        regkey.Close();
       }
     }
 
@@ -524,6 +537,7 @@ namespace Talretec.Update.Core
 
       if ( null != key ) {
         key.DeleteSubKeyTree( keyname );
+        key.Close();
       }
     }
 
