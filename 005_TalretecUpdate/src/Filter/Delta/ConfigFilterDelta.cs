@@ -88,37 +88,45 @@ namespace Talretec.Update.Filter.Delta
             RegistryKey tmpKey = null;
             RegistryConfig.OpenUpdateHKLM(ref tmpKey, "Update");
 
-            string configProject = string.Empty;
-            string project = string.Empty;
-            configProject = XmlManager.getAttribute("Main/VersionInfo", "Project", m_xmlPath);
-            if (tmpKey != null)
+            try
             {
-                object ang = tmpKey.GetValue(_RegistryPackage.Key.Project.ToString());
-                if (ang != null)
-                    project = ang.ToString();
-            }
+                string configProject = string.Empty;
+                string project = string.Empty;
+                configProject = XmlManager.getAttribute("Main/VersionInfo", "Project", m_xmlPath);
+                if (tmpKey != null)
+                {
+                    object ang = tmpKey.GetValue(_RegistryPackage.Key.Project.ToString());
+                    if (ang != null)
+                        project = ang.ToString();
+                }
 
-            if ((configProject != project) || (project == string.Empty))
-                return false;
+                if ((configProject != project) || (project == string.Empty))
+                    return false;
 
-            if (configProject == string.Empty)
+                if (configProject == string.Empty)
+                        return true;
+
+                int deltaIndex = 0;
+                string deltaIndexTxt = XmlManager.getAttribute("Main/VersionInfo", "Delta", m_xmlPath);
+                int newDeltaIndex = Int32.Parse(deltaIndexTxt);
+
+                if (tmpKey != null)
+                {
+                    object ang = tmpKey.GetValue(_RegistryPackage.Key.Delta.ToString());
+                    if (ang != null)
+                        deltaIndex = Int32.Parse(ang.ToString());
+                }
+
+                if (deltaIndex >= newDeltaIndex)
                     return true;
 
-            int deltaIndex = 0;
-            string deltaIndexTxt = XmlManager.getAttribute("Main/VersionInfo", "Delta", m_xmlPath);
-            int newDeltaIndex = Int32.Parse(deltaIndexTxt);
-
-            if (tmpKey != null)
-            {
-                object ang = tmpKey.GetValue(_RegistryPackage.Key.Delta.ToString());
-                if (ang != null)
-                    deltaIndex = Int32.Parse(ang.ToString());
+                return false;
             }
-
-            if (deltaIndex >= newDeltaIndex)
-                return true;
-
-            return false;
+            finally
+            {
+                if (tmpKey != null)
+                    tmpKey.Close();
+            }
         }
 
         public override void ExceptItem(object removeSelect, bool except)
