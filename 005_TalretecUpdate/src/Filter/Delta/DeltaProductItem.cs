@@ -220,7 +220,8 @@ namespace Talretec.Update.Filter.Delta
 
             m_beginDeltaIndex = 0;
             string deltaEndIndexTxt = XmlManager.getAttribute("Main/Product/" + m_productName, "End", path);
-            m_endDeltaIndex = Int32.Parse(deltaEndIndexTxt.Substring(endTxt.Length)) + 1;
+            if (deltaEndIndexTxt != project && endTxt.Length < deltaEndIndexTxt.Length)
+                m_endDeltaIndex = Int32.Parse(deltaEndIndexTxt.Substring(endTxt.Length)) + 1;
             beginTxt = XmlManager.getAttribute("Main/Product/" + m_productName, "Begin", path);
             if (beginTxt == project)
             {
@@ -255,6 +256,7 @@ namespace Talretec.Update.Filter.Delta
                                 m_beginDeltaIndex = deltaIndex + 1;
                         }
                     }
+                    key.Close();
                 }
             }
 
@@ -297,12 +299,14 @@ namespace Talretec.Update.Filter.Delta
                     else
                     {
                         m_installed = false;
+                        key.Close();
                         return;
                     }
                 }
                 else
                 {
                     m_installed = false;
+                    key.Close();
                     return;
                 }
 
@@ -379,7 +383,10 @@ namespace Talretec.Update.Filter.Delta
             {
                 RegistryKey tmpKey = Registry.LocalMachine.OpenSubKey("Software\\Talretec\\Shared\\ExecuteOption96");
                 if (tmpKey != null)
+                {
                     tmpList = tmpKey.GetValue("NorthAmerica");
+                    tmpKey.Close();
+                }
 
                 if (tmpList == null)
                 {
@@ -393,10 +400,16 @@ namespace Talretec.Update.Filter.Delta
                     System.Globalization.CultureInfo uiLanguage = System.Globalization.CultureInfo.InstalledUICulture;
 
                     if (userLocalKey != null)
+                    {
                         userLocalList = userLocalKey.GetValue("LCID");
+                        userLocalKey.Close();
+                    }
 
                     if (localMachineUserLocalKey != null)
+                    {
                         localMachineUserLocalList = localMachineUserLocalKey.GetValue("LCID");
+                        localMachineUserLocalKey.Close();
+                    }
 
                     int userLocalValue = 0;
 
