@@ -50,6 +50,7 @@ namespace Talretec.Update.Filter.Delta
                     if (ang.ToString() == configProject)
                         tmpBeginDeltaIdx = m_applyPossibleBeginDelta;
                 }
+                tmpKey.Close();
             }
 
             // product
