@@ -205,6 +205,7 @@ namespace Talretec.Update.Filter.Old
 				else
 				{
 					m_installed = false;
+					reg.Close();
 					return;
 				}
 
@@ -243,7 +244,7 @@ namespace Talretec.Update.Filter.Old
 			{
 				//원래 버전 정보 얻어오기.
 				FileVersionInfo info = FileVersionInfo.GetVersionInfo(fi.FullName);
-				m_oldVersion = info.FileVersion;
+				m_oldVersion = info.FileVersion ?? String.Empty;
 				m_oldVersion = m_oldVersion.Replace(",", ".");
 				m_oldVersion = m_oldVersion.Replace(" ", "");
 
