@@ -133,7 +133,7 @@ namespace Talretec.Update.Protocol
 
 			try
 			{
-				result = TCPService.ReportPatchStatus(uniqueID, curPath, true, 10);
+				result = TCPService.ReportPatchStatus(uniqueID, curPath, status, 10);
 			}
 			catch
 			{
@@ -158,7 +158,7 @@ namespace Talretec.Update.Protocol
 			
 			try
 			{
-			     result = TCPService.ReportDownloadStatus(uniqueID, curPath, newPath, true, 10);
+			     result = TCPService.ReportDownloadStatus(uniqueID, curPath, newPath, status, 10);
 			}
 			catch
 			{
@@ -183,7 +183,7 @@ namespace Talretec.Update.Protocol
 			
 			try
 			{
-			     result = TCPService.ReportUpdateStatus(uniqueID, curPath, newPath, true, 10);
+			     result = TCPService.ReportUpdateStatus(uniqueID, curPath, newPath, status, 10);
 			}
 			catch
 			{
@@ -332,6 +332,7 @@ namespace Talretec.Update.Protocol
 					Object value = RegErr.GetValue("ErrCode");
 					errCode = value.ToString();
 				}
+				RegErr.Close();
 			}
 
 			GetServerParameter(ref product, out lastUpdate, out productVersion, out pidKey);
@@ -499,6 +500,11 @@ namespace Talretec.Update.Protocol
 								Registry.SetValue(RegErr.ToString(), "ErrCode", "Error_User_Full", RegistryValueKind.String);
 							}
 							break;
+						}
+
+						if (RegErr != null)
+						{
+							RegErr.Close();
 						}
 
 						TCPService.Close();
