@@ -57,7 +57,7 @@ namespace Talretec.Update.Protocol
             isOpened = false;
             isAccepted = false;
 
-            socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+            socket = new Socket(ip.AddressFamily, SocketType.Stream, ProtocolType.Tcp);
             try
             {
                 bRet = true;
@@ -67,6 +67,8 @@ namespace Talretec.Update.Protocol
             catch (SocketException)
             {
                 bRet = false;
+                socket.Close();
+                return bRet;
             }
 
             if (bRet && socket.Connected)
@@ -92,7 +94,7 @@ namespace Talretec.Update.Protocol
         /// </summary>
         public static void Close()
         {
-            if (isAccepted == false && isOpened == true && socket.Connected == true)
+            if (isAccepted == false && isOpened == true)
             {
                 socket.Close();
             }
@@ -185,7 +187,7 @@ namespace Talretec.Update.Protocol
                 return UpdateServerResult.Error_Process_Packet00;
             }
 
-            if (errCode > 0)
+            if (errCode != 0)
             {
                 switch (errCode)
                 {
@@ -259,11 +261,13 @@ namespace Talretec.Update.Protocol
 
             if (!packet.MakeDataRequestURLKeyFF(uniqueID, product, serial, lastError, noWait))
             {
-                Microsoft.Win32.Registry.SetValue(lmTalretecKey.ToString(), "ErrCode", "", Microsoft.Win32.RegistryValueKind.String);
+                if (lmTalretecKey != null)
+                    Microsoft.Win32.Registry.SetValue(lmTalretecKey.ToString(), "ErrCode", "", Microsoft.Win32.RegistryValueKind.String);
                 UpdateLog.WriteLog(true, string.Format(@"TCPService.GetDownloadKeyAndURL(). packet.MakeDataRequestURLKeyFF() => false"), UpdateServerResult.OK);
                 return UpdateServerResult.Error_Process_Packet00;
             }
-            Microsoft.Win32.Registry.SetValue(lmTalretecKey.ToString(), "ErrCode", "", Microsoft.Win32.RegistryValueKind.String);
+            if (lmTalretecKey != null)
+                Microsoft.Win32.Registry.SetValue(lmTalretecKey.ToString(), "ErrCode", "", Microsoft.Win32.RegistryValueKind.String);
 
             retVal = SendPacket(ref packet, true, ref offset, ref nRestLength);
             while (retVal == UpdateServerResult.NO)
