@@ -92,6 +92,7 @@ namespace Drameza.Update
 				Console.WriteLine("Error :Can't connect {0} {1}", server, port);
 				Console.WriteLine(e.ToString());
 				ret = false;
+				m_sock.Close();
 			}
 
 			// m_opened is set only when the connect did not throw and left the socket connected,
@@ -101,7 +102,8 @@ namespace Drameza.Update
 				m_opened = true;
 			}
 
-			m_sock.Blocking = false;
+			if(ret)
+				m_sock.Blocking = false;
 			return ret;
 		}
 
@@ -118,14 +120,14 @@ namespace Drameza.Update
 		}
 
 		/// <summary>
-		/// Closes the socket only when this object connected it itself and it is still connected.
+		/// Closes the socket only when this object connected it itself, even if it has dropped.
 		/// The m_opened test also keeps Close from touching a null socket when it is called before
 		/// OpenServer, as the finalizer may do. The flags are cleared in every case, so a second
 		/// call does nothing.
 		/// </summary>
 		public void Close()
 		{
-			if (!m_accepted && m_opened && m_sock.Connected)
+			if (!m_accepted && m_opened)
 				m_sock.Close();
 			m_accepted = false;
 			m_opened = false;
