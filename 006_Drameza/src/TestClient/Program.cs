@@ -68,6 +68,7 @@ namespace TestClient
 				else
 					Console.WriteLine("NetfficeLoginStatus Report: OK");
 			}
+			comm.Close();
 		}
 
 		public void TestMulti()
@@ -104,7 +105,7 @@ namespace TestClient
 					}
 					else if(ret == 0)
 					{
-						Console.WriteLine("{1} There is no update", i);
+						Console.WriteLine("{0} There is no update", i);
 					}
 					else
 						Console.WriteLine("{1} Need to update from [{0}]", url, i);
