@@ -47,11 +47,13 @@ namespace Talretec.Update.Updater
             if (regKeyCurrentUser != null)
             {
                 objCurrentUser = regKeyCurrentUser.GetValue("LCID");
+                regKeyCurrentUser.Close();
             }
 
             if (regKeyLocalMachine != null)
             {
                 objLocalMachine = regKeyLocalMachine.GetValue("LCID");
+                regKeyLocalMachine.Close();
             }
 
             int definedLCID = 0;
