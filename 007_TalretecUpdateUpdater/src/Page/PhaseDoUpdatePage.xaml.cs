@@ -55,7 +55,7 @@ namespace Talretec.Update.Updater.Page
             {
                 string val;
                 System.Globalization.CultureInfo eng = new System.Globalization.CultureInfo("en-US");
-                val = value.ToString(eng);
+                val = Math.Truncate(value).ToString(eng);
 
                 int pos = val.IndexOf(".");
                 if (pos > 0 && pos < val.Length)
