@@ -72,7 +72,9 @@ namespace Talretec.Update.Updater.Page
                 {
                     case UpdateServerResult.NOT_FOUND_CUR_OS:
                     case UpdateServerResult.NOT_FOUND_LOCAL_CONFIG:
-                        complete = false;
+                        complete = true;
+                        Application.Current.Dispatcher.Invoke(DispatcherPriority.Normal,
+                            new ThreadStart(() => RaiseEvent_Ended(this, PageEventArgs.States.Error, "", resultCode)));
                         break;
                     default:
                         complete = true;
