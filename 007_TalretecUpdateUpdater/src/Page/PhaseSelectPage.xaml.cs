@@ -117,6 +117,8 @@ namespace Talretec.Update.Updater.Page
             ListView uiObject;
             uiObject = sender as ListView;
             Object uiItem = uiObject.SelectedItem;
+            if (uiItem == null)
+                return;
 
             Uri infolink = null;
 
