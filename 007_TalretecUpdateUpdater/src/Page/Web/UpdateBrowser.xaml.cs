@@ -21,9 +21,20 @@ namespace Talretec.Update.Updater.Page.Web
                 return null;
 
             IntPtr intptr = Result.GetHbitmap();
-            return System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(
-                intptr, IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+            try
+            {
+                return System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(
+                    intptr, IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+            }
+            finally
+            {
+                DeleteObject(intptr);
+                Result.Dispose();
+            }
         }
+
+        [System.Runtime.InteropServices.DllImport("gdi32.dll")]
+        private static extern bool DeleteObject(System.IntPtr hObject);
 
         private static System.Drawing.Bitmap _GetImageFromURL(string URL, int width, int height)
         {
@@ -76,6 +87,9 @@ namespace Talretec.Update.Updater.Page.Web
             [System.Runtime.InteropServices.DllImport("user32.dll")]
             internal static extern bool MoveWindow(System.IntPtr hWnd,
                 int X, int Y, int nWidth, int nHeight, bool bRepaint);
+
+            [System.Runtime.InteropServices.DllImport("gdi32.dll")]
+            internal static extern bool DeleteObject(System.IntPtr hObject);
 
             public struct POINT
             {
@@ -170,18 +184,31 @@ namespace Talretec.Update.Updater.Page.Web
                 (int)_placementTarget.ActualWidth,
                 (int)_placementTarget.ActualHeight);
 
-            System.Drawing.Graphics memoryGraphics = System.Drawing.Graphics.FromImage(bmp);
+            System.Windows.Media.ImageSource imageSource;
+            using (bmp)
+            {
+                using (System.Drawing.Graphics memoryGraphics = System.Drawing.Graphics.FromImage(bmp))
+                {
+                    memoryGraphics.CopyFromScreen(
+                        new System.Drawing.Point(_form.Left, _form.Top),
+                        new System.Drawing.Point(0, 0),  // Memory Device Content 복사 시작 위치
+                        new System.Drawing.Size(bmp.Width, bmp.Height));
+                }
 
-            memoryGraphics.CopyFromScreen(
-                new System.Drawing.Point(_form.Left, _form.Top),
-                new System.Drawing.Point(0, 0),  // Memory Device Content 복사 시작 위치
-                new System.Drawing.Size(bmp.Width, bmp.Height));
-
-            System.Windows.Media.ImageSource imageSource = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(
-                bmp.GetHbitmap(),
-                IntPtr.Zero, 
-                Int32Rect.Empty,
-                BitmapSizeOptions.FromEmptyOptions());
+                IntPtr hBitmap = bmp.GetHbitmap();
+                try
+                {
+                    imageSource = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(
+                        hBitmap,
+                        IntPtr.Zero, 
+                        Int32Rect.Empty,
+                        BitmapSizeOptions.FromEmptyOptions());
+                }
+                finally
+                {
+                    Win32.DeleteObject(hBitmap);
+                }
+            }
 
             return imageSource;
         }
