@@ -22,16 +22,27 @@ namespace Talretec.Update.Updater.Page
     {
         #region Implement
 
+        [System.Runtime.InteropServices.DllImport("gdi32.dll")]
+        private static extern bool DeleteObject(IntPtr hObject);
+
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
             Bitmap bitmap = value as Bitmap;
             if (bitmap == null)
                 return null;
 
-            return System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(bitmap.GetHbitmap(),
+            IntPtr hBitmap = bitmap.GetHbitmap();
+            try
+            {
+                return System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(hBitmap,
                                     IntPtr.Zero,
                                     Int32Rect.Empty,
                                     System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
+            }
+            finally
+            {
+                DeleteObject(hBitmap);
+            }
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
