@@ -46,14 +46,19 @@ namespace Talretec.Update.Updater.Page
         {
             InitializeComponent();
 
-            ManagementObjectSearcher searcher = new ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM Win32_Processor");
-
-            string cores = "";
-
-            foreach (ManagementObject queryObj in searcher.Get())
+            using (ManagementObjectSearcher searcher = new ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM Win32_Processor"))
+            using (ManagementObjectCollection results = searcher.Get())
             {
-                cores = queryObj["NumberOfCores"].ToString();
-                Int32.Parse(cores);
+                string cores = "";
+
+                foreach (ManagementObject queryObj in results)
+                {
+                    using (queryObj)
+                    {
+                        cores = queryObj["NumberOfCores"].ToString();
+                        Int32.Parse(cores);
+                    }
+                }
             }
         }
 
