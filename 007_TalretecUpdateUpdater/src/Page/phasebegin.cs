@@ -47,6 +47,7 @@ namespace Talretec.Update.Updater.Page
         {
             RegistryKey key11 = Registry.LocalMachine.OpenSubKey(@"Software\Talretec\Shared\TalretecUpdate\TalretecUtils_NEO\TalretecUpdate");
             object Path = key11.GetValue("Path");
+            key11.Close();
 
             Path = Path + "Netffice24.exe";
             Process.Start(Path.ToString(), "");
@@ -56,6 +57,7 @@ namespace Talretec.Update.Updater.Page
         {
             RegistryKey key11 = Registry.LocalMachine.OpenSubKey(@"Software\Talretec\Shared\TalretecUpdate\TalretecUtils_NEO\TalretecUpdate");
             object Path = key11.GetValue("Path");
+            key11.Close();
 
             Path = Path + "TalretecCheck96.exe";
             Process.Start(Path.ToString(), "");
