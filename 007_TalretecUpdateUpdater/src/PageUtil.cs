@@ -131,6 +131,7 @@ namespace Talretec.Update.Updater
             if (regBaseKey != null)
             {
                 Registry.SetValue(regBaseKey.ToString(), "ErrCode", ErrCode, RegistryValueKind.String);
+                regBaseKey.Close();
             }
 
 			return string_message;        
