@@ -994,6 +994,7 @@ namespace Talretec.Update.Updater
                     animation.To = uiElement.DesiredSize.Width;
                 }
             }
+            aStory.Completed -= new EventHandler(openSlideStory_Completed);
             aStory.Completed += new EventHandler(openSlideStory_Completed);
             aStory.Begin(this);
         }
@@ -1027,6 +1028,7 @@ namespace Talretec.Update.Updater
             Storyboard aStory = this.FindResource("CloseSlideStory") as Storyboard;
             if (aStory != null)
             {
+                aStory.Completed -= new EventHandler(closeSlideStory_Completed);
                 aStory.Completed += new EventHandler(closeSlideStory_Completed);
                 aStory.Begin(this);
             }
