@@ -119,7 +119,7 @@ namespace Talretec.Vfs.DropboxWrap
 
         private void RunUploadWorker(object sender, DoWorkEventArgs e)
         {
-            this.uploadSize = 0;
+            this.uploadSize = -1;
             try
             {
                 this.fileStream = File.OpenRead(this.LocalPath);
@@ -198,7 +198,7 @@ namespace Talretec.Vfs.DropboxWrap
             }
             catch (Exception)
             {
-                this.uploadSize = 0;
+                this.uploadSize = -1;
             }
             if (this.fileStream != null)
             {
@@ -209,7 +209,7 @@ namespace Talretec.Vfs.DropboxWrap
 
         private void worker_RunWorkerUploadCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            if (this.uploadSize == 0 || e.Cancelled == true)
+            if (this.uploadSize < 0 || e.Cancelled == true)
             {
                 this.DialogResult = DialogResult.Abort;
             }
