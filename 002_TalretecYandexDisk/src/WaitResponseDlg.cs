@@ -68,10 +68,12 @@ namespace Talretec.YandexDisk
 
 			// A false result leaves DialogResult at its default.
 			if (yandexDiskMain.Open() == true)
-				this.DialogResult = System.Windows.Forms.DialogResult.OK;
+				e.Result = true;
 		}
 		void connectWorker_RunWorkerCompleted(object sender, System.ComponentModel.RunWorkerCompletedEventArgs e)
 		{
+			if (e.Error == null && !e.Cancelled && e.Result is bool && (bool)e.Result)
+				this.DialogResult = System.Windows.Forms.DialogResult.OK;
 			this.Close();
 		}
 		private void cancelButton_Click(object sender, EventArgs e)
