@@ -63,6 +63,7 @@ namespace Talretec.Vfs.DropboxWrap
                 dlgRet = transfer.ShowDialog(Util.GetWin32Handle());
             else
                 dlgRet = transfer.ShowDialog();
+            transfer.Dispose();
             return dlgRet == DialogResult.OK;
         }
     }
