@@ -189,6 +189,7 @@ namespace Dropbox.Tests
         public void PutAndGet_SmallFile()
         {
             Assert.True(PutAndGetBack(1000));
+            Assert.True(PutAndGetBack(0));
         }
 
         [Fact]

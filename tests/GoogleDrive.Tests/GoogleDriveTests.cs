@@ -223,6 +223,17 @@ namespace GoogleDrive.Tests
             Assert.True(main.GetFileTransfer().Download(Id("A/B/data.bin"), back, false));
             Assert.Equal(data, File.ReadAllBytes(back));
             Assert.False(main.GetFileTransfer().Download(Id("A/B/data.bin"), back, false));
+            string directory = Directory.GetCurrentDirectory();
+            Directory.SetCurrentDirectory(local);
+            try
+            {
+                Assert.True(main.GetFileTransfer().Download(Id("A/B/data.bin"), "bare.bin", false));
+                Assert.Equal(data, File.ReadAllBytes(Path.Combine(local, "bare.bin")));
+            }
+            finally
+            {
+                Directory.SetCurrentDirectory(directory);
+            }
         }
 
         [Fact]
@@ -286,6 +297,7 @@ namespace GoogleDrive.Tests
             Assert.Equal(new[] { id }, found.Select(f => f.Id));
             Assert.Equal("/" + folder + "/A/B", crawl.GetPath(id));
             Assert.Empty(crawl.SearchFolderId("/" + folder + "/Y/B", 0));
+            Assert.Empty(crawl.SearchFolderId("/", 0));
             // Delete patches the cache without reloading it.
             crawl.Delete(id);
             Assert.Empty(crawl.SearchFolderId("/" + folder + "/A/B", 0));

@@ -197,6 +197,12 @@ namespace LPM.Tests
             Assert.Contains("Download failed: fr-FR", r.output);
             Assert.Equal(0, new FileInfo(Pack("fr-FR")).Length);
             Assert.False(IsInstalled("fr-FR"));
+
+            // An installer the server does not have leaves no file behind.
+            r = Run("/product:Office /download:de-DE");
+            Assert.Equal(1, r.code);
+            Assert.Contains("Download failed: de-DE", r.output);
+            Assert.False(File.Exists(Pack("de-DE")));
         }
     }
 }

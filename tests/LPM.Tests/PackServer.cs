@@ -26,7 +26,8 @@ namespace LPM.Tests
                 + "Office.LanguagePack,2.0,ko-KR,Office.LanguagePack_2.0_ko-KR.exe\n"
                 + "Office.LanguagePack,2.0,ja-JP,Office.LanguagePack_2.0_ja-JP.exe\n"
                 + "Office.LanguagePack,2.0,fr-FR,Office.LanguagePack_2.0_fr-FR.exe\n"
-                + "Office.LanguagePack,3.0,ko-KR,Office.LanguagePack_3.0_ko-KR.exe\n");
+                + "Office.LanguagePack,3.0,ko-KR,Office.LanguagePack_3.0_ko-KR.exe\n"
+                + "Office.LanguagePack,2.0,de-DE,Office.LanguagePack_2.0_de-DE.exe\n");
 
             var l = new TcpListener(IPAddress.Loopback, 0);
             l.Start();

@@ -37,6 +37,8 @@ namespace TalretecUpdate.Tests
 				Assert.Contains("autorun: 0", stand.Host("autorun"));
 				stand.Server("catalog-latest.txt");
 				Assert.Contains("autorun: -1", stand.Host("autorun"));
+				stand.Server(null);
+				Assert.Contains("autorun: 1", stand.Host("autorun"));
 			}
 		}
 
@@ -54,12 +56,27 @@ namespace TalretecUpdate.Tests
 		}
 
 		[Fact]
+		public void InstalledSkipsAProductWithoutAFilePath()
+		{
+			using (Stand stand = new Stand())
+			{
+				string extra = Path.Combine(stand.Dir, "registry/LocalMachine/software/talretec/shared/talretecupdate/hoffice90/extra");
+				Directory.CreateDirectory(extra);
+				File.WriteAllText(Path.Combine(extra, "values.xml"), "<values><value name=\"Name\"\ntype=\"string\">Extra</value></values>");
+				Assert.Contains("  product: Writer 1.0.0.2", stand.Host("check", "installed"));
+			}
+		}
+
+		[Fact]
 		public void CheckEndsInTheConnectionErrorWhenTheServerIsDown()
 		{
 			using (Stand stand = new Stand())
 			{
 				stand.Server(null);
 				Assert.Contains("check: Error_Unknown_Update_Server", stand.Host("check"));
+				string values = Path.Combine(stand.Dir, "registry/LocalMachine/software/talretec/shared/talretecupdate/values.xml");
+				File.WriteAllText(values, File.ReadAllText(values).Replace(">tcp<", ">http<"));
+				Assert.Contains("check: Error_Fail_Protocol_Initialize", stand.Host("check"));
 			}
 		}
 

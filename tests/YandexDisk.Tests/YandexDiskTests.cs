@@ -239,6 +239,15 @@ namespace YandexDisk.Tests
         }
 
         [Fact]
+        public void AStoredTokenThatFailsItsHashIsNotUsed()
+        {
+            Opened();
+            Registry.SetValue(Registry.CurrentUser.Name + "\\" + DiskFixture.TokenKey, "Hash", "00");
+            disk.SetSignIn(false);
+            Assert.False(CreateMain().IsOpen());
+        }
+
+        [Fact]
         public void ARefusedTokenMakesOpenSignInAgain()
         {
             Opened();
@@ -298,6 +307,7 @@ namespace YandexDisk.Tests
         {
             ITalretecYandexDiskMain main = Opened();
             ITalretecYandexDiskCurrent current = main.GetCurrent();
+            Assert.Null(current.SetCurrentPath(Url("gone")));
             Assert.False(current.Delete(Url("gone")));
             Assert.False(current.Rename(Url("gone"), "other"));
             Assert.False(current.CreateFolder(Url("gone/child")));
