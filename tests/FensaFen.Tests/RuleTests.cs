@@ -174,6 +174,43 @@ namespace FensaFen.Tests
             }
         }
 
+        // Setters the engine calls again and again: the accelerator, the back style, the steps.
+        [Fact]
+        public void SettersKeepTheirStateWhenSetAgain()
+        {
+            using (var engine = new Engine())
+            {
+                var button = engine.Add("CommandButton1", d => new CommandButton((ITalretecVBADispatch*)d, null));
+                button.Text = "&Save";
+                button.Accelerator = "S";
+                Assert.Equal("&Save", button.Text);
+                button.Accelerator = "";
+                Assert.Equal("Save", button.Text);
+                var checkBox = engine.Add("CheckBox1", d => new CheckBox((ITalretecVBADispatch*)d, null));
+                checkBox.Text = "Save";
+                checkBox.Accelerator = "a";
+                checkBox.Accelerator = "a";
+                Assert.Equal("S&ave", checkBox.Text);
+                var textBox = engine.Add("TextBox1", d => new TextBox((ITalretecVBADispatch*)d, null));
+                textBox.BackColor = System.Drawing.Color.Red;
+                textBox.BackStyle = 0;
+                textBox.BackStyle = 0;
+                Assert.Equal(System.Drawing.Color.Transparent, textBox.BackColor);
+                textBox.BackStyle = 1;
+                Assert.Equal(System.Drawing.Color.Red, textBox.RichTextBox.BackColor);
+                var spin = engine.Add("SpinButton1", d => new SpinButton((ITalretecVBADispatch*)d, null));
+                spin.Max = 100;
+                spin.SmallChange = 5;
+                spin.Value = 98;
+                typeof(SpinButton).GetMethod("SpinButton_Click", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(spin, new object[] { spin.UpButton, null });
+                Assert.Equal(100, spin.Value);
+                var scrollBar = engine.Add("ScrollBar1", d => new ScrollBar((ITalretecVBADispatch*)d, null));
+                scrollBar.LargeChange = 10;
+                scrollBar.SmallChange = 2;
+                Assert.Equal(10, scrollBar.LargeChange);
+            }
+        }
+
         [Fact]
         public void CancelInBeforeUpdateKeepsAfterUpdateBack()
         {
