@@ -1,5 +1,5 @@
 /*
- * One test a job of the update engine, run from the example host against the stand-ins (issues 7 and 8).
+ * One test a job of the update engine, run from the example host against the stand-ins.
  */
 using System.IO;
 using Xunit;
