@@ -922,7 +922,7 @@ namespace FensaFen
                 this.textBox.InnerMargin = this.m_BorderRect;
                 WindowsApi.SendMessageW((HWND__*)this.textBox.Handle.ToPointer(), 15U, 0U, m.WParam.ToPointer());
             }
-            else if (m.Msg == 71 && m.LParam != IntPtr.Zero)
+            else if (m.Msg == WEvent.WM_WINDOWPOSCHANGED && m.LParam != IntPtr.Zero)
             {
                 IntPtr lParam = m.LParam;
                 tagWINDOWPOS* ptr = (tagWINDOWPOS*)lParam.ToPointer();

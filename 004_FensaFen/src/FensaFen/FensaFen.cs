@@ -373,7 +373,7 @@ namespace FensaFen
 		protected override unsafe void WndProc(ref Message m)
 		{
 			base.WndProc(ref m);
-			if (m.Msg == 71 && m.LParam != IntPtr.Zero && this.FindForm() == null && this.m_pEvents != null)
+			if (m.Msg == WEvent.WM_WINDOWPOSCHANGED && m.LParam != IntPtr.Zero && this.FindForm() == null && this.m_pEvents != null)
 			{
 				IntPtr param = m.LParam;
 				tagWINDOWPOS* ptr = (tagWINDOWPOS*)param.ToPointer();

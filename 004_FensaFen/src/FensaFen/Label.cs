@@ -241,7 +241,7 @@ namespace FensaFen {
 
         protected override unsafe void WndProc(ref Message m) {
             base.WndProc(ref m);
-            if (m.Msg == 71 && (this.FindForm() == null && this.m_pEvents != null)) {
+            if (m.Msg == WEvent.WM_WINDOWPOSCHANGED && (this.FindForm() == null && this.m_pEvents != null)) {
                 byte* windowPos = (byte*)m.LParam.ToPointer();
                 this.m_pEvents.OnEvent_Zoom(this, new WControlEvent.ZoomEventArgs(WControlEvent.ZoomEventArgs.ZoomType.Size, new SizeF((float) *(int*)(windowPos + 16), (float) *(int*)(windowPos + 20))));
             }

@@ -407,7 +407,7 @@ public class ScrollBar : UserControl, IControl
 		base.WndProc(ref m);
 		// For message 71 the code reads lParam as a tagWINDOWPOS, takes the ints at byte offsets
 		// 16 and 20 as a width and height, and reports them as a Size zoom.
-		if (m.Msg == 71 && m.LParam != IntPtr.Zero && FindForm() == null && m_pEvents != null)
+		if (m.Msg == WEvent.WM_WINDOWPOSCHANGED && m.LParam != IntPtr.Zero && FindForm() == null && m_pEvents != null)
 		{
 			IntPtr lParam = m.LParam;
 			tagWINDOWPOS* ptr = (tagWINDOWPOS*)lParam.ToPointer();

@@ -306,7 +306,7 @@ public class TabStrip : TabControl, IControl
 			return;
 		}
 		base.WndProc(ref m);
-		if (m.Msg == 71 && m.LParam != IntPtr.Zero && FindForm() == null && m_pEvents != null)
+		if (m.Msg == WEvent.WM_WINDOWPOSCHANGED && m.LParam != IntPtr.Zero && FindForm() == null && m_pEvents != null)
 		{
 			IntPtr lParam = m.LParam;
 			tagWINDOWPOS* ptr = (tagWINDOWPOS*)lParam.ToPointer();

@@ -518,7 +518,7 @@ namespace FensaFen
             }
             base.WndProc(ref m);
 
-            if (m.Msg == 0x47)
+            if (m.Msg == WEvent.WM_WINDOWPOSCHANGED)
             {
                 if(this.FindForm() == null && this.m_pEvents != null && m.LParam != IntPtr.Zero)
                 {
