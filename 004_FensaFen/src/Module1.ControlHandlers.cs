@@ -378,11 +378,11 @@ internal partial class Module1
       clicked.OnClick();
   }
 
-  internal static unsafe int hpw(WControl* control, TalretecVBA.tagTVariant* args, TalretecVBA.tagTVariant* result) => -2147221122;
+  internal static unsafe int hpw(WControl* control, TalretecVBA.tagTVariant* args, TalretecVBA.tagTVariant* result) => ERR_SET_NOT_SUPPORTED_AT_RUNTIME;
 
   internal static unsafe int hqa(WControl* control, TalretecVBA.tagTVariant* args, TalretecVBA.tagTVariant* result)
   {
-    int hr = -2147221499;
+    int hr = ERR_MISSING_PARAMETER;
     if (args != null)
     {
       TalretecVBA.tagTVariant* value;
@@ -393,7 +393,7 @@ internal partial class Module1
         value = args;
       if ((ushort) (*(ushort*) value & 4095) == (ushort) 1)
       {
-        hr = -2147221410;
+        hr = ERR_INVALID_USE_OF_NULL;
       }
       else
       {
@@ -450,7 +450,7 @@ internal partial class Module1
 
   internal static unsafe int hqs(WControl* control, TalretecVBA.tagTVariant* args, TalretecVBA.tagTVariant* result)
   {
-    int hr = -2147221499;
+    int hr = ERR_MISSING_PARAMETER;
     if (args != null)
     {
       TalretecVBA.tagTVariant* value;
@@ -460,7 +460,7 @@ internal partial class Module1
       else
         value = args;
       if ((ushort) (*(ushort*) value & 4095) == (ushort) 1)
-        hr = -2147221410;
+        hr = ERR_INVALID_USE_OF_NULL;
       else
         hr = Module1.kzo(value, (int*) ((byte*) control + 48));
     }
@@ -485,15 +485,15 @@ internal partial class Module1
 
   internal static unsafe int hsa(WControl* control, TalretecVBA.tagTVariant* args, TalretecVBA.tagTVariant* result)
   {
-    int hr = -2147418113;
+    int hr = E_UNEXPECTED;
     if (Module1.hpj(Module1.hmd((agx*) ((byte*) control + 8)).Parent))
       hr = Module1.hgg((bool*) ((byte*) control + 121), result);
     return hr;
   }
 
-  internal static unsafe int hsd(WControl* control, TalretecVBA.tagTVariant* args, TalretecVBA.tagTVariant* result) => -2147221059;
+  internal static unsafe int hsd(WControl* control, TalretecVBA.tagTVariant* args, TalretecVBA.tagTVariant* result) => ERR_NOT_SUPPORTED;
 
-  internal static unsafe int hse(WControl* control, TalretecVBA.tagTVariant* args, TalretecVBA.tagTVariant* result) => -2147221059;
+  internal static unsafe int hse(WControl* control, TalretecVBA.tagTVariant* args, TalretecVBA.tagTVariant* result) => ERR_NOT_SUPPORTED;
 
   internal static unsafe int hsm(WControl* control, TalretecVBA.tagTVariant* args, TalretecVBA.tagTVariant* result) => Module1.hgg((bool*) ((byte*) control + 124), result);
 

@@ -587,62 +587,62 @@ internal unsafe partial class Module1
 
 	internal static int iak(WControls* self, tagTVariant* _Params, tagTVariant* _Result)
 	{
-		return checked((int)-2147221059L);
+		return ERR_NOT_SUPPORTED;
 	}
 
 	internal static int ial(WControls* self, tagTVariant* _Params, tagTVariant* _Result)
 	{
-		return checked((int)-2147221059L);
+		return ERR_NOT_SUPPORTED;
 	}
 
 	internal static int iam(WControls* self, tagTVariant* _Params, tagTVariant* _Result)
 	{
-		return checked((int)-2147221059L);
+		return ERR_NOT_SUPPORTED;
 	}
 
 	internal static int ian(WControls* self, tagTVariant* _Params, tagTVariant* _Result)
 	{
-		return checked((int)-2147221059L);
+		return ERR_NOT_SUPPORTED;
 	}
 
 	internal static int iao(WControls* self, tagTVariant* _Params, tagTVariant* _Result)
 	{
-		return checked((int)-2147221059L);
+		return ERR_NOT_SUPPORTED;
 	}
 
 	internal static int iap(WControls* self, tagTVariant* _Params, tagTVariant* _Result)
 	{
-		return checked((int)-2147221059L);
+		return ERR_NOT_SUPPORTED;
 	}
 
 	internal static int iaq(WControls* self, tagTVariant* _Params, tagTVariant* _Result)
 	{
-		return checked((int)-2147221059L);
+		return ERR_NOT_SUPPORTED;
 	}
 
 	internal static int iar(WControls* self, tagTVariant* _Params, tagTVariant* _Result)
 	{
-		return checked((int)-2147221059L);
+		return ERR_NOT_SUPPORTED;
 	}
 
 	internal static int ias(WControls* self, tagTVariant* _Params, tagTVariant* _Result)
 	{
-		return checked((int)-2147221059L);
+		return ERR_NOT_SUPPORTED;
 	}
 
 	internal static int iaz(WControls* self, tagTVariant* _Params, tagTVariant* _Result)
 	{
-		return checked((int)-2147221059L);
+		return ERR_NOT_SUPPORTED;
 	}
 
 	internal static int iax(WControls* self, tagTVariant* _Params, tagTVariant* _Result)
 	{
-		return checked((int)-2147221059L);
+		return ERR_NOT_SUPPORTED;
 	}
 
 	internal static int iay(WControls* self, tagTVariant* _Params, tagTVariant* _Result)
 	{
-		return checked((int)-2147221059L);
+		return ERR_NOT_SUPPORTED;
 	}
 
 	internal static void ibd(WControls* self, clsIDCacheIndex clsID, System.Windows.Forms.Control pSource)

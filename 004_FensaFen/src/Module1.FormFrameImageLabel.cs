@@ -12,7 +12,7 @@ internal partial class Module1
 {
     internal static unsafe int jcy(WForm* a, tagTVariant* @params, tagTVariant* result)
     {
-        int num = -2147221499;
+        int num = ERR_MISSING_PARAMETER;
         if (@params != null)
         {
             tagTVariant* ptr;
@@ -52,7 +52,7 @@ internal partial class Module1
 
     internal static unsafe int jdc(WForm* a, tagTVariant* @params, tagTVariant* result)
     {
-        return -2147221059;
+        return ERR_NOT_SUPPORTED;
     }
 
     internal static unsafe int jdl(WForm* a, tagTVariant* @params, tagTVariant* result)
@@ -67,7 +67,7 @@ internal partial class Module1
         {
             Module1.jdp((eg*)a).Cursor = Cursors.Help;
         }
-        return -2147221059;
+        return ERR_NOT_SUPPORTED;
     }
 
     [SecuritySafeCritical]
@@ -519,17 +519,17 @@ internal partial class Module1
 
     internal static unsafe int jjj(WFrame* a, tagTVariant* @params, tagTVariant* result)
     {
-        return -2147221059;
+        return ERR_NOT_SUPPORTED;
     }
 
     internal static unsafe int jjr(WFrame* a, tagTVariant* @params, tagTVariant* result)
     {
-        return -2147221059;
+        return ERR_NOT_SUPPORTED;
     }
 
     internal static unsafe int jjs(WFrame* a, tagTVariant* @params, tagTVariant* result)
     {
-        return -2147221059;
+        return ERR_NOT_SUPPORTED;
     }
 
     internal static unsafe int jjv(WFrame* a, tagTVariant* @params, tagTVariant* result)
@@ -539,282 +539,282 @@ internal partial class Module1
 
     internal static unsafe int jjw(WFrame* a, tagTVariant* @params, tagTVariant* result)
     {
-        return -2147221059;
+        return ERR_NOT_SUPPORTED;
     }
 
     internal static unsafe int jjx(WFrame* a, tagTVariant* @params, tagTVariant* result)
     {
-        return -2147221059;
+        return ERR_NOT_SUPPORTED;
     }
 
     internal static unsafe int jka(WFrame* a, tagTVariant* @params, tagTVariant* result)
     {
-        return -2147221059;
+        return ERR_NOT_SUPPORTED;
     }
 
     internal static unsafe int jkf(WFrame* a, tagTVariant* @params, tagTVariant* result)
     {
-        return -2147221059;
+        return ERR_NOT_SUPPORTED;
     }
 
     internal static unsafe int jkg(WFrame* a, tagTVariant* @params, tagTVariant* result)
     {
-        return -2147221059;
+        return ERR_NOT_SUPPORTED;
     }
 
     internal static unsafe int jkh(WFrame* a, tagTVariant* @params, tagTVariant* result)
     {
-        return -2147221059;
+        return ERR_NOT_SUPPORTED;
     }
 
     internal static unsafe int jki(WFrame* a, tagTVariant* @params, tagTVariant* result)
     {
-        return -2147221059;
+        return ERR_NOT_SUPPORTED;
     }
 
     internal static unsafe int jkj(WFrame* a, tagTVariant* @params, tagTVariant* result)
     {
-        return -2147221059;
+        return ERR_NOT_SUPPORTED;
     }
 
     internal static unsafe int jkk(WFrame* a, tagTVariant* @params, tagTVariant* result)
     {
-        return -2147221059;
+        return ERR_NOT_SUPPORTED;
     }
 
     internal static unsafe int jkx(WFrame* a, tagTVariant* @params, tagTVariant* result)
     {
-        return -2147221059;
+        return ERR_NOT_SUPPORTED;
     }
 
     internal static unsafe int jky(WFrame* a, tagTVariant* @params, tagTVariant* result)
     {
-        return -2147221059;
+        return ERR_NOT_SUPPORTED;
     }
 
     internal static unsafe int jkz(WFrame* a, tagTVariant* @params, tagTVariant* result)
     {
-        return -2147221059;
+        return ERR_NOT_SUPPORTED;
     }
 
     internal static unsafe int jla(WFrame* a, tagTVariant* @params, tagTVariant* result)
     {
-        return -2147221059;
+        return ERR_NOT_SUPPORTED;
     }
 
     internal static unsafe int jlb(WFrame* a, tagTVariant* @params, tagTVariant* result)
     {
-        return -2147221059;
+        return ERR_NOT_SUPPORTED;
     }
 
     internal static unsafe int jlc(WFrame* a, tagTVariant* @params, tagTVariant* result)
     {
-        return -2147221059;
+        return ERR_NOT_SUPPORTED;
     }
 
     internal static unsafe int jld(WFrame* a, tagTVariant* @params, tagTVariant* result)
     {
-        return -2147221059;
+        return ERR_NOT_SUPPORTED;
     }
 
     internal static unsafe int jle(WFrame* a, tagTVariant* @params, tagTVariant* result)
     {
-        return -2147221059;
+        return ERR_NOT_SUPPORTED;
     }
 
     internal static unsafe int jlf(WFrame* a, tagTVariant* @params, tagTVariant* result)
     {
-        return -2147221059;
+        return ERR_NOT_SUPPORTED;
     }
 
     internal static unsafe int jlg(WFrame* a, tagTVariant* @params, tagTVariant* result)
     {
-        return -2147221059;
+        return ERR_NOT_SUPPORTED;
     }
 
     internal static unsafe int jlh(WFrame* a, tagTVariant* @params, tagTVariant* result)
     {
-        return -2147221059;
+        return ERR_NOT_SUPPORTED;
     }
 
     internal static unsafe int jli(WFrame* a, tagTVariant* @params, tagTVariant* result)
     {
-        return -2147221059;
+        return ERR_NOT_SUPPORTED;
     }
 
     internal static unsafe int jlj(WFrame* a, tagTVariant* @params, tagTVariant* result)
     {
-        return -2147221059;
+        return ERR_NOT_SUPPORTED;
     }
 
     internal static unsafe int jlk(WFrame* a, tagTVariant* @params, tagTVariant* result)
     {
-        return -2147221059;
+        return ERR_NOT_SUPPORTED;
     }
 
     internal static unsafe int jll(WFrame* a, tagTVariant* @params, tagTVariant* result)
     {
-        return -2147221059;
+        return ERR_NOT_SUPPORTED;
     }
 
     internal static unsafe int jlm(WFrame* a, tagTVariant* @params, tagTVariant* result)
     {
-        return -2147221059;
+        return ERR_NOT_SUPPORTED;
     }
 
     internal static unsafe int jln(WFrame* a, tagTVariant* @params, tagTVariant* result)
     {
-        return -2147221059;
+        return ERR_NOT_SUPPORTED;
     }
 
     internal static unsafe int jlo(WFrame* a, tagTVariant* @params, tagTVariant* result)
     {
-        return -2147221059;
+        return ERR_NOT_SUPPORTED;
     }
 
     internal static unsafe int jlp(WFrame* a, tagTVariant* @params, tagTVariant* result)
     {
-        return -2147221059;
+        return ERR_NOT_SUPPORTED;
     }
 
     internal static unsafe int jls(WFrame* a, tagTVariant* @params, tagTVariant* result)
     {
-        return -2147221059;
+        return ERR_NOT_SUPPORTED;
     }
 
     internal static unsafe int jlt(WFrame* a, tagTVariant* @params, tagTVariant* result)
     {
-        return -2147221059;
+        return ERR_NOT_SUPPORTED;
     }
 
     internal static unsafe int jlu(WFrame* a, tagTVariant* @params, tagTVariant* result)
     {
-        return -2147221059;
+        return ERR_NOT_SUPPORTED;
     }
 
     internal static unsafe int jlv(WFrame* a, tagTVariant* @params, tagTVariant* result)
     {
-        return -2147221059;
+        return ERR_NOT_SUPPORTED;
     }
 
     internal static unsafe int jlw(WFrame* a, tagTVariant* @params, tagTVariant* result)
     {
-        return -2147221059;
+        return ERR_NOT_SUPPORTED;
     }
 
     internal static unsafe int jlx(WFrame* a, tagTVariant* @params, tagTVariant* result)
     {
-        return -2147221059;
+        return ERR_NOT_SUPPORTED;
     }
 
     internal static unsafe int jly(WFrame* a, tagTVariant* @params, tagTVariant* result)
     {
-        return -2147221059;
+        return ERR_NOT_SUPPORTED;
     }
 
     internal static unsafe int jlz(WFrame* a, tagTVariant* @params, tagTVariant* result)
     {
-        return -2147221059;
+        return ERR_NOT_SUPPORTED;
     }
 
     internal static unsafe int jma(WFrame* a, tagTVariant* @params, tagTVariant* result)
     {
-        return -2147221059;
+        return ERR_NOT_SUPPORTED;
     }
 
     internal static unsafe int jmb(WFrame* a, tagTVariant* @params, tagTVariant* result)
     {
-        return -2147221059;
+        return ERR_NOT_SUPPORTED;
     }
 
     internal static unsafe int jmc(WFrame* a, tagTVariant* @params, tagTVariant* result)
     {
-        return -2147221059;
+        return ERR_NOT_SUPPORTED;
     }
 
     internal static unsafe int jmd(WFrame* a, tagTVariant* @params, tagTVariant* result)
     {
-        return -2147221059;
+        return ERR_NOT_SUPPORTED;
     }
 
     internal static unsafe int jme(WFrame* a, tagTVariant* @params, tagTVariant* result)
     {
-        return -2147221059;
+        return ERR_NOT_SUPPORTED;
     }
 
     internal static unsafe int jmf(WFrame* a, tagTVariant* @params, tagTVariant* result)
     {
-        return -2147221059;
+        return ERR_NOT_SUPPORTED;
     }
 
     internal static unsafe int jmg(WFrame* a, tagTVariant* @params, tagTVariant* result)
     {
-        return -2147221059;
+        return ERR_NOT_SUPPORTED;
     }
 
     internal static unsafe int jmh(WFrame* a, tagTVariant* @params, tagTVariant* result)
     {
-        return -2147221059;
+        return ERR_NOT_SUPPORTED;
     }
 
     internal static unsafe int jmi(WFrame* a, tagTVariant* @params, tagTVariant* result)
     {
-        return -2147221059;
+        return ERR_NOT_SUPPORTED;
     }
 
     internal static unsafe int jmj(WFrame* a, tagTVariant* @params, tagTVariant* result)
     {
-        return -2147221059;
+        return ERR_NOT_SUPPORTED;
     }
 
     internal static unsafe int jmk(WFrame* a, tagTVariant* @params, tagTVariant* result)
     {
-        return -2147221059;
+        return ERR_NOT_SUPPORTED;
     }
 
     internal static unsafe int jml(WFrame* a, tagTVariant* @params, tagTVariant* result)
     {
-        return -2147221059;
+        return ERR_NOT_SUPPORTED;
     }
 
     internal static unsafe int jmm(WFrame* a, tagTVariant* @params, tagTVariant* result)
     {
-        return -2147221059;
+        return ERR_NOT_SUPPORTED;
     }
 
     internal static unsafe int jmn(WFrame* a, tagTVariant* @params, tagTVariant* result)
     {
-        return -2147221059;
+        return ERR_NOT_SUPPORTED;
     }
 
     internal static unsafe int jmo(WFrame* a, tagTVariant* @params, tagTVariant* result)
     {
-        return -2147221059;
+        return ERR_NOT_SUPPORTED;
     }
 
     internal static unsafe int jmp(WFrame* a, tagTVariant* @params, tagTVariant* result)
     {
-        return -2147221059;
+        return ERR_NOT_SUPPORTED;
     }
 
     internal static unsafe int jmq(WFrame* a, tagTVariant* @params, tagTVariant* result)
     {
-        return -2147221059;
+        return ERR_NOT_SUPPORTED;
     }
 
     internal static unsafe int jmr(WFrame* a, tagTVariant* @params, tagTVariant* result)
     {
-        return -2147221059;
+        return ERR_NOT_SUPPORTED;
     }
 
     internal static unsafe int jms(WFrame* a, tagTVariant* @params, tagTVariant* result)
     {
-        return -2147221059;
+        return ERR_NOT_SUPPORTED;
     }
 
     internal static unsafe int jmt(WFrame* a, tagTVariant* @params, tagTVariant* result)
     {
-        return -2147221059;
+        return ERR_NOT_SUPPORTED;
     }
 
     [SecuritySafeCritical]

@@ -1502,7 +1502,7 @@ internal partial class Module1
         // 0.
         if (((*(ushort*)@params) & 4095) == 1)
         {
-            hr = -2147221410;
+            hr = ERR_INVALID_USE_OF_NULL;
         }
         return hr;
     }
