@@ -448,9 +448,9 @@ namespace FensaFen
 			Globals.DrawSpecialEffect(e.Graphics, rect, m_SpecialEffect, -1, null);
 		}
         [HandleProcessCorruptedStateExceptions]
-        protected override void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0)
+        protected override void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
         {
-            if (A_0)
+            if (disposing)
                 try
                 {
                     ReleaseResources();

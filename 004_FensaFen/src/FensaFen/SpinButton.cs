@@ -355,7 +355,7 @@ namespace FensaFen
         /// <summary>
         /// 이벤트를 처리하는 객체를 해제한다.
         /// </summary>
-        private void lbx()
+        private void ReleaseResources()
         {
             if (components != null)
                 components.Dispose();
@@ -887,16 +887,16 @@ namespace FensaFen
         }
 
         [HandleProcessCorruptedStateExceptions]
-        protected override void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0)
+        protected override void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
         {
-            if (!A_0)
+            if (!disposing)
             {
                 base.Dispose(false);
                 return;
             }
             try
             {
-                this.lbx();
+                this.ReleaseResources();
             }
             finally
             {

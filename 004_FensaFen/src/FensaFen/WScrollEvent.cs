@@ -18,7 +18,7 @@ namespace FensaFen
 
         }
 
-        private void lby()
+        private void ReleaseResources()
         {
 
         }
@@ -70,16 +70,16 @@ namespace FensaFen
         }
 
         [HandleProcessCorruptedStateExceptions]
-        protected override void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0)
+        protected override void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
         {
-            if (!A_0)
+            if (!disposing)
             {
                 base.Dispose(false);
                 return;
             }
             try
             {
-                this.lby();
+                this.ReleaseResources();
             }
             finally
             {

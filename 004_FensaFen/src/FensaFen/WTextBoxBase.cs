@@ -127,7 +127,7 @@ namespace FensaFen
 				this.m_ChangeSelection = value;
 			}
 		}
-		private void lbl()
+		private void ReleaseResources()
 		{
 			IContainer container = this.components;
 			if (container != null)
@@ -298,9 +298,9 @@ namespace FensaFen
 		}
 
 		[HandleProcessCorruptedStateExceptions]
-		protected override void Dispose(bool A_0)
+		protected override void Dispose(bool disposing)
 		{
-			if (!A_0)
+			if (!disposing)
 			{
 				base.Dispose(false);
 			}
@@ -308,7 +308,7 @@ namespace FensaFen
 			{
 				try
 				{
-					this.lbl();
+					this.ReleaseResources();
 				}
 				finally
 				{
