@@ -221,13 +221,13 @@ namespace Talretec.YandexDisk
 
         private string Encrypt256(string InputText, string key)
         {
-            RijndaelManaged rijn = new RijndaelManaged();
+            RijndaelManaged rijndael = new RijndaelManaged();
 
             byte[] plain = Encoding.Unicode.GetBytes(InputText);
 
             byte[] salt = Encoding.ASCII.GetBytes(key.Length.ToString());
             PasswordDeriveBytes secretKey = new PasswordDeriveBytes(key, salt);
-            ICryptoTransform encryptor = rijn.CreateEncryptor(secretKey.GetBytes(32), secretKey.GetBytes(16));
+            ICryptoTransform encryptor = rijndael.CreateEncryptor(secretKey.GetBytes(32), secretKey.GetBytes(16));
 
             MemoryStream memoryStream = new MemoryStream();
             CryptoStream cryptoStream = new CryptoStream(memoryStream, encryptor, CryptoStreamMode.Write);
@@ -247,7 +247,7 @@ namespace Talretec.YandexDisk
 
         private string Decrypt256(string InputText, string key)
         {
-            RijndaelManaged rijn = new RijndaelManaged();
+            RijndaelManaged rijndael = new RijndaelManaged();
 
             // 저장시 = 제거했던 문자에 = 다시 추가
             if (InputText.Length % 4 != 0)
@@ -265,7 +265,7 @@ namespace Talretec.YandexDisk
 
             byte[] salt = Encoding.ASCII.GetBytes(key.Length.ToString());
             PasswordDeriveBytes secretKey = new PasswordDeriveBytes(key, salt);
-            ICryptoTransform decryptor = rijn.CreateDecryptor(secretKey.GetBytes(32), secretKey.GetBytes(16));
+            ICryptoTransform decryptor = rijndael.CreateDecryptor(secretKey.GetBytes(32), secretKey.GetBytes(16));
 
             MemoryStream memoryStream = new MemoryStream(encrypted);
             CryptoStream cryptoStream = new CryptoStream(memoryStream, decryptor, CryptoStreamMode.Read);

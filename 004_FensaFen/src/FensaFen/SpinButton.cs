@@ -719,14 +719,14 @@ namespace FensaFen
             float num3;
             float num4;
 
-            int aaa = (this.btnUp.Size.Width > this.btnUp.Size.Height) ? this.btnUp.Size.Height / 2 : this.btnUp.Size.Width / 2;
+            int penWidth = (this.btnUp.Size.Width > this.btnUp.Size.Height) ? this.btnUp.Size.Height / 2 : this.btnUp.Size.Width / 2;
             Color color;
 
             color = this.m_UserForeColor;
             if (this.Enabled.Equals(false))
                 color = Color.Gray;
 
-            Pen p1 = new Pen(color, (float)aaa);
+            Pen p1 = new Pen(color, penWidth);
 
             p1.StartCap = System.Drawing.Drawing2D.LineCap.Triangle;
 
@@ -768,14 +768,14 @@ namespace FensaFen
             float num3;
             float num4;
 
-            int aaa = (this.btnDown.Size.Width > this.btnDown.Size.Height) ? this.btnDown.Size.Height / 2 : this.btnDown.Size.Width / 2;
+            int penWidth = (this.btnDown.Size.Width > this.btnDown.Size.Height) ? this.btnDown.Size.Height / 2 : this.btnDown.Size.Width / 2;
             Color color;
 
             color = this.m_UserForeColor;
             if (this.Enabled.Equals(false))
                 color = Color.Gray;
 
-            Pen p1 = new Pen(color, (float)aaa);
+            Pen p1 = new Pen(color, penWidth);
 
             p1.EndCap = System.Drawing.Drawing2D.LineCap.Triangle;
 
@@ -818,14 +818,14 @@ namespace FensaFen
             float num3;
             float num4;
 
-            int aaa = (this.btnLeft.Size.Width > this.btnLeft.Size.Height) ? this.btnLeft.Size.Height / 2 : this.btnLeft.Size.Width / 2;
+            int penWidth = (this.btnLeft.Size.Width > this.btnLeft.Size.Height) ? this.btnLeft.Size.Height / 2 : this.btnLeft.Size.Width / 2;
             Color color;
 
             color = this.m_UserForeColor;
             if (this.Enabled.Equals(false))
                 color = Color.Gray;
 
-            Pen p1 = new Pen(color, (float)aaa);
+            Pen p1 = new Pen(color, penWidth);
 
             p1.StartCap = System.Drawing.Drawing2D.LineCap.Triangle;
 
@@ -867,14 +867,14 @@ namespace FensaFen
             float num3;
             float num4;
 
-            int aaa = (this.btnRight.Size.Width > this.btnRight.Size.Height) ? this.btnRight.Size.Height / 2 : this.btnRight.Size.Width / 2;
+            int penWidth = (this.btnRight.Size.Width > this.btnRight.Size.Height) ? this.btnRight.Size.Height / 2 : this.btnRight.Size.Width / 2;
             Color color;
 
             color = this.m_UserForeColor;
             if (this.Enabled.Equals(false))
                 color = Color.Gray;
 
-            Pen p1 = new Pen(color, (float)aaa);
+            Pen p1 = new Pen(color, penWidth);
 
             p1.EndCap = System.Drawing.Drawing2D.LineCap.Triangle;
 

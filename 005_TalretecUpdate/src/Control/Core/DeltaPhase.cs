@@ -868,12 +868,12 @@ namespace Talretec.Update.Control.Core
                 bool nReplaceFail = false;
                 foreach (string strErrFolder in m_DeltaErrorList)
                 {
-                    UpdateServerResult ndhr = UpdateServerResult.FALSE;
+                    UpdateServerResult downloadResult = UpdateServerResult.FALSE;
                     string nDownPath = m_TempDirecotry + m_package + "\\BuildFile\\" + strRerFilePath + strErrFolder;
                     string nstrUrl = "\\" + strRerFilePath + strErrFolder;
                     string nReplacePath = m_installedDirectory.Substring(0, m_installedDirectory.Length - 1) + strErrFolder;
-                    ndhr = m_Protocol.DeltaError_DownloadFile(nstrUrl, nDownPath);
-                    if (ndhr == UpdateServerResult.OK)
+                    downloadResult = m_Protocol.DeltaError_DownloadFile(nstrUrl, nDownPath);
+                    if (downloadResult == UpdateServerResult.OK)
                     {
                         System.IO.File.Replace(nDownPath, nReplacePath, null);
                         UpdateLog.WriteLog(this.m_package, "DeltaErrorFile Replace Success : " + nReplacePath);
@@ -1332,17 +1332,17 @@ namespace Talretec.Update.Control.Core
                     else
                     {
                         hr = UpdateServerResult.Error_No_Exist_Extern_Execute_File;
-                        UpdateServerResult ndhr = UpdateServerResult.FALSE;
+                        UpdateServerResult downloadResult = UpdateServerResult.FALSE;
                         string nDownPath = m_TempDirecotry + m_package + "\\BuildFile\\" + "Delta" + productInfo.RleaseDelta.ToString() + "\\" + filepath;
                         string nstrUrl = "\\" + "Delta" + productInfo.RleaseDelta.ToString() + "\\" + filepath;
                         string nReplacePath = localPath;
-                        ndhr = m_Protocol.DeltaError_DownloadFile(nstrUrl, nDownPath);
-                        if (ndhr == UpdateServerResult.OK && !IsVerifyDigitalSignatureFile(nDownPath))
+                        downloadResult = m_Protocol.DeltaError_DownloadFile(nstrUrl, nDownPath);
+                        if (downloadResult == UpdateServerResult.OK && !IsVerifyDigitalSignatureFile(nDownPath))
                         {
-                            ndhr = UpdateServerResult.Error_Invalid_Digital_Signature;
-                            hr = ndhr;
+                            downloadResult = UpdateServerResult.Error_Invalid_Digital_Signature;
+                            hr = downloadResult;
                         }
-                        if (ndhr == UpdateServerResult.OK)
+                        if (downloadResult == UpdateServerResult.OK)
                         {
                             hr = UpdateServerResult.OK;
                             System.IO.File.Copy(nDownPath, nReplacePath, true);
