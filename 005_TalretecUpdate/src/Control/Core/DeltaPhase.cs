@@ -333,7 +333,7 @@ namespace Talretec.Update.Control.Core
                 // 다운로드한 cab 파일의 서명검사 진行
                 RegistryKey nnReg;
 
-                if (!IsVerifyDigitalSignature(item))
+                if (!IsVerifyDigitalSignature(item.DownloadPath))
                 {
                     nnReg = Registry.LocalMachine.OpenSubKey(@"Software\Talretec\Shared\TalretecUpdate");
                     if (nnReg != null)
@@ -615,16 +615,16 @@ namespace Talretec.Update.Control.Core
             }
         }
 
-        private bool IsVerifyDigitalSignature(DownloadItem item)
+        private bool IsVerifyDigitalSignature(string filePath)
         {
             try
             {
                 Debug.WriteLine("VerifyDigitalSignature is Started");
-                if (!IsAuthenticodeValid(item.DownloadPath))
+                if (!IsAuthenticodeValid(filePath))
                 {
                     return false;
                 }
-                X509Certificate2 ts = Authenticode.GetSigner(item.DownloadPath);
+                X509Certificate2 ts = Authenticode.GetSigner(filePath);
                 Debug.WriteLine(ts.SubjectName);
                 Debug.WriteLine(ts.Thumbprint);
 
@@ -649,22 +649,6 @@ namespace Talretec.Update.Control.Core
             return true;
         }
 
-        private bool IsVerifyDigitalSignatureFile(string filePath)
-        {
-            try
-            {
-                if (!IsAuthenticodeValid(filePath))
-                {
-                    return false;
-                }
-                X509Certificate2 ts = Authenticode.GetSigner(filePath);
-                return ts.SubjectName.Name.IndexOf(SIGNATURE_O) >= 0 && ts.SubjectName.Name.IndexOf(SIGNATURE_CN) >= 0;
-            }
-            catch
-            {
-                return false;
-            }
-        }
         /// <summary>
         /// 설치된 파일 비교
         /// </summary>
@@ -1337,7 +1321,7 @@ namespace Talretec.Update.Control.Core
                         string nstrUrl = "\\" + "Delta" + productInfo.RleaseDelta.ToString() + "\\" + filepath;
                         string nReplacePath = localPath;
                         downloadResult = m_Protocol.DeltaError_DownloadFile(nstrUrl, nDownPath);
-                        if (downloadResult == UpdateServerResult.OK && !IsVerifyDigitalSignatureFile(nDownPath))
+                        if (downloadResult == UpdateServerResult.OK && !IsVerifyDigitalSignature(nDownPath))
                         {
                             downloadResult = UpdateServerResult.Error_Invalid_Digital_Signature;
                             hr = downloadResult;
