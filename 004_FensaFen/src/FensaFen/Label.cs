@@ -112,11 +112,7 @@ namespace FensaFen {
             }
             set {
                 this.m_Accelerator = value.Length > 0 ? value.Substring(0, 1) : value;
-                string text = this.Text.Replace("&&", "\0").Replace("&", "").Replace("\0", "&&");
-                int num = this.m_Accelerator.Length == 0 ? -1 : text.IndexOf(this.m_Accelerator);
-                if (num == -1 && this.m_Accelerator.Length > 0)
-                    num = text.ToLower().IndexOf(this.m_Accelerator.ToLower());
-                this.Text = num != -1 ? text.Insert(num, "&") : text;
+                this.Text = Module1.MarkAccelerator(this.Text, this.m_Accelerator);
             }
         }
 

@@ -21,6 +21,16 @@ namespace FensaFen
 {
     internal partial class Module1
     {
+        // The caption with its old mnemonic marks taken out and one put before the accelerator's letter.
+        internal static string MarkAccelerator(string caption, string accelerator)
+        {
+            string text = caption.Replace("&&", "\0").Replace("&", "").Replace("\0", "&&");
+            int num = accelerator.Length == 0 ? -1 : text.IndexOf(accelerator);
+            if (num == -1 && accelerator.Length > 0)
+                num = text.ToLower().IndexOf(accelerator.ToLower());
+            return num != -1 ? text.Insert(num, "&") : text;
+        }
+
         [SecuritySafeCritical]
         internal unsafe static Label jra(amh* a)
         {
