@@ -170,6 +170,14 @@ namespace TalretecUpdate.Tests
 				for (int i = 0; i < 100 && !File.Exists(marker); i++)
 					System.Threading.Thread.Sleep(100);
 				Assert.Contains("|9.0.1.101|0|9.0.1.100|3|False", File.ReadAllText(marker));
+
+				// A cabinet signed by another subject is not started.
+				File.Delete(marker);
+				File.Copy(Path.Combine(stand.Dir, "BadSelf.cab"), Path.Combine(stand.Dir, "cdn/hoffice90-self/Main/TalretecUpdate/TalretecUpdate.cab"), true);
+				stand.Host("check", "selfupdate");
+				for (int i = 0; i < 30 && !File.Exists(marker); i++)
+					System.Threading.Thread.Sleep(100);
+				Assert.False(File.Exists(marker));
 			}
 		}
 

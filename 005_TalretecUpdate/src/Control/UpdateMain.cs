@@ -938,6 +938,11 @@ namespace Talretec.Update.Control
 				UpdateLog.WriteLog(true, String.Format("DEBUG: in DeltaProductItem.VerifyUpdateFile(). m_SelfUpdate == true. protocol.DownloadFile() != UpdateServerResult.OK"), UpdateServerResult.OK);
 				return;
 			}			
+			if (!DeltaPhase.IsVerifyDigitalSignature(localPath))
+			{
+				UpdateLog.WriteLog(string.Format("Error. SelfUpdate cabinet signature fail ({0})", localPath), UpdateServerResult.Error_Invalid_Digital_Signature);
+				return;
+			}
 			
             string uifPath = Path.GetDownloadTempPath();
             Path.AddBackslash(ref uifPath);

@@ -76,7 +76,9 @@ xmlcab "$S/Main/TalretecUpdate.cab" TalretecUpdate.xml "<Main><DownLoad Name=\"T
 <Execute Path=\"TalretecUpdateUpdater.exe\" SelfUpdate=\"True\"/></Main>"
 program src/self/TalretecUpdate/TalretecUpdateUpdater.exe 9.6.0.1 \
 	'System.IO.File.WriteAllText(System.AppDomain.CurrentDomain.BaseDirectory + "selfupdate.txt", string.Join("|", args));'
-(cd src/self && gcab -c "$S/Main/TalretecUpdate/TalretecUpdate.cab" TalretecUpdate/TalretecUpdateUpdater.exe)
+(cd src/self && gcab -c ../Self.cab TalretecUpdate/TalretecUpdateUpdater.exe)
+sign src/Self.cab "$S/Main/TalretecUpdate/TalretecUpdate.cab"
+sign src/Self.cab "$OUT/BadSelf.cab" other
 
 # the catalogs of the update server: product url key project delta
 {

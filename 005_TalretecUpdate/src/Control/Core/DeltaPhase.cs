@@ -567,8 +567,8 @@ namespace Talretec.Update.Control.Core
         #region 전자서명 검증
        
         // 전자서명 비교
-        private readonly String SIGNATURE_O = "O=\"SAMPLESOFT. INC,\"";
-        private readonly String SIGNATURE_CN = "CN=\"SAMPLESOFT. INC,\"";
+        private static readonly String SIGNATURE_O = "O=\"SAMPLESOFT. INC,\"";
+        private static readonly String SIGNATURE_CN = "CN=\"SAMPLESOFT. INC,\"";
         
         [DllImport("wintrust.dll", CharSet = CharSet.Unicode)]
         private static extern int WinVerifyTrust(IntPtr hwnd, ref Guid pgActionID, IntPtr pWVTData);
@@ -615,7 +615,7 @@ namespace Talretec.Update.Control.Core
             }
         }
 
-        private bool IsVerifyDigitalSignature(string filePath)
+        internal static bool IsVerifyDigitalSignature(string filePath)
         {
             try
             {
