@@ -535,7 +535,9 @@ namespace LPM
             if (FileVerifier.VerifyFile(m_localFilePath) == false)
             {
                 Program.WriteLine("Verification failed: " + m_target.LangTag + " installer may be broken");
+                // The file appears only to wake a process waiting for this download, which then finds no installer.
                 File.Create(dstFilePath).Close();
+                File.Delete(dstFilePath);
             }
             else
             {

@@ -195,7 +195,7 @@ namespace LPM.Tests
             Assert.Equal(1, r.code);
             Assert.Contains("Verification failed: fr-FR", r.output);
             Assert.Contains("Download failed: fr-FR", r.output);
-            Assert.Equal(0, new FileInfo(Pack("fr-FR")).Length);
+            Assert.False(File.Exists(Pack("fr-FR")));
             Assert.False(IsInstalled("fr-FR"));
 
             // An installer the server does not have leaves no file behind.
