@@ -145,6 +145,9 @@ namespace TalretecUpdate.Tests
 			string added = Path.Combine(m_dir, "app", "added.txt");
 			RegistryKey key = Registry.LocalMachine.CreateSubKey(UpdateRoot + @"\pkg");
 			key.SetValue("Delta", 2, RegistryValueKind.DWord);
+			key.SetValue("Data", new byte[] { 1, 2, 255 }, RegistryValueKind.Binary);
+			key.SetValue("Names", new[] { "a", "b" }, RegistryValueKind.MultiString);
+			key.SetValue("Dir", @"%HOME%\x", RegistryValueKind.ExpandString);
 
 			Rollback rollback = new Rollback(m_dir);
 			rollback.Add(file, Path.Combine(m_dir, "rb", "data.txt"), false);
@@ -154,6 +157,11 @@ namespace TalretecUpdate.Tests
 			rollback.AddRegistryValue(key, "Delta");
 			key.SetValue("Delta", 3, RegistryValueKind.DWord);
 			rollback.AddRegistryValue(key, "Project");
+			foreach (string name in new[] { "Data", "Names", "Dir" })
+			{
+				rollback.AddRegistryValue(key, name);
+				key.SetValue(name, "new");
+			}
 			key.SetValue("Project", "9.1");
 
 			new Rollback(m_dir).DoRollback();
@@ -162,6 +170,10 @@ namespace TalretecUpdate.Tests
 			key = Registry.LocalMachine.OpenSubKey(UpdateRoot + @"\pkg");
 			Assert.Equal(2, key.GetValue("Delta"));
 			Assert.Null(key.GetValue("Project"));
+			Assert.Equal(new byte[] { 1, 2, 255 }, key.GetValue("Data"));
+			Assert.Equal(new[] { "a", "b" }, key.GetValue("Names"));
+			Assert.Equal(@"%HOME%\x", key.GetValue("Dir", null, RegistryValueOptions.DoNotExpandEnvironmentNames));
+			Assert.Equal(RegistryValueKind.ExpandString, key.GetValueKind("Dir"));
 		}
 
 		[Fact]

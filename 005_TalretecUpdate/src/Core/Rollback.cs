@@ -351,9 +351,14 @@ namespace Talretec.Update.Core
       if ( regkey == null )
         return;
 
-      object value = regkey.GetValue( name );
+      object value = regkey.GetValue( name, null, RegistryValueOptions.DoNotExpandEnvironmentNames );
       string record;
       if ( null != value ) {
+        //  binary and multi-string values are written as one line: base64, and the strings joined by '\0'
+        if ( value is byte[] )
+          value = Convert.ToBase64String( ( byte[] )value );
+        else if ( value is string[] )
+          value = string.Join( "\0", ( string[] )value );
         record = BEGIN_REG;
         record += ( "\n" + regkey.ToString() );
         record += ( "\n" + name );
@@ -482,7 +487,16 @@ namespace Talretec.Update.Core
           case 1: regkey.DeleteValue( name ); break;
           //  처리하는 변환시점에서는 value가 string 타입임을 전제하여 작업함
           case 2: regkey.SetValue( name, value ); break;
-          case 3: regkey.SetValue( name, value, StringToRegistryValueKind( kind ) ); break;
+          case 3: {
+            RegistryValueKind valueKind = StringToRegistryValueKind( kind );
+            if ( valueKind == RegistryValueKind.Binary )
+              regkey.SetValue( name, Convert.FromBase64String( value ), valueKind );
+            else if ( valueKind == RegistryValueKind.MultiString )
+              regkey.SetValue( name, value.Split( '\0' ), valueKind );
+            else
+              regkey.SetValue( name, value, valueKind );
+            break;
+          }
         }
       }
       finally {
