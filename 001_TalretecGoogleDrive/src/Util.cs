@@ -98,8 +98,8 @@ namespace Talretec.GoogleDrive
 			if (trimPath.CompareTo("https://drive.google.com/drive") == 0)
 				return Define.RootFileId;
 
-			// The id runs from the last '?' to the next slash, so prefix + "/?abc/Docs" gives
-			// "abc"; a path with no '?' gives null.
+			// The id runs from the last '?' to the next slash or the end, so prefix + "/?abc/Docs" and
+			// prefix + "/Docs/?abc" give "abc"; a path with no '?' gives null.
 			int varIdx = trimPath.LastIndexOf("?");
 			if (varIdx < 0)
 				return null;
@@ -109,6 +109,8 @@ namespace Talretec.GoogleDrive
 			int slashIdx = trimPath.IndexOf("/", varIdx);
 			if (varIdx < slashIdx && slashIdx < trimPath.Length)
 				return trimPath.Substring(varIdx, slashIdx - varIdx);
+			if (slashIdx < 0 && varIdx < trimPath.Length)
+				return trimPath.Substring(varIdx);
 
 			return null;
 		}

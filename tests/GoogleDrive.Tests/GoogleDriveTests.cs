@@ -273,6 +273,7 @@ namespace GoogleDrive.Tests
             Assert.Equal("", Util.ConvertGooglePath("?abc"));
             Assert.Equal("abc", Util.GetItemIdFromPath("?abc"));
             Assert.Equal("abc", Util.GetItemIdFromPath(Define.RootURL + "/A/?abc/f.txt"));
+            Assert.Equal("abc", Util.GetItemIdFromPath(Define.RootURL + "/A/?abc/"));
             Assert.Null(Util.GetItemIdFromPath(Define.RootURL + "/A/B"));
             Assert.Equal(Define.RootFileId, Util.GetItemIdFromPath(Define.RootURL + "/"));
             Assert.False(Util.IsGooglePath("/A"));
@@ -280,6 +281,9 @@ namespace GoogleDrive.Tests
             File.WriteAllText(Stored("A/f.txt"), "x");
             Id("A/f.txt");
             Assert.True(main.IsExist(main.GetCurrent().GetItemAt(1).GetURL()));
+            // So does a path that ends in the id.
+            Assert.True(main.GetCurrent().Delete(Define.RootURL + "/" + folder + "/A/" + Id("A/f.txt")));
+            Assert.False(File.Exists(Stored("A/f.txt")));
         }
 
         [Fact]
