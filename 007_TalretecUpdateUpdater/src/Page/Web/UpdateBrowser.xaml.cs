@@ -14,6 +14,8 @@ namespace Talretec.Update.Updater.Page.Web
 {
     class WebpageCapture
     {
+        const int CaptureTimeout = 30 * 1000;   // 30초
+
         public static System.Windows.Media.Imaging.BitmapSource GetImageFromURL(string url, int width, int height)
         {
             System.Drawing.Bitmap Result = _GetImageFromURL(url, width, height);
@@ -62,9 +64,12 @@ namespace Talretec.Update.Updater.Page.Web
                         }
                         );
                     captureBrowser.Navigate(URL);
-                    while (Result == null)
+                    // A page that never completes gives no image (null) after CaptureTimeout.
+                    int started = Environment.TickCount;
+                    while (Result == null && Environment.TickCount - started < CaptureTimeout)
                     {
                         System.Windows.Forms.Application.DoEvents();
+                        System.Threading.Thread.Sleep(10);
                     }
                     return Result;
                 }
