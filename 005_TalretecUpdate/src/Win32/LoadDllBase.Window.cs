@@ -1,7 +1,7 @@
 /*
  * The user32 window calls the updater window (007) makes: show and bring forward the window of a
  * running copy, flash the taskbar button, and list the top-level windows with the path of the
- * program that owns each.
+ * program that owns each; and the gdi32 call that frees the bitmaps it turns into images.
  */
 using System;
 using System.Collections;
@@ -23,6 +23,9 @@ namespace Talretec.Win32
 
         [DllImport("user32.dll")]
         public static extern bool FlashWindow(IntPtr hWnd, int bInvert);
+
+        [DllImport("gdi32.dll")]
+        public static extern bool DeleteObject(IntPtr hObject);
     }
 
     public static class WinHandle

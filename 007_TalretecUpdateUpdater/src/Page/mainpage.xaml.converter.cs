@@ -22,9 +22,6 @@ namespace Talretec.Update.Updater.Page
     {
         #region Implement
 
-        [System.Runtime.InteropServices.DllImport("gdi32.dll")]
-        private static extern bool DeleteObject(IntPtr hObject);
-
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
             Bitmap bitmap = value as Bitmap;
@@ -41,7 +38,7 @@ namespace Talretec.Update.Updater.Page
             }
             finally
             {
-                DeleteObject(hBitmap);
+                Talretec.Win32.LoadDllBase.DeleteObject(hBitmap);
             }
         }
 

@@ -30,13 +30,10 @@ namespace Talretec.Update.Updater.Page.Web
             }
             finally
             {
-                DeleteObject(intptr);
+                Talretec.Win32.LoadDllBase.DeleteObject(intptr);
                 Result.Dispose();
             }
         }
-
-        [System.Runtime.InteropServices.DllImport("gdi32.dll")]
-        private static extern bool DeleteObject(System.IntPtr hObject);
 
         private static System.Drawing.Bitmap _GetImageFromURL(string URL, int width, int height)
         {
@@ -92,9 +89,6 @@ namespace Talretec.Update.Updater.Page.Web
             [System.Runtime.InteropServices.DllImport("user32.dll")]
             internal static extern bool MoveWindow(System.IntPtr hWnd,
                 int X, int Y, int nWidth, int nHeight, bool bRepaint);
-
-            [System.Runtime.InteropServices.DllImport("gdi32.dll")]
-            internal static extern bool DeleteObject(System.IntPtr hObject);
 
             public struct POINT
             {
@@ -211,7 +205,7 @@ namespace Talretec.Update.Updater.Page.Web
                 }
                 finally
                 {
-                    Win32.DeleteObject(hBitmap);
+                    Talretec.Win32.LoadDllBase.DeleteObject(hBitmap);
                 }
             }
 
